@@ -1,6 +1,4 @@
 using UnityEngine;
-using UnityEngine.AI;
-using PathologicalGames;
 
 // sets rotation to original values when disabled or enabled
 public class ResetRotOnEnable : MonoBehaviour {

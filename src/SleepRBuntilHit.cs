@@ -1,6 +1,4 @@
 using UnityEngine;
-using UnityEngine.AI;
-using PathologicalGames;
 
 public class SleepRBuntilHit : MonoBehaviour {
 

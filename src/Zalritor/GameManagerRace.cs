@@ -11,7 +11,6 @@ using System.Collections;
 using ExitGames.Client.Photon;
 using Hashtable = ExitGames.Client.Photon.Hashtable;
 /// com.ootii.messages 2a2016
-using com.ootii.Messages;
 using Zalritor;
 
 namespace Zalritor {

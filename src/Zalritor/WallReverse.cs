@@ -1,6 +1,4 @@
 using UnityEngine;
-using UnityEngine.AI;
-using PathologicalGames;
 
 namespace Zalritor {
 	public class WallReverse : MonoBehaviour {

@@ -1,0 +1,5 @@
+namespace Zalritor {
+	public interface IItem<T> {
+		int Index { get; set; }
+	}
+}

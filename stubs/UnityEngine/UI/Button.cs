@@ -1,0 +1,17 @@
+// Stand-in for Unity's UnityEngine.UI.Button: the host clicks it through onClick.Invoke().
+using System;
+using UnityEngine.Events;
+
+namespace UnityEngine.UI {
+	public class Button : Selectable {
+		[Serializable]
+		public class ButtonClickedEvent : UnityEvent { }
+
+		ButtonClickedEvent clicked = new ButtonClickedEvent();
+
+		public ButtonClickedEvent onClick {
+			get { return clicked; }
+			set { clicked = value; }
+		}
+	}
+}

@@ -1,0 +1,22 @@
+// Stand-in for Unity's Cursor, CursorLockMode and CursorMode: keeps the lock state; no cursor is drawn.
+namespace UnityEngine {
+	public enum CursorLockMode {
+		None = 0,
+		Locked = 1
+	}
+
+	public enum CursorMode {
+		Auto = 0
+	}
+
+	public static class Cursor {
+		static CursorLockMode locked;
+
+		public static CursorLockMode lockState {
+			get { return locked; }
+			set { locked = value; }
+		}
+
+		public static void SetCursor(Texture2D texture, Vector2 hotspot, CursorMode cursorMode) { }
+	}
+}

@@ -1,0 +1,26 @@
+using System;
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+// Each test starts from an empty engine: no objects, time 0, its own data folder.
+public abstract class EngineTest {
+	protected readonly string dataPath;
+
+	protected EngineTest() {
+		Host.Reset();
+		dataPath = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
+		Directory.CreateDirectory(dataPath);
+		Application.SetPersistentDataPath(dataPath);
+		PlayerPrefs.Reload();
+	}
+
+	protected static Camera mainCamera(Vector3 pos) {
+		GameObject c = new GameObject("Main Camera");
+		c.tag = "MainCamera";
+		c.transform.position = pos;
+		return c.AddComponent<Camera>();
+	}
+}
