@@ -11,6 +11,7 @@ public abstract class EngineTest {
 
 	protected EngineTest() {
 		Host.Reset();
+		PhotonNetwork.Reset();
 		dataPath = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
 		Directory.CreateDirectory(dataPath);
 		Application.SetPersistentDataPath(dataPath);

@@ -77,7 +77,7 @@ namespace Zalritor
 
             string txt2 = Regex.Replace(txt, @"[^a-zA-Z0-9 ]", string.Empty);
             // Drops each third and later repeat of a character, so "aaab" becomes "aab".
-            txt2 = Regex.Replace(txt2, @"(.)(?<=\1\1)", string.Empty);
+            txt2 = Regex.Replace(txt2, @"(.)(?<=\1\1\1)", string.Empty);
             txt2 = Regex.Replace(txt2, "1", "i");
             txt2 = Regex.Replace(txt2, "3", "e");
             txt2 = Regex.Replace(txt2, " ", string.Empty);

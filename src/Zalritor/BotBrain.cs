@@ -404,13 +404,13 @@ public class BotBrain : MonoBehaviour
                     Vector3 sway = new Vector3(Mathf.Sin(cFrame * 0.01f) * 80, Mathf.Sin(cFrame * 0.02f) * 40, Mathf.Sin(cFrame * 0.017f) * 70);
 
                     // magnetize
-                    botTargetPos = targetBuilding.tf.position + sway + Vector3.up * magnetTargetAltitude;
+                    botTargetPos = targetBuilding.buildingTransform.position + sway + Vector3.up * magnetTargetAltitude;
                     rb.AddForce((botTargetPos - rb.position) * rb.mass * Time.deltaTime * magnetTargetForce);
                     rb.velocity *= 0.95f;
                 }
                 else
                 {
-                    botTargetPos = targetBuilding.tf.position + Vector3.up * magnetTargetAltitude;
+                    botTargetPos = targetBuilding.buildingTransform.position + Vector3.up * magnetTargetAltitude;
                 }
             }
             else if (intent == Intention.AttackVictims)

@@ -323,7 +323,7 @@ namespace Zalritor {
             }
 
             if(usePlanetY){
-                Vector3 upDir = (this.camT.position - g.planet.tf.position).normalized;
+                Vector3 upDir = (this.camT.position - g.planet.planetTransform.position).normalized;
                 if(g.client.drivingCar.inGravZone) {
                     upDir = g.client.drivingCar.inGravZone.transform.up;
                 }
@@ -475,6 +475,10 @@ namespace Zalritor {
             eventCam.transform.LookAt(winningBaseT.position + (Vector3.up * GameData.s.settings.eventCamDist * 0.25f));
         }
         
+        void toggleVisibleOptionMenu() {
+            Game.optionsMenuVisible = !Game.optionsMenuVisible;
+        }
+
         public void shakeCam(float amount) {
             if(!shakeEnabled) {
                 return;

@@ -390,7 +390,7 @@ namespace Zalritor {
 			print("createCarInfoFor: photonID="+p.GetComponent<CarInfo>().actorID);
 		}//createCarInfo
 		
-		public void updateCarInfo(mgCar _car) {
+		public override void updateCarInfo(VehicleEntity _car) {
 
 			print ("========= updateCarInfo ============"+_car.player.actorID);
 			CarInfo cI = getCarByActorID( _car.player.actorID );

@@ -57,8 +57,8 @@ namespace Zalritor
 			data.AddField("reportLevel", g.client.curLevel);
 			data.AddField("reportXP", g.client.curXP);
 			data.AddField("game", Game.title);
-			if(PhotonNetwork.room != null) data.AddField("room", PhotonNetwork.room.name);
-			data.AddField("reportUpgrades", (string)(g.client.netPlayer.photonView.owner.customProperties["upgrades"]));
+			if(PhotonNetwork.room != null) data.AddField("room", PhotonNetwork.room.Name);
+			data.AddField("reportUpgrades", (string)(g.client.netPlayer.photonView.owner.CustomProperties["upgrades"]));
 			data.AddField("reportNickname", g.client.nickname);
 
 			// Sends the login saved last time, then stores the current one, so the next report

@@ -18,6 +18,11 @@ namespace Zalritor
         [HideInInspector]
         public int drivingCarID;
 
+        void Awake()
+        {
+            g = Game.s;
+        }
+
         public void enterCar(PlayerEntity _car)
         {
             print("NetCar: enterCar");
@@ -155,8 +160,8 @@ namespace Zalritor
             print(Game.rankCount + ". rankWonBot:" + rankWonPhotonID);
 
             VehicleEntity rankWonCar = g.getPlayerWithPhotonID(rankWonPhotonID).drivingCar;
-            rankWonCar.player.rankWon = Game.rankCount;
-            rankWonCar.player.rankWonElapsedTime = g.elapsedTime;
+            rankWonCar.rankWon = Game.rankCount;
+            rankWonCar.rankWonElapsedTime = g.elapsedTime;
 
             g.gameManager.updateCarInfo(rankWonCar);
 

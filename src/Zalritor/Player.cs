@@ -623,7 +623,7 @@ namespace Zalritor
                         }
 
 						//------------------- SUICIDE ---------------------
-						if (isClient && !mgChat.s.isFocused)
+						if (isClient && !mgChat.Instance.isFocused)
 						{
 								if (g.playerResetEnabled || Application.isEditor)
 								{

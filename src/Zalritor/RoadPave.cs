@@ -333,7 +333,7 @@ namespace Zalritor{
 			mesh.uv = uvs.ToArray();
 			TangentSolver(mesh);
 
-			renderer.material = isect.mat;
+			renderer.material = isect.material;
 
 			// getQuad spans plus and minus its argument, and the object scale multiplies that
 			// again. For example, size 10 gives halfSize 5, getQuad(6) spans -6 to 6, and the 1.5

@@ -133,7 +133,7 @@ namespace Zalritor {
 			if (botBrain.withinTargetMagnetRange) {
 				// Near a building the aim point jumps around it every 10 frames, 80% of the time.
 				if (botBrain.cFrame % 10 == 0   && UnityEngine.Random.value > 0.2f) {
-					trackPos = botBrain.targetBuilding.tf.position + Vector3.zero.rnd(50);
+					trackPos = botBrain.targetBuilding.buildingTransform.position + Vector3.zero.rnd(50);
 				}
 			}
 			else {

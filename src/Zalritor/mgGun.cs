@@ -222,7 +222,7 @@ namespace Zalritor
                 {
                     // On a jet with a cockpit, the C key toggles the view. Otherwise the right
                     // mouse button pans while it is held.
-                    if (!mgChat.s.isFocused && g.client.drivingCar.carType == CarType.Jet
+                    if (!mgChat.Instance.isFocused && g.client.drivingCar.carType == CarType.Jet
                         && g.client.drivingCar.jetParams.cockpitEnabled && Input.GetKeyDown(KeyCode.C))
                     {
                         setPanning(!isPanning);

@@ -1,0 +1,4 @@
+namespace MapMagic {
+	public class RoadGenerator : Generator {
+	}
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+namespace Renvofen {
+public class BlockObj : MonoBehaviour {
+	public bool isChunkMesh = true;
+	public BlockType type;
+}
+}

@@ -1,0 +1,11 @@
+using UnityEngine;
+
+namespace Zalritor {
+	public class Flag : MonoBehaviour {
+		[HideInInspector] public Transform tf;
+
+		void Awake () {
+			tf = transform;
+		}
+	}
+}

@@ -1,0 +1,7 @@
+using UnityEngine;
+
+namespace Zalritor {
+	public class MaterialPack : MonoBehaviour {
+		public Material[] materials;
+	}
+}

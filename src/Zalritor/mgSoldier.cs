@@ -1,0 +1,7 @@
+using UnityEngine;
+
+namespace Zalritor {
+	public class mgSoldier : MonoBehaviour {
+		[HideInInspector] public Player player;
+	}
+}
