@@ -609,16 +609,14 @@ namespace Renvofen
 		/// </summary>
 		public IEnumerator drawChunk(bool withDelay = false)
 		{
-			// Checked before init, so a chunk with no blocks just hides its renderer; rend must
-			// already be set by an earlier init or this throws.
+			if (!inited)
+				init ();
+
 			if (numBlocks == 0)
 			{
 				setEnabled (false);
 				yield break;
 			}
-			
-			if (!inited)
-				init ();
 
 			if (isDrawing)
 				yield break;

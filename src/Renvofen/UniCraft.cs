@@ -1,3 +1,4 @@
+using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -37,22 +38,28 @@ public class UniCraft : MonoBehaviour {
 		}
 	}
 
+	// a frame later, so MeshGen has cached the block meshes in its Start
+	IEnumerator Start() {
+		yield return null;
+		chunkManager.init();
+	}
+
 	public Block getBlockAt(Vector3 pos) {
 		Block block;
 		blocks.TryGetValue(gridPos(pos), out block);
 		return block;
 	}
 
-	// a non-transparent block at pos, registered or held by its chunk
+	// a non-transparent block at pos, held by its chunk, or registered where no chunk is
 	public Block getSolidBlock(Vector3 pos) {
 		pos = gridPos(pos);
-		Block block = getBlockAt(pos);
-		if (block == null) {
-			Chunk chunk = chunkManager.getChunkContaining(pos);
-			if (chunk != null && chunk.blocks != null) {
-				Vector3 local = pos - chunk.pos.v();
-				block = chunk.blocks[(int)local.x, (int)local.y, (int)local.z];
-			}
+		Block block;
+		Chunk chunk = chunkManager.getChunkContaining(pos);
+		if (chunk != null && chunk.blocks != null) {
+			Vector3 local = pos - chunk.pos.v();
+			block = chunk.blocks[(int)local.x, (int)local.y, (int)local.z];
+		} else {
+			block = getBlockAt(pos);
 		}
 		if (block != null && block.isTransparent) {
 			return null;
@@ -116,8 +123,8 @@ public class UniCraft : MonoBehaviour {
 		}
 		block.pos = pos;
 		block.rot = rotIndex(rot);
-		insertIntoBlocks(pos, block);
 		chunkManager.addBlockAt(pos, block, chunkManager.getChunkContaining(pos), redraw);
+		insertIntoBlocks(pos, block);
 	}
 
 	static Vector3 gridPos(Vector3 pos) {

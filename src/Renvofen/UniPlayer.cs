@@ -17,7 +17,7 @@ public class UniPlayer : MonoBehaviour {
 	}
 
 	int3 chunkPos() {
-		Vector3 pos = transform.position;
+		Vector3 pos = ChunkManager.playerTF ? ChunkManager.playerTF.position : transform.position;
 		return new int3(Mathf.FloorToInt(pos.x / Chunk.size), Mathf.FloorToInt(pos.y / Chunk.size), Mathf.FloorToInt(pos.z / Chunk.size));
 	}
 }

@@ -168,7 +168,7 @@ public class BotManager : MonoBehaviour
 		var playerGo = Instantiate(g.gameManager.carPrefabs[carChoiceNum-1]);
 		Player playerBot = playerGo.AddComponent<Player>();
 
-		playerBot.init(false, 0, 0, carChoiceNum, true);
+		playerBot.init(false, -cBotSpawn, -cBotSpawn, carChoiceNum, true);
 		playerBot.nickname = "Bot " + cBotSpawn;
 
 

@@ -156,6 +156,9 @@ namespace Zalritor {
      
         public void startCam() {
             started = true;
+            if(arrowPointer) {
+                arrowPointer.SetActive(true);
+            }
             cam.farClipPlane = farClipPlane;
             AudioListener.pause = false;
         }

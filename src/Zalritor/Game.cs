@@ -70,6 +70,7 @@ namespace Zalritor {
 		[HideInInspector]
 		public double curTimeLeft;
 		public int countdownToNextRound = 20;
+		public int totalLaps = 2;
 		[HideInInspector]
 		public GameState gameState = GameState.Lobby;
 
@@ -126,6 +127,7 @@ namespace Zalritor {
 		Vector3 dmgPos;
 		Vector3 dmgVelocity;
 		float dmgSecs;
+		double raceStartTime;
 
 		void Awake() {
 			s = this;
@@ -147,6 +149,11 @@ namespace Zalritor {
 			// Each frame moves the average 5% of the way to this frame's rate.
 			if (Time.deltaTime > 0) {
 				fpsAvg += (1f / Time.deltaTime - fpsAvg) * 0.05f;
+			}
+
+			// The race clock runs from the start until the last finisher, on the clock the countdown used.
+			if (gameState == GameState.Racing || gameState == GameState.FinishRace) {
+				elapsedTime = getNetTime() - raceStartTime;
 			}
 
 			if (informSecs > 0) {
@@ -270,6 +277,10 @@ namespace Zalritor {
 		/// </summary>
 		public IEnumerator setGameState(GameState newState) {
 			print("setGameState: " + newState);
+			if (newState == GameState.Racing && gameState != GameState.Racing) {
+				raceStartTime = getNetTime();
+				elapsedTime = 0;
+			}
 			gameState = newState;
 			if (!isSinglePlayer && PhotonNetwork.isMasterClient && PhotonNetwork.room != null) {
 				gameManager.setMyRoomProp("curGameState", (int) newState);
@@ -286,6 +297,10 @@ namespace Zalritor {
 					countdownToNextRound--;
 				}
 			}
+		}
+
+		double getNetTime() {
+			return isSinglePlayer ? Time.time : PhotonNetwork.time;
 		}
 
 		/// <summary>

@@ -61,11 +61,30 @@ namespace Zalritor {
 			Game.rankCount = 0;
 			roomFogColor = RenderSettings.fogColor;
 			roomFogEndDistance = RenderSettings.fogEndDistance;
+			if (Game.isSinglePlayer) {
+				joinGame();
+			}
+		}
+
+		void OnJoinedRoom() {
+			joinGame();
+		}
+
+		/// <summary>
+		/// The client joins once it has somewhere to play: at once offline, online when its room is
+		/// created or joined. A map built from terrain tiles starts the game when its tiles show.
+		/// </summary>
+		void joinGame() {
+			startClient("red");
+			if (!MapManager.s) {
+				startGame();
+			}
 		}
 
 		/// <summary>
 		/// The local player joins: a client object with its network parts, driving the chosen car,
-		/// on the given team. Offline the client's photon ID is 1, as bots take 0.
+		/// on the given team. Offline the client's photon ID is 1; bots take negative IDs. Online it
+		/// also carries the anti-cheat reporters, whose reports name its room.
 		/// </summary>
 		public void startClient(string teamName) {
 			if (!g.client) {
@@ -78,8 +97,11 @@ namespace Zalritor {
 				int photonID = 1;
 				if (!Game.isSinglePlayer) {
 					photonID = PhotonNetwork.player.ID;
+					clientObj.AddComponent<HackOff>();
+					clientObj.AddComponent<HackOffSpeed>();
 				}
 				client.init(true, photonID, photonID, Game.chosenCarNum);
+				client.assignLevel(phpLogin.honorPoints);
 			}
 			g.client.assignTeam(teamName);
 		}

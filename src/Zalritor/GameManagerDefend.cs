@@ -4,7 +4,8 @@ using UnityEngine;
 namespace Zalritor {
 	/// <summary>
 	/// Defend mode: UFOs attack the victims' homes and abduct victims, whom the player rescues to
-	/// the escape vehicle.
+	/// the escape vehicle. Once no victim is left to rescue, the escape vehicle flies away and the
+	/// UFOs leave after it.
 	/// </summary>
 	public class GameManagerDefend : GameManager {
 		public static new GameManagerDefend s;
@@ -12,18 +13,20 @@ namespace Zalritor {
 		public List<Building> victimHomes = new List<Building>();
 		public float difficultyLevel = 1;
 		public Transform escapeVehicleSpawnTF;
+		public int escapeVehicleCarNum = 1;
+		public float pickUpDist = 10;
 		public string victimName = "Victim";
 		[HideInInspector]
 		public int numVictimsRescued;
 
 		int numVictimsAbducted;
+		Player escapeVehicle;
 
 		void Awake() {
 			s = this;
 		}
 
 		void Start() {
-			doStart();
 			if (victimHomes.Count == 0) {
 				foreach (Building b in FindObjectsOfType(typeof(Building))) {
 					if (b.isVictimHome) {
@@ -31,15 +34,75 @@ namespace Zalritor {
 					}
 				}
 			}
+			doStart();
 		}
 
+		/// <summary>
+		/// With the client in, the escape vehicle waits at its spawn and the UFOs come.
+		/// </summary>
+		public override void startGame() {
+			g.cam.startCam();
+			StartCoroutine(g.setGameState(GameState.Battle));
+
+			if (escapeVehicleSpawnTF) {
+				escapeVehicle = botManager.spawnBot(escapeVehicleCarNum, g.client.teamName, escapeVehicleSpawnTF);
+				escapeVehicle.curEntity.botBrain.intendWaitForPassenger();
+			}
+			botManager.startSpawnBots();
+		}
+
+		void Update() {
+			if (!g.client || !g.client.drivingCar || !g.client.isActive) return;
+			mgCar car = g.client.drivingCar;
+
+			foreach (Victim victim in FindObjectsOfType(typeof(Victim))) {
+				if (Vector3.Distance(victim.tf.position, car.tf.position) < pickUpDist) {
+					car.passengers.Add(victim);
+					victim.tf.parent = car.tf;
+					victim.gameObject.SetActive(false);
+				}
+			}
+
+			if (car.passengers.Count > 0 && escapeVehicle && escapeVehicle.curEntity.isPickUp
+					&& Vector3.Distance(escapeVehicle.curEntity.tf.position, car.tf.position) < pickUpDist) {
+				numVictimsRescued += car.passengers.Count;
+				foreach (Victim victim in car.passengers) {
+					victim.tf.parent = escapeVehicle.curEntity.tf;
+				}
+				car.passengers.Clear();
+				g.inform(numVictimsRescued + " " + victimName + "s rescued!", 2);
+
+				if (FindObjectOfType<Victim>() == null) {
+					escapeVehicle.curEntity.botBrain.intendFlyAway();
+				}
+			}
+		}
+
+		/// <summary>
+		/// Bots that were attacking the home look for victims; with no home left, every enemy goes
+		/// for the client.
+		/// </summary>
 		public void destroyVictimHome(Building home) {
 			victimHomes.Remove(home);
+			g.inform("A " + victimName + "'s home was destroyed!", 2);
+
+			foreach (Player bot in botManager.bots) {
+				if (bot.curEntity.botBrain.targetBuilding == home) {
+					bot.curEntity.botBrain.targetBuilding = null;
+				}
+			}
+			if (victimHomes.Count > 0) {
+				botManager.allAvailableBotsTargetVictims();
+			}
+			else {
+				botManager.allEnemyBotsTargetClient(difficultyLevel);
+			}
 		}
 
 		public void abductVictim(Victim victim, UFO ufo) {
 			numVictimsAbducted++;
 			print(victimName + " abducted by " + ufo.name + ", abducted: " + numVictimsAbducted);
+			g.inform("A " + victimName + " was abducted!", 2);
 			Destroy(victim.gameObject);
 		}
 
@@ -76,15 +139,24 @@ namespace Zalritor {
 			return best;
 		}
 
+		/// <summary>
+		/// The escape vehicle leaving takes the enemies with it.
+		/// </summary>
 		public void startFlyAway(BotBrain bot) {
-			g.inform(bot.name + " is escaping!", 2);
+			if (bot.player != escapeVehicle) return;
+			g.inform("Escaped with " + numVictimsRescued + " " + victimName + "s!", 5);
+			foreach (Player p in botManager.bots) {
+				if (p.isEnemy) {
+					p.curEntity.botBrain.intendFlyAway();
+				}
+			}
 		}
 
 		/// <summary>
 		/// A bot that got away leaves the game.
 		/// </summary>
 		public void finishFlyAway(BotBrain bot) {
-			bot.gameObject.SetActive(false);
+			Destroy(bot.gameObject);
 		}
 	}
 }

@@ -64,11 +64,11 @@ namespace Zalritor {
 				customProps.Add("kills", 0);
 				customProps.Add("startTimeRaceCountdown", 0.0);
 				customProps.Add("curGameState", (int) GameState.Lobby);
-				customProps.Add("countdownToRace", -1);
+				customProps.Add("countdownToRace", -1.0);
 				customProps.Add("totalTimeRaceCountdown", Game.totalTimeRaceCountdown);
 
-				// These three keys are the ones lobby listings can see before joining.
-				string[] lobbyProperties = new string[] {"levelName", "countdownToRace", "netVersion"};
+				// These keys are the ones lobby listings can see before joining.
+				string[] lobbyProperties = new string[] {"levelName", "countdownToRace", "netVersion", "curGameState"};
 
 				int maxPlayers = Game.maxPlayers;
 				if (!Game.isSinglePlayer)
@@ -245,9 +245,7 @@ namespace Zalritor {
 						g.startTimeRaceCountdown = PhotonNetwork.time;
 						if (g.startTimeRaceCountdown > 0) {
 							print("__NEW startTime:"+ g.startTimeRaceCountdown);
-							// This writes the key "startTime", while the other clients read
-							// "startTimeRaceCountdown" below.
-							PhotonNetwork.room.CustomProperties["startTime"] = g.startTimeRaceCountdown;
+							PhotonNetwork.room.CustomProperties["startTimeRaceCountdown"] = g.startTimeRaceCountdown;
 							PhotonNetwork.room.SetCustomProperties(PhotonNetwork.room.CustomProperties);
 							break;
 						}
@@ -288,7 +286,7 @@ namespace Zalritor {
 				if (CountdownLeft < raceCountdownSecondsLeft) {
 					raceCountdownSecondsLeft = CountdownLeft;
 					if (!Game.isSinglePlayer && PhotonNetwork.isMasterClient) {
-						setMyRoomProp("countdownToRace", raceCountdownSecondsLeft);
+						setMyRoomProp("countdownToRace", (double) raceCountdownSecondsLeft);
 					}
 				}
 
@@ -394,6 +392,10 @@ namespace Zalritor {
 
 			print ("========= updateCarInfo ============"+_car.player.actorID);
 			CarInfo cI = getCarByActorID( _car.player.actorID );
+			if (cI == null) {
+				createCarInfoFor((mgCar) _car);
+				cI = getCarByActorID( _car.player.actorID );
+			}
 
 			cI.killsWon = _car.player.killsWon;
 			cI.rankWon = _car.rankWon;

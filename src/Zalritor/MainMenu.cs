@@ -783,6 +783,7 @@ namespace Zalritor
             if (loadingLevel) return;
             chosenMapName = mapName;
             loadingLevel = true;
+            if (mgChat.connectedToLobby && mgChat.Instance) mgChat.Instance.startRemoveLobbyPlayer();
             if (SplashUI.s)
             {
                 if (SplashUI.s.panel_RoomListing)

@@ -143,7 +143,30 @@ namespace Zalritor
 				print ("WARNING: panel is null> " + panel );
 				return;
 			}
+			if(panel==cPanel) return;
+			fromPanel = cPanel;
+			toPanel = panel;
+			_isAnimating = true;
+			toPanel.gameObject.SetActive(true);
+			StartCoroutine(slidePanels(toPanel.rect.width));
 		}
+
+		/// <summary>
+		/// The current panel slides out to the right while the new one slides in from the left edge,
+		/// quicker than openMapPanelAfterLogin's first poll, so its panel change is not dropped.
+		/// </summary>
+		IEnumerator slidePanels(float width){
+			for(float t=0; t<1f; t+=Time.deltaTime/slideSecs){
+				setMainXValue(Mathf.Lerp(0, width, t));
+				setSettingsXValue(Mathf.Lerp(-width, 0, t));
+				yield return null;
+			}
+			setMainXValue(width);
+			setSettingsXValue(0);
+			doneAnim();
+		}
+		const float slideSecs = 0.08f;
+
 		void setMainXValue(float val){
 			fromPanel.localPosition = new Vector3(val, 0, 0);
 		}

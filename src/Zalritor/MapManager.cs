@@ -254,7 +254,7 @@ public class MapManager : MonoBehaviour {
 						planets[Vector3.zero].addTerrainManager(curTerrainManager);
 					}
 
-					// Place car
+					// Place car, start the game and its optimizer once
 					if (!ProcRoad.s.hasSetCarPos) {
 						print ("Placing Player Car on Terrain: " + curTerrainManager.name);
 						float rndPos = UnityEngine.Random.value;
@@ -264,6 +264,9 @@ public class MapManager : MonoBehaviour {
 						car.rb.constraints = RigidbodyConstraints.None;
 
 						ProcRoad.s.hasSetCarPos = true;
+						Game.s.gameManager.startGame();
+						Optimizer optimizer = FindObjectOfType<Optimizer>();
+						if (optimizer) optimizer.startOptimizer(curTerrainManager.terrain);
 					}
 					curTerrainManager.buildingCompleted = true;
 					terrainIsReadyToBeVisible (curTerrainManager);
@@ -329,16 +332,12 @@ public class MapManager : MonoBehaviour {
 	} // mapMagicApplyCompleted
 
 
-	/// <summary>
-	/// Calls startGame for every tile that becomes visible, not only the first.
-	/// </summary>
 	void terrainIsReadyToBeVisible (TerrainManager tm) {
 		if (tm.tp.zone.trees.Length > 0) {
 			tm.placeTrees();
 		}
 		tm.applySetMeOnGroundObjs ();
 		tm.setVisible (true);
-		Game.s.gameManager.startGame();
 	}
 
 
@@ -397,16 +396,14 @@ public class MapManager : MonoBehaviour {
 	}
 	public TilePos getTilePosFor (Transform terrainTF) {
 		Vector3 relativePos = terrainTF.position - worldTF.position;
-		// Position is divided by twice terrainSize: with terrainSize 1000, x = 2000 gives tile 1.
-		// This differs from updateCurTilePos, which divides by terrainSize once.
-		return new TilePos(Mathf.RoundToInt(relativePos.x/terrainSize/2), Mathf.RoundToInt(relativePos.z/terrainSize/2));
+		// Position is divided by terrainSize: with terrainSize 1000, x = 1000 gives tile 1.
+		return new TilePos(Mathf.RoundToInt(relativePos.x/terrainSize), Mathf.RoundToInt(relativePos.z/terrainSize));
 	}
 
 
 	public TilePos getTilePosAtWorldPos (Vector3 worldPos) {
-		// Uses the raw world position, unlike getTilePosFor which subtracts worldTF first, so the
-		// two agree only while the world is not shifted.
-		return new TilePos(Mathf.RoundToInt(worldPos.x/terrainSize/2), Mathf.RoundToInt(worldPos.z/terrainSize/2));
+		worldPos -= worldTF.position;
+		return new TilePos(Mathf.RoundToInt(worldPos.x/terrainSize), Mathf.RoundToInt(worldPos.z/terrainSize));
 	}
 	public TerrainManager getTerrainManagerAtWorldPos (Vector3 worldPos) {
 		return getTerrainManagerAtTilePos (getTilePosAtWorldPos (worldPos));
@@ -543,6 +540,7 @@ public class MapManager : MonoBehaviour {
 			posXZ = g.client.tf.position;
 			g.client.tf.position = Vector3.zero;
 		}
+		g.client.curEntity.tf.position = g.client.tf.position;
 		worldTF.Translate(-posXZ);
 		Camera.main.transform.position = g.client.tf.position + dist;
 	}

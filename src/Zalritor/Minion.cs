@@ -72,9 +72,7 @@ public class Minion : MonoBehaviour
         // not stack sounds.
         if (Time.time - lastOuchClipTime < 0.2f) return;
 
-        // The upper bound is exclusive for integers, so the last clip in the array is never
-        // chosen.
-        audioSrc.PlayOneShot(ouchClips[Random.Range(0,ouchClips.Length-1)]);
+        audioSrc.PlayOneShot(ouchClips[Random.Range(0,ouchClips.Length)]);
         audioSrc.pitch = Random.Range(0.8f,1.6f);
 
         lastOuchClipTime = Time.time;

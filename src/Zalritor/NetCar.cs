@@ -64,6 +64,7 @@ namespace Zalritor
 
         public void startRace(){
             print("NetCar: startRace()");
+            car.player.drivingCar.stopFreezeMode();
             if (car.player.isClient && Game.upgradesEnabled)
             {
                 car.assignUpgrades(phpLogin.getUpgradesList(phpLogin.getUpgradesTxt()));
@@ -85,6 +86,7 @@ namespace Zalritor
                 if (Game.chosenPhase != Game.kPhaseFreeRoam){
                     g.gameManager.botManager.startSpawnBots();
                 }
+                g.StartCoroutine(g.setGameState(GameState.Racing));
             }
 
         }

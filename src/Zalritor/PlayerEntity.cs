@@ -26,7 +26,6 @@ namespace Zalritor {
 		[HideInInspector] public bool isActive = true;
 		[HideInInspector] public bool isVehicle;
 		public bool isPickUp;
-		[HideInInspector] public bool isTrackingPlayer;
 		public bool isSpawnProtectable = true;
 		[HideInInspector] public bool isInFront;
 		[HideInInspector] public bool showTeammateProtected;
@@ -41,7 +40,27 @@ namespace Zalritor {
 		[HideInInspector] public Flag targetFlag;
 		[HideInInspector] public GameObject homeBase;
 
+		[HideInInspector] public float trackingPlayerStartDist;
+		[HideInInspector] public float startTrackingPlayerTime;
+		bool trackingPlayer;
+
 		protected Game g;
+
+		/// <summary>
+		/// Turning tracking on notes when it began and how far away the client was then.
+		/// </summary>
+		public bool isTrackingPlayer {
+			get { return trackingPlayer; }
+			set {
+				if (value && !trackingPlayer) {
+					startTrackingPlayerTime = Time.time;
+					if (g && g.client && g.client.tf) {
+						trackingPlayerStartDist = Vector3.Distance(tf.position, g.client.tf.position);
+					}
+				}
+				trackingPlayer = value;
+			}
+		}
 
 		protected virtual void Awake() {
 			g = Game.s;
@@ -63,6 +82,9 @@ namespace Zalritor {
 			player = p;
 			netID = p.photonID;
 			p.netID = netID;
+			if (p.isClient && carCam) {
+				carCam.init();
+			}
 		}
 
 		public void assignTarget(GameObject target) {

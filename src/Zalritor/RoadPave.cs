@@ -585,10 +585,10 @@ namespace Zalritor{
 						markerTF.Rotate(0,0,-(bankingAngle)*paveProps.bankingCoef);
 
 						//spawn lamppost
-						if(MapManager.s.zones.Length>0 && MapManager.s.zones[paveProps.zoneID].lamps.Length>0 && meterFromLastLamppost > paveProps.lampDist){
+						if(!isCollider && MapManager.s.zones.Length>0 && MapManager.s.zones[paveProps.zoneID].lamps.Length>0 && meterFromLastLamppost > paveProps.lampDist){
 							float followShoulder=1.1f;
 							GameObject lamp = MonoBehaviour.Instantiate(
-								MapManager.s.zones[0].lamps[0],
+								MapManager.s.zones[paveProps.zoneID].lamps[0],
 								markerTF.position+(markerTF.right*paveProps.paveDir*paveProps.width*followShoulder),
 								Quaternion.identity
 							) as GameObject;

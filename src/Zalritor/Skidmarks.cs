@@ -136,6 +136,57 @@ namespace Zalritor
 
 		void LateUpdate()
 		{
+			if(!updated){
+				return;
+			}
+			updated = false;
+			
+			int quads = 0;
+			for(int i=0; i<maxMarks && i<numMarks; i++){
+				if(skidmarks[i].lastIndex!=-1 && skidmarks[i].lastIndex>=numMarks-maxMarks){
+					quads++;
+				}
+			}
+			
+			Vector3[] vertices = new Vector3[maxMarks*2];
+			Vector3[] normals = new Vector3[maxMarks*2];
+			Vector4[] tangents = new Vector4[maxMarks*2];
+			Color32[] colors = new Color32[maxMarks*2];
+			Vector2[] uvs = new Vector2[maxMarks*2];
+			int[] triangles = new int[quads*6];
+			
+			int t = 0;
+			for(int i=0; i<maxMarks && i<numMarks; i++){
+				markSection section = skidmarks[i];
+				vertices[i*2] = section.posl;
+				vertices[i*2+1] = section.posr;
+				normals[i*2] = section.normal;
+				normals[i*2+1] = section.normal;
+				tangents[i*2] = section.tangent;
+				tangents[i*2+1] = section.tangent;
+				colors[i*2] = new Color32(0, 0, 0, (byte)(section.intensity*255));
+				colors[i*2+1] = colors[i*2];
+				uvs[i*2] = new Vector2(0, i%2);
+				uvs[i*2+1] = new Vector2(1, i%2);
+				
+				if(section.lastIndex!=-1 && section.lastIndex>=numMarks-maxMarks){
+					int last = section.lastIndex%maxMarks;
+					triangles[t++] = last*2;
+					triangles[t++] = i*2;
+					triangles[t++] = last*2+1;
+					triangles[t++] = last*2+1;
+					triangles[t++] = i*2;
+					triangles[t++] = i*2+1;
+				}
+			}
+			
+			mesh.Clear();
+			mesh.vertices = vertices;
+			mesh.normals = normals;
+			mesh.tangents = tangents;
+			mesh.colors32 = colors;
+			mesh.uv = uvs;
+			mesh.triangles = triangles;
 		}
 
 		

@@ -25,9 +25,20 @@ namespace Zalritor
 		public GameObject roomBtnPrefab;
 		public Transform leaderBtnsParentTF;
 		public Transform roomBtnsParentTF;
+		public Button[] createRoomBtns;
 
 		void Awake () {
 			s = this;
+		}
+
+		/// <summary>
+		/// The create-room panel's buttons, one a map in Game.levelNames order, create the room on that map.
+		/// </summary>
+		void Start () {
+			for (int i = 0; i < createRoomBtns.Length; i++) {
+				int mapIndex = i;
+				createRoomBtns[i].onClick.AddListener(delegate () { MainMenu.Instance.createRoom(mapIndex); });
+			}
 		}
 
 		/// <summary>

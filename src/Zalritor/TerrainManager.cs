@@ -76,11 +76,11 @@ public class TerrainManager : MonoBehaviour {
 		}
 		Vector3 size = terrain.terrainData.size;
 		Vector3 origin = terrain.transform.position;
-		BezierSpline spline = GetComponent<BezierSpline>();
+		BezierSpline[] splines = gameObject.GetComponents<BezierSpline>();
 		int count = treesPerType * tp.zone.trees.Length;
 		for (int i = 0; i < count; i++) {
 			Vector3 pos = origin + new Vector3(Random.value * size.x, 0, Random.value * size.z);
-			if (spline != null && spline.points.Length >= 4 && isNearSpline(spline, pos, treeRoadClearance)) {
+			if (isNearRoad(splines, pos)) {
 				continue;
 			}
 			GameObject prefab = tp.zone.trees[Random.Range(0, tp.zone.trees.Length)];
@@ -93,11 +93,13 @@ public class TerrainManager : MonoBehaviour {
 		}
 	}
 
-	bool isNearSpline(BezierSpline spline, Vector3 pos, float dist) {
-		for (int i = 0; i <= 32; i++) {
-			Vector3 p = spline.GetPoint(i / 32f);
-			if (new Vector2(p.x - pos.x, p.z - pos.z).magnitude < dist) {
-				return true;
+	bool isNearRoad(BezierSpline[] splines, Vector3 pos) {
+		foreach (BezierSpline spline in splines) {
+			for (int i = 0; i <= 32 && spline.points.Length >= 4; i++) {
+				Vector3 p = spline.GetPoint(i / 32f);
+				if (new Vector2(p.x - pos.x, p.z - pos.z).magnitude < treeRoadClearance) {
+					return true;
+				}
 			}
 		}
 		return false;
@@ -113,10 +115,14 @@ public class TerrainManager : MonoBehaviour {
 		}
 	}
 
+	// the tile's road, lamps and trees are built hidden and shown together
 	public void setVisible(bool visible) {
 		terrain.enabled = visible;
 		for (int i = 0; i < transform.childCount; i++) {
 			transform.GetChild(i).gameObject.SetActive(visible);
+		}
+		foreach (Renderer r in GetComponentsInChildren<Renderer>(true)) {
+			r.enabled = visible;
 		}
 	}
 

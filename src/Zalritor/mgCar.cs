@@ -21,9 +21,7 @@ namespace Zalritor {
 		[HideInInspector] public float altitude;
 		public float airFrict = 0.98f;
 
-		[HideInInspector] public float trackingPlayerStartDist;
 		[HideInInspector] public float distToPlayer;
-		[HideInInspector] public float startTrackingPlayerTime;
 		[HideInInspector] public float distToPlanetSeaLevel;
 		[HideInInspector] public Transform inGravZone;
 		[HideInInspector] public List<Victim> passengers = new List<Victim>();
@@ -54,7 +52,6 @@ namespace Zalritor {
 		SuperWheel[] wheels;
 		mgPlanet planet;
 		bool frozen;
-		bool wasTrackingPlayer;
 		float engineUpgradeCoef = 1f;
 		float turboRecharge = 5f;
 
@@ -65,6 +62,9 @@ namespace Zalritor {
 			turboJuice = 100f;
 			if (rb) {
 				rb.maxAngularVelocity = maxAngVel;
+				if (planet) {
+					planet.addRigidbody(rb);
+				}
 			}
 		}
 
@@ -72,7 +72,10 @@ namespace Zalritor {
 			base.insertPlayer(p);
 			p.drivingCar = this;
 			p.isInCar = true;
-			isRaceBot = p.isBot && Game.playMode == PlayMode.Race;
+			isRaceBot = p.isBot && Game.playMode == PlayMode.Race && Game.arenaMode != ArenaMode.CaptureTheFlag;
+			if (planet && p.isClient) {
+				planet.assignPlayerRB(rb);
+			}
 
 			NetCar netCar = p.GetComponent<NetCar>();
 			if (netCar) {
@@ -93,6 +96,15 @@ namespace Zalritor {
 				gameObject.tag = "Enemy";
 			} else {
 				gameObject.tag = "Player";
+			}
+			// The client's jet starts on its team's carrier, outside race mode.
+			if (jetParams && player && player.isClient && Game.playMode != PlayMode.Race) {
+				foreach (AircraftCarrier carrier in FindObjectsOfType<AircraftCarrier>()) {
+					if (carrier.teamName == player.teamNameEnum) {
+						jetParams.aircraftCarrier = carrier;
+						carrier.init(this);
+					}
+				}
 			}
 		}
 
@@ -169,9 +181,29 @@ namespace Zalritor {
 				if (next == 0) {
 					curLap++;
 					cPathsMetCurLap = 0;
+					if (curLap == g.totalLaps && Game.playMode == PlayMode.Race && Game.chosenPhase < Game.kPhaseKillAll) {
+						finishRace();
+					}
 				}
 			}
 			goalPathNum = (curPathNum + kPathLookAhead) % points.Count;
+		}
+
+		/// <summary>
+		/// The client's finish goes through its NetCar and brings up the results board; a bot stops and
+		/// is ranked by the client's NetCar.
+		/// </summary>
+		void finishRace() {
+			if (!player) {
+				return;
+			}
+			if (player.isClient) {
+				player.GetComponent<NetCar>().rankWon();
+				g.StartCoroutine(g.setGameState(GameState.FinishRace));
+			} else if (player.isBot && g.client) {
+				player.botIsFinished = true;
+				g.client.GetComponent<NetCar>().rankWonBot(player.photonID);
+			}
 		}
 
 		/// <summary>
@@ -338,11 +370,6 @@ namespace Zalritor {
 			if (g && g.client && g.client.tf) {
 				distToPlayer = Vector3.Distance(tf.position, g.client.tf.position);
 			}
-			if (isTrackingPlayer && !wasTrackingPlayer) {
-				startTrackingPlayerTime = Time.time;
-				trackingPlayerStartDist = distToPlayer;
-			}
-			wasTrackingPlayer = isTrackingPlayer;
 		}
 	}
 }

@@ -1,6 +1,7 @@
 using System.Collections;
 using UnityEngine;
 using UnityEngine.Networking;
+using UnityEngine.SceneManagement;
 
 namespace Zalritor
 {
@@ -36,6 +37,10 @@ namespace Zalritor
 			s = this;
 		}
 
+		void Start () {
+			if (logged) joinLobby();
+		}
+
 		public static void assignLogin (string login, string nickname) {
 			formLogin = login;
 			formNickname = nickname;
@@ -53,23 +58,28 @@ namespace Zalritor
 		IEnumerator login () {
 			isLoggingIn = true;
 			formText = "...Connecting...";
+			if (LoginPanel.s) LoginPanel.s.SetMode(LoginPanel.LoginPanelMode.Connecting);
 			WWWForm form = new WWWForm();
 			form.AddField("formLogin", formLogin);
 			form.AddField("formPassword", formPassword);
 			form.AddField("formNickname", formNickname);
 			form.AddField("callback", "login");
 			UnityWebRequest www = UnityWebRequest.Post(phpPath + "callback.php", form);
+			www.chunkedTransfer = false;
+			www.useHttpContinue = false;
 			yield return www.SendWebRequest();
 			isLoggingIn = false;
 			if (mgExtensions.hasError(www)) {
 				print("phpLogin.login www.error:" + www.error);
 				formText = "Cannot connect at this time.";
+				loginFailed();
 				yield break;
 			}
 			string[] result = mgExtensions.text(www).Split("~"[0]);
 			www.Dispose();
 			if (result[0] != "success" || result.Length < 6) {
 				formText = result[0];
+				loginFailed();
 				yield break;
 			}
 			hash = result[1];
@@ -78,6 +88,20 @@ namespace Zalritor
 			assignStats(result[4], result[5]);
 			logged = true;
 			formText = "Welcome " + formNickname + "!";
+			joinLobby();
+		}
+
+		void loginFailed () {
+			MainMenuControler menu = FindObjectOfType<MainMenuControler>();
+			if (menu) menu.showConnectError(formText);
+			if (LoginPanel.s) LoginPanel.s.SetMode(LoginPanel.LoginPanelMode.Login);
+		}
+
+		/// <summary>
+		/// A logged-in player in the Splash scene is listed among the lobby's players, unless banned from its chat.
+		/// </summary>
+		void joinLobby () {
+			if (mgChat.Instance && !chatBanned && SceneManager.GetActiveScene().name == "Splash") mgChat.Instance.startAddLobbyPlayer();
 		}
 
 		public static void updateXPstats () {
@@ -93,6 +117,8 @@ namespace Zalritor
 			form.AddField("formLogin", formLogin);
 			form.AddField("callback", "getXPstats");
 			UnityWebRequest www = UnityWebRequest.Post(phpPath + "callback.php", form);
+			www.chunkedTransfer = false;
+			www.useHttpContinue = false;
 			yield return www.SendWebRequest();
 			if (mgExtensions.hasError(www)) {
 				print("phpLogin.updateXPstats www.error:" + www.error);

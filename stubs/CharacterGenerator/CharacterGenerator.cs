@@ -1,4 +1,4 @@
-// Stand-in for the "Character Customization" example's CharacterGenerator (with the game's assignParent): keeps a character and one element per category, reads and writes them as a config "character|category|element|...", and builds the avatar as a GameObject with one child per element. Its catalogue is in memory, so nothing has to be downloaded first.
+// Stand-in for the "Character Customization" example's CharacterGenerator (with the game's assignParent): keeps a character and one element per category, reads and writes them as a config "character|category|element|...", and builds the avatar as a GameObject with its animation clips and one child per element. Its catalogue is in memory, so nothing has to be downloaded first.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -6,6 +6,7 @@ public class CharacterGenerator {
 	static string[] characters = { "Female", "Male" };
 	static string[] categories = { "face", "eyes", "hair", "top", "pants", "shoes" };
 	static string[] variants = { "plain", "red", "blue" };
+	static string[] clips = { "idle1", "drive", "walkin", "item_shirt", "item_pants", "item_boots" };
 
 	int characterIndex;
 	Dictionary<string, int> elementIndex = new Dictionary<string, int>();
@@ -76,7 +77,8 @@ public class CharacterGenerator {
 			root.transform.localPosition = Vector3.zero;
 			root.transform.localRotation = Quaternion.identity;
 		}
-		root.AddComponent<Animation>();
+		Animation anim = root.AddComponent<Animation>();
+		foreach (string clip in clips) anim.AddClip(clip, 2f);
 		root.AddComponent<SkinnedMeshRenderer>();
 		return Generate(root);
 	}

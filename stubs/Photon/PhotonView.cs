@@ -1,5 +1,6 @@
-// Stand-in for Photon PUN classic's PhotonView: a view id, its owner (the local client unless handed to another id), and RPC calling the named method on this object's scripts for the targets that include the local client.
+// Stand-in for Photon PUN classic's PhotonView: a view id, its owner (the local client unless handed to another id), and RPC calling the named method on this object's scripts for the targets that include the local client; what goes to the other clients (there are none) is kept for the host.
 using System;
+using System.Collections.Generic;
 using UnityEngine;
 
 public class PhotonView : Photon.MonoBehaviour {
@@ -25,8 +26,14 @@ public class PhotonView : Photon.MonoBehaviour {
 		transferredOwnerId = newOwnerId;
 	}
 
+	/// Host side: the RPCs sent to the other clients, in order; a host may hand them to another copy of the view's object.
+	public static List<KeyValuePair<string, object[]>> sentToOthers = new List<KeyValuePair<string, object[]>>();
+
 	public void RPC(string methodName, PhotonTargets target, params object[] parameters) {
-		if (target == PhotonTargets.Others) return;
+		if (target == PhotonTargets.Others) {
+			sentToOthers.Add(new KeyValuePair<string, object[]>(methodName, parameters));
+			return;
+		}
 		if (target == PhotonTargets.MasterClient && !PhotonNetwork.isMasterClient) return;
 		bool found = false;
 		foreach (UnityEngine.MonoBehaviour mb in gameObject.GetComponents<UnityEngine.MonoBehaviour>())

@@ -1,6 +1,7 @@
 // Stand-in for Unity's GameObject: components, active state, tags, layers, lookup and messages.
 using System;
 using System.Collections.Generic;
+using System.Reflection;
 using UnityEngine.SceneManagement;
 
 namespace UnityEngine {
@@ -68,8 +69,26 @@ namespace UnityEngine {
 			c.go = this;
 			components.Add(c);
 			MonoBehaviour mb = c as MonoBehaviour;
+			if (mb != null) emptySerializedCollections(mb);
 			if (mb != null && !isAsset && activeInHierarchy && !Host.deferAwake) Host.awaken(mb);
 			return c;
+		}
+
+		// As Unity's serializer does, a script's serialized list, array and serializable class fields start empty, never null.
+		static void emptySerializedCollections(MonoBehaviour mb) {
+			for (Type t = mb.GetType(); t != typeof(MonoBehaviour) && t.Assembly != typeof(Object).Assembly; t = t.BaseType) {
+				foreach (FieldInfo f in t.GetFields(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly)) {
+					if (f.IsInitOnly || f.IsNotSerialized || f.GetValue(mb) != null) continue;
+					if (!f.IsPublic && f.GetCustomAttribute(typeof(SerializeField)) == null) continue;
+					Type ft = f.FieldType;
+					if (ft.IsArray && ft.GetArrayRank() == 1 && serializableElement(ft.GetElementType())) f.SetValue(mb, Array.CreateInstance(ft.GetElementType(), 0));
+					else if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>) && serializableElement(ft.GetGenericArguments()[0])) f.SetValue(mb, Activator.CreateInstance(ft));
+					else if (ft.IsClass && !ft.IsAbstract && serializableElement(ft) && !typeof(Object).IsAssignableFrom(ft) && !typeof(System.Collections.IDictionary).IsAssignableFrom(ft) && ft.GetConstructor(Type.EmptyTypes) != null) f.SetValue(mb, Activator.CreateInstance(ft));
+				}
+			}
+		}
+		static bool serializableElement(Type t) {
+			return t.IsValueType || t == typeof(string) || typeof(Object).IsAssignableFrom(t) || (t.IsSerializable && !t.IsArray && !t.IsGenericType);
 		}
 
 		public Component GetComponent(Type type) {

@@ -32,6 +32,8 @@ namespace UnityEngine {
 		public static float deltaTime = 0.02f;
 		/// Every line logged through Debug or print.
 		public static List<string> log = new List<string>();
+		/// Whether Debug lines also go to the console as they are logged.
+		public static bool echoLog = true;
 		/// Exceptions thrown by scripts' messages and coroutines (Unity logs them and goes on).
 		public static List<Exception> exceptions = new List<Exception>();
 
@@ -39,7 +41,7 @@ namespace UnityEngine {
 			lock (log) log.Add(line);
 		}
 
-		/// Web requests in flight: while any is, each frame waits a millisecond for it, as a real frame would take time.
+		/// Web requests in flight: while any is, each frame waits for them up to deltaTime, as a real frame would take time.
 		public static void BeginIO() { Interlocked.Increment(ref waitingIO); }
 		public static void EndIO() { Interlocked.Decrement(ref waitingIO); }
 
@@ -57,6 +59,8 @@ namespace UnityEngine {
 			Input.Reset();
 			GUI.Reset();
 			Physics.Reset();
+			RenderSettings.Reset();
+			AudioListener.pause = false;
 		}
 
 		/// Registers a scene: the builder creates what the scene file would hold. Build index = registration order.
@@ -160,7 +164,12 @@ namespace UnityEngine {
 				pendingLoad = -1;
 				doLoad(i);
 			}
-			if (waitingIO > 0) Thread.Sleep(1);
+			if (waitingIO > 0) {
+				// While a request is in flight a frame lasts up to deltaTime of real time, so game-time timeouts never
+				// run ahead of the network.
+				long until = Environment.TickCount64 + (long)(deltaTime * 1000);
+				do Thread.Sleep(1); while (waitingIO > 0 && Environment.TickCount64 < until);
+			}
 		}
 
 		// ---- registry ----
@@ -415,7 +424,7 @@ namespace UnityEngine {
 			map[src] = g;
 			g.layer = src.layer; g.tag = src.tag; g.isStatic = src.isStatic; g.activeFlag = src.activeFlag;
 			if (src.tf is RectTransform) {
-				g.tf.becomeRect();
+				g.tf = g.tf.becomeRect();
 				RectTransform r = (RectTransform)g.tf, sr = (RectTransform)src.tf;
 				r.offsetMin = sr.offsetMin; r.offsetMax = sr.offsetMax;
 			}

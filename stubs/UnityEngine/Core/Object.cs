@@ -69,7 +69,13 @@ namespace UnityEngine {
 			List<Object> all = Host.findObjects(type, false);
 			return all.Count > 0 ? all[0] : null;
 		}
-		public static Object[] FindObjectsOfType(Type type) { return Host.findObjects(type, true).ToArray(); }
+		// As Unity's, the array is of the asked type, so `as CarInfo[]` works on it.
+		public static Object[] FindObjectsOfType(Type type) {
+			List<Object> all = Host.findObjects(type, true);
+			Object[] found = (Object[])Array.CreateInstance(type, all.Count);
+			all.CopyTo(found);
+			return found;
+		}
 	}
 
 	public class ScriptableObject : Object {

@@ -9,19 +9,19 @@ namespace UnityEngine {
 
 		public static void Log(object message) {
 			string line = text(message);
-			Console.WriteLine(line);
+			if (Host.echoLog) Console.WriteLine(line);
 			Host.AddLog(line);
 		}
 
 		internal static void LogWarning(object message) {
 			string line = text(message);
-			Console.WriteLine(line);
+			if (Host.echoLog) Console.WriteLine(line);
 			Host.AddLog(line);
 		}
 
 		public static void LogError(object message) {
 			string line = text(message);
-			Console.Error.WriteLine(line);
+			if (Host.echoLog) Console.Error.WriteLine(line);
 			Host.AddLog(line);
 		}
 	}

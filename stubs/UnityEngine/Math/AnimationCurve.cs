@@ -2,6 +2,7 @@
 using System;
 
 namespace UnityEngine {
+	[Serializable]
 	public class AnimationCurve {
 		Keyframe[] m_Keys;
 

@@ -28,6 +28,9 @@ namespace UnityEngine {
 		}
 
 		internal static void Simulate(float dt) {
+			foreach (WheelCollider w in Host.AllComponents<WheelCollider>()) {
+				if (w != null && w.gameObject.activeInHierarchy && !w.gameObject.isAsset) w.suspend();
+			}
 			foreach (Rigidbody rb in Host.AllComponents<Rigidbody>()) {
 				if (rb == null || !rb.gameObject.activeInHierarchy || rb.gameObject.isAsset) continue;
 				if (rb.isKinematic || rb.IsSleeping()) continue;

@@ -1,4 +1,5 @@
-// Stand-in for Unity's WheelCollider and WheelHit (UnityEngine.VehiclesModule): GetGroundHit casts down from the wheel centre.
+// Stand-in for Unity's WheelCollider and WheelHit (UnityEngine.VehiclesModule): GetGroundHit casts down from the wheel centre;
+// each physics step the suspension spring and damper push the attached Rigidbody up off the ground it finds.
 namespace UnityEngine {
 	public struct WheelHit {
 		public Collider collider { get; set; }
@@ -11,6 +12,7 @@ namespace UnityEngine {
 		// Unity's defaults for the suspension the game never sets.
 		internal float suspensionDistance = 0.3f;
 		internal float suspensionSpring = 35000f;
+		internal float suspensionDamper = 4500f;
 
 		public float radius { get; set; } = 0.5f;
 
@@ -29,6 +31,21 @@ namespace UnityEngine {
 			hit.normal = rh.normal;
 			hit.force = (reach - rh.distance) * suspensionSpring;
 			return true;
+		}
+
+		// Called by Physics.Simulate before the bodies integrate: the ground pushes, never pulls.
+		internal void suspend() {
+			Rigidbody rb = attachedRigidbody;
+			if (rb == null || rb.isKinematic || rb.IsSleeping()) return;
+			WheelHit hit;
+			if (!GetGroundHit(out hit)) return;
+			Vector3 up = transform.up;
+			float force = hit.force - suspensionDamper * Vector3.Dot(rb.GetPointVelocity(transform.position), up);
+			if (force > 0f) rb.AddForce(up * force);
+			// Bottoming out: the wheel's centre stops at the ground, as the car's body would on its colliders.
+			float gap = radius + suspensionDistance - hit.force / suspensionSpring;
+			float down = -Vector3.Dot(rb.velocity, up);
+			if (down * Time.fixedDeltaTime > gap) rb.velocity += up * (down - gap / Time.fixedDeltaTime);
 		}
 	}
 }

@@ -1,4 +1,4 @@
-// Stand-in for Unity's Cursor, CursorLockMode and CursorMode: keeps the lock state; no cursor is drawn.
+// Stand-in for Unity's Cursor, CursorLockMode and CursorMode: keeps the lock state and the cursor texture; no cursor is drawn.
 namespace UnityEngine {
 	public enum CursorLockMode {
 		None = 0,
@@ -17,6 +17,9 @@ namespace UnityEngine {
 			set { locked = value; }
 		}
 
-		public static void SetCursor(Texture2D texture, Vector2 hotspot, CursorMode cursorMode) { }
+		/// Host side: the texture last set as the cursor (null for the system cursor).
+		public static Texture2D current;
+
+		public static void SetCursor(Texture2D texture, Vector2 hotspot, CursorMode cursorMode) { current = texture; }
 	}
 }

@@ -8,6 +8,7 @@ namespace UnityEngine {
 
 		static string pendingClick;
 		static bool clickUsed;
+		static int pendingSkip, seenThisFrame;
 		static string pendingTyping;
 		static GUISkin currentSkin;
 		static GUISkin defaultSkin;
@@ -16,10 +17,17 @@ namespace UnityEngine {
 		public static bool enabled = true;
 
 		/// Host side: the next button (or selection grid cell) drawn with this text answers true, once.
-		/// A button with no text is named by its style's name, an image button by its texture's name.
+		/// A button with no text is named by its style's name (or, unnamed, by its normal background's name),
+		/// an image button by its texture's name.
 		public static void Click(string label) {
+			Click(label, 0);
+		}
+
+		/// Host side: as Click, for the button drawn with this text after skipping the first `skip` of them.
+		public static void Click(string label, int skip) {
 			pendingClick = label;
 			clickUsed = false;
+			pendingSkip = skip;
 		}
 
 		/// Host side: the next text field drawn returns this text, once.
@@ -29,6 +37,7 @@ namespace UnityEngine {
 
 		internal static void BeginFrame() {
 			drawn.Clear();
+			seenThisFrame = 0;
 			enabled = true;
 			currentSkin = null;
 			guiMatrix = Matrix4x4.identity;
@@ -45,6 +54,7 @@ namespace UnityEngine {
 			drawn.Clear();
 			pendingClick = null;
 			clickUsed = false;
+			pendingSkip = 0;
 			pendingTyping = null;
 			enabled = true;
 			currentSkin = null;
@@ -57,13 +67,18 @@ namespace UnityEngine {
 
 		internal static bool clicked(string label) {
 			record(label);
-			if (!enabled || pendingClick == null || clickUsed || pendingClick != label) return false;
+			if (pendingClick == null || clickUsed || pendingClick != label) return false;
+			if (seenThisFrame++ < pendingSkip) return false;
+			if (!enabled) return false;
 			clickUsed = true;
 			return true;
 		}
 
 		internal static string buttonName(string text, GUIStyle style) {
-			if (string.IsNullOrEmpty(text) && style != null) return style.name;
+			if (string.IsNullOrEmpty(text) && style != null) {
+				if (style.name.Length == 0 && style.normal.background != null) return style.normal.background.name;
+				return style.name;
+			}
 			return text;
 		}
 

@@ -1,0 +1,127 @@
+// Scene builders for the wheels, jets, planets and minions: the planet map (free roam on the race map's ground
+// with a planet under it, the teams' aircraft carriers and a net ball) and the parts these jobs add to the
+// shared car prefab (skid marks and smoke on its wheels, the jet), the minion prefab.
+using UnityEngine;
+using Zalritor;
+
+public static class PlanetScenes {
+	public const string planetMapName = "Planet";
+	public const int jetCarNum = 5;
+
+	public static void register() {
+		Host.RegisterScene(planetMapName, delegate { buildPlanetMap(); });
+	}
+
+	/// The race map's pieces with no bots, the jet as car 5, a planet whose surface is the ground, a carrier
+	/// for each team and a net ball. The client joins when GameManagerRace starts.
+	public static GameManagerRace buildPlanetMap() {
+		GameManagerRace gm = SharedScene.buildRaceMap();
+		gm.botManager.totalBots = 0;
+		GameObject[] cars = new GameObject[gm.carPrefabs.Length + 1];
+		for (int i = 0; i < gm.carPrefabs.Length; i++) {
+			addSkidParts(gm.carPrefabs[i]);
+			cars[i] = gm.carPrefabs[i];
+		}
+		cars[jetCarNum - 1] = jetPrefab();
+		gm.carPrefabs = cars;
+
+		Game g = Object.FindObjectOfType<Game>();
+		g.hasPlanet = true;
+		g.planet = planet(new Vector3(0, -20000, 0), 20000f);
+		carrier(TeamName.Red, new Vector3(-200, 0, 0));
+		carrier(TeamName.Blue, new Vector3(200, 0, 0));
+		netBall(new Vector3(0, 1, 30));
+		return gm;
+	}
+
+	/// Skid marks and dust smoke on every wheel of a car prefab, and the skid clip of its sound.
+	public static void addSkidParts(GameObject car) {
+		GameObject smoke = Host.Prefab("SkidSmoke");
+		smoke.AddComponent<ParticleSystem>();
+		foreach (SuperWheel wheel in car.GetComponentsInChildren<SuperWheel>(true)) {
+			wheel.skidThresh = 5f;
+			Skidmarks marks = wheel.gameObject.AddComponent<Skidmarks>();
+			marks.MarkMaterial = new Material();
+			wheel.gameObject.AddComponent<Skidsmoke>().smokePrefab = smoke;
+		}
+		car.GetComponent<CarSound>().skidClip = new AudioClip();
+	}
+
+	/// The shared car turned jet: its JetParams with two wing trails, the net sphere the carrier's trigger
+	/// knows it by, and wheels that hurt it on hard landings off the runway.
+	public static GameObject jetPrefab() {
+		GameObject jet = SharedScene.carPrefab("Jet", jetCarNum, 1200);
+		mgCar car = jet.GetComponent<mgCar>();
+		car.carType = CarType.Jet;
+		car.colliderDamageCoef = 300f;
+		addSkidParts(jet);
+		GameObject parts = new GameObject("JetParams");
+		parts.transform.SetParent(jet.transform, false);
+		JetParams jp = parts.AddComponent<JetParams>();
+		jp.trailRenderers = new TrailRenderer[2];
+		for (int i = 0; i < 2; i++) {
+			GameObject wing = new GameObject("WingTrail" + i);
+			wing.transform.SetParent(jet.transform, false);
+			wing.transform.localPosition = new Vector3(i == 0 ? -3 : 3, 0, 0);
+			jp.trailRenderers[i] = wing.AddComponent<TrailRenderer>();
+		}
+		GameObject sphere = new GameObject("NetSphere");
+		sphere.transform.SetParent(jet.transform, false);
+		SphereCollider col = sphere.AddComponent<SphereCollider>();
+		col.radius = 3f;
+		car.netSphereCol = col;
+		return jet;
+	}
+
+	/// A carrier floating with its deck top at pos.y: a kinematic body, the deck, the runway trigger
+	/// holding the AircraftCarrier, and spawnPos at the deck's stern facing the bow.
+	public static AircraftCarrier carrier(TeamName team, Vector3 pos) {
+		GameObject ship = new GameObject("Carrier" + team);
+		ship.transform.position = pos;
+		ship.AddComponent<Rigidbody>().isKinematic = true;
+		GameObject deck = new GameObject("Deck");
+		deck.transform.SetParent(ship.transform, false);
+		deck.transform.localPosition = new Vector3(0, -5, 0);
+		deck.AddComponent<BoxCollider>().size = new Vector3(40, 10, 300);
+		GameObject spawn = new GameObject("spawnPos");
+		spawn.transform.SetParent(ship.transform, false);
+		spawn.transform.localPosition = new Vector3(0, 1, -120);
+		GameObject runway = new GameObject("Runway");
+		runway.transform.SetParent(ship.transform, false);
+		runway.transform.localPosition = new Vector3(0, 5, 0);
+		runway.AddComponent<BoxCollider>().size = new Vector3(40, 10, 300);
+		AircraftCarrier c = runway.AddComponent<AircraftCarrier>();
+		c.teamName = team;
+		return c;
+	}
+
+	public static mgPlanet planet(Vector3 pos, float radius) {
+		GameObject go = new GameObject("Planet");
+		go.transform.position = pos;
+		mgPlanet p = go.AddComponent<mgPlanet>();
+		p.radius = radius;
+		p.gravityEnabled = true;
+		return p;
+	}
+
+	public static mgNetBall netBall(Vector3 pos) {
+		GameObject go = new GameObject("NetBall");
+		go.transform.position = pos;
+		go.AddComponent<PhotonView>();
+		go.AddComponent<Rigidbody>().mass = 10f;
+		go.AddComponent<SphereCollider>().radius = 1f;
+		return go.AddComponent<mgNetBall>();
+	}
+
+	/// A minion: its body, the PlayerEntity its bot player drives, a voice with three ouch clips.
+	public static GameObject minionPrefab() {
+		GameObject m = Host.Prefab("Minion");
+		m.AddComponent<Rigidbody>().mass = 50f;
+		m.AddComponent<SphereCollider>();
+		m.AddComponent<PlayerEntity>();
+		m.AddComponent<AudioSource>();
+		Minion minion = m.AddComponent<Minion>();
+		minion.ouchClips = new AudioClip[] {new AudioClip(), new AudioClip(), new AudioClip()};
+		return m;
+	}
+}

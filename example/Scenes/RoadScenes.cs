@@ -1,0 +1,119 @@
+// Scene builders: the road map, whose terrain tiles MapMagic generates and MapManager paves with roads, built on
+// SharedScene's pieces, and the props its zones plant beside the roads.
+using System;
+using System.Reflection;
+using UnityEngine;
+using Zalritor;
+
+public static class RoadScenes {
+	public const string roadMapName = "Map2";
+	public const int terrainSize = 2400;
+	public const float waterY = 40;
+
+	public static void register() {
+		Host.RegisterScene(roadMapName, delegate { buildRoadMap(RoadType.Set); });
+	}
+
+	/// The game's road map: Game with its Optimizer, a sun, water and a reflection probe, GameManagerRace with the
+	/// cars, and the "World" root holding MapManager and ProcRoad, two zones (trees and lamps, each prop under a
+	/// LodController) and MapMagic, which generates the tiles under itself. Set roads: MapMagic makes the single
+	/// tile MapManager asks for, ringed by extension terrains; infinite roads: the tiles around the camera, the
+	/// world recentred on the player past 1000.
+	public static MapManager buildRoadMap(RoadType roadType) {
+		Game g = SharedScene.buildGame();
+		g.gameObject.AddComponent<Optimizer>();
+		GameObject sun = new GameObject("Sun");
+		sun.transform.rotation = Quaternion.Euler(50, -30, 0);
+		sun.AddComponent<Light>().type = LightType.Directional;
+		new GameObject("ReflectionProbe").AddComponent<ReflectionProbe>();
+		g.water = water();
+		g.worldHasWater = true;
+		g.waterY = waterY;
+
+		GameObject managers = new GameObject("GameManager");
+		GameManagerRace gm = managers.AddComponent<GameManagerRace>();
+		g.gameManager = gm;
+		gm.carPrefabs = SharedScene.carPrefabs();
+		gm.customSkin = SharedScene.skin();
+		gm.bgResultsRace = new Texture2D(600, 400);
+		gm.raceStartObj = Host.Prefab("RaceStart");
+		gm.raceFinishObj = Host.Prefab("RaceFinish");
+		gm.stoplight = new GameObject("Stoplight").AddComponent<Stoplight>();
+		gm.stoplight.flagGirl = new GameObject("FlagGirl");
+		gm.stoplight.lights = new GameObject[] {new GameObject("Light1"), new GameObject("Light2"), new GameObject("Light3")};
+		gm.botManager = managers.AddComponent<BotManager>();
+		gm.botManager.totalBots = 0;
+		g.paths.points.Add(new Point(new Vector3(terrainSize / 2, 0, terrainSize / 2), Quaternion.identity));
+
+		GameObject world = new GameObject("World");
+		MapManager mm = world.AddComponent<MapManager>();
+		mm.roadType = roadType;
+		mm.centerOnPlayerDist = roadType == RoadType.Infinite ? 1000 : 0;
+		ProcRoad road = world.AddComponent<ProcRoad>();
+		road.roadMat = new Material();
+		road.roadShape = new AnimationCurve(new Keyframe(0, -0.5f), new Keyframe(0.1f, 0), new Keyframe(0.5f, 0.15f), new Keyframe(0.9f, 0), new Keyframe(1, -0.5f));
+		zone("ZoneForest", world.transform, prop("Pine", 8), prop("Lamp", 6));
+		zone("ZoneTown", world.transform, prop("Oak", 6), prop("StreetLamp", 5));
+
+		GameObject mapMagicObj = new GameObject("MapMagic");
+		mapMagicObj.transform.parent = world.transform;
+		MapMagic.MapMagic mapMagic = mapMagicObj.AddComponent<MapMagic.MapMagic>();
+		mapMagic.terrainSize = terrainSize;
+		mapMagic.resolution = 513;
+		mapMagic.generateInfinite = roadType == RoadType.Infinite;
+		return mm;
+	}
+
+	static Zone zone(string name, Transform world, GameObject tree, GameObject lamp) {
+		GameObject go = new GameObject(name);
+		go.transform.parent = world;
+		Zone z = go.AddComponent<Zone>();
+		z.trees = new GameObject[] {tree};
+		z.lamps = new GameObject[] {lamp};
+		return z;
+	}
+
+	/// A prop of the given height with a blank model that a LodController hides when far from the camera; it
+	/// stands asleep until something hits it.
+	public static GameObject prop(string name, float height) {
+		GameObject go = Host.Prefab(name);
+		go.AddComponent<MeshFilter>().sharedMesh = boxMesh(new Vector3(0.5f, height, 0.5f));
+		go.AddComponent<MeshRenderer>().sharedMaterial = new Material();
+		go.AddComponent<Rigidbody>();
+		go.AddComponent<SleepRBuntilHit>();
+		GameObject top = new GameObject("Top");
+		top.transform.SetParent(go.transform, false);
+		top.transform.localPosition = Vector3.up * height;
+		top.AddComponent<MeshFilter>().sharedMesh = boxMesh(Vector3.one);
+		top.AddComponent<MeshRenderer>().sharedMaterial = new Material();
+		go.AddComponent(lodControllerType());
+		return go;
+	}
+
+	/// LodController is internal to the game's scripts, as Unity allows for a component.
+	public static Type lodControllerType() {
+		return typeof(Game).Assembly.GetType("Zalritor.LodController");
+	}
+
+	/// The optimizer's runtime debugging switch is a private field the inspector sets.
+	public static void allowRuntimeDebugging(Optimizer optimizer) {
+		typeof(Optimizer).GetField("allowRuntimeDebugging", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(optimizer, true);
+	}
+
+	static GameObject water() {
+		GameObject go = new GameObject("Water");
+		go.tag = "Water";
+		go.layer = LayerMask.NameToLayer("Water");
+		go.transform.position = new Vector3(0, waterY, 0);
+		go.AddComponent<UnityStandardAssets.Water.WaterBase>();
+		go.AddComponent<UnityStandardAssets.Water.PlanarReflection>();
+		return go;
+	}
+
+	static Mesh boxMesh(Vector3 size) {
+		Mesh mesh = new Mesh();
+		mesh.vertices = new Vector3[] {new Vector3(-size.x / 2, 0, -size.z / 2), new Vector3(size.x / 2, size.y, size.z / 2)};
+		mesh.RecalculateBounds();
+		return mesh;
+	}
+}
