@@ -12,6 +12,8 @@ public abstract class EngineTest {
 	protected EngineTest() {
 		Host.Reset();
 		PhotonNetwork.Reset();
+		Zalritor.Game.playMode = Zalritor.PlayMode.Race;
+		Zalritor.Game.arenaMode = Zalritor.ArenaMode.None;
 		dataPath = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
 		Directory.CreateDirectory(dataPath);
 		Application.SetPersistentDataPath(dataPath);

@@ -13,8 +13,9 @@ public class GunsTests : EngineTest, IDisposable {
 	string serverURL = phpLogin.serverURL;
 	bool pIsHost = MainMenu.pIsHost, isSinglePlayer = Game.isSinglePlayer;
 
-	// The game's settings these tests change go back as they were for the tests that follow.
+	// No script threw; the game's settings these tests change go back as they were.
 	public void Dispose() {
+		Assert.Empty(Host.exceptions);
 		Game.isSinglePlayer = isSinglePlayer;
 		Game.arenaMode = ArenaMode.None;
 		Game.chosenPhase = 1;
@@ -40,7 +41,6 @@ public class GunsTests : EngineTest, IDisposable {
 		Host.Build(() => {
 			gm = SharedScene.buildRaceMap();
 			gm.botManager.totalBots = 0;
-			GunsScenes.armCars(gm.carPrefabs);
 			if (build != null) build();
 		});
 		g = Game.s;
@@ -100,7 +100,6 @@ public class GunsTests : EngineTest, IDisposable {
 		Assert.True(Vector3.Angle(shots[3].launch, gun.aimPos - shots[3].from) < 0.1f);
 		Assert.True(Vector3.Angle(gun.tf.forward, gun.aimPos - gun.tf.position) < 10);
 		Assert.Empty(shotsDuring(1));
-		Assert.Empty(Host.exceptions);
 	}
 
 	[Fact]
@@ -115,6 +114,22 @@ public class GunsTests : EngineTest, IDisposable {
 		Assert.Empty(shotsDuring(0.5f));
 		car.stopFreezeMode();
 		Assert.NotEmpty(shotsDuring(0.2f));
+	}
+
+	[Fact]
+	public void TankAimsAtItsForwardDistanceAlongTheMouseRayAndItsTurretRecoilsOnEachShot() {
+		startRace(false, () => GunsScenes.makeTank(gm.carPrefabs[0]));
+		Transform barrel = car.gun.GetComponent<GunTurret>().recoilTF;
+		Vector3 rest = barrel.localPosition;
+		Input.SetMouseButton(0, true);
+		Assert.Single(shotsDuring(0.1f));
+		Input.SetMouseButton(0, false);
+		Ray mouseRay = Camera.main.ScreenPointToRay(Input.mousePosition);
+		Assert.True(Vector3.Distance(mouseRay.GetPoint(car.gun.tankAimForwardDist), car.gun.aimPos) < 0.01f);
+		Assert.True(barrel.localPosition.z < rest.z - 0.01f);
+		Host.RunSeconds(1);
+		Assert.Equal(rest.z, barrel.localPosition.z, 2);
+		Assert.True(Vector3.Angle(car.gun.tf.forward, car.gun.aimPos - car.gun.tf.position) < 10);
 	}
 
 	[Fact]
@@ -138,7 +153,6 @@ public class GunsTests : EngineTest, IDisposable {
 		Host.RunFrames(2);
 		Assert.False(gun.isPanning || CarCam.viewModeAimed);
 		Assert.NotEqual(40, cam.fieldOfView);
-		Assert.Empty(Host.exceptions);
 	}
 
 	[Fact]
@@ -166,7 +180,6 @@ public class GunsTests : EngineTest, IDisposable {
 		Assert.Equal(2, replayed.Count);
 		Vector3 dir = replayed[0].GetComponent<Rigidbody>().velocity - remote.curEntity.rb.velocity;
 		Assert.True(Vector3.Angle(dir, aim - replayed[0].transform.position) < 0.1f);
-		Assert.Empty(Host.exceptions);
 	}
 
 	[Fact]
@@ -181,7 +194,6 @@ public class GunsTests : EngineTest, IDisposable {
 		Host.Frame();
 		Assert.False(Game.optionsMenuVisible);
 		Assert.NotEmpty(shotsDuring(0.5f));
-		Assert.Empty(Host.exceptions);
 	}
 
 	List<mgProjectile> shotsOf(Player p) {
@@ -216,7 +228,6 @@ public class GunsTests : EngineTest, IDisposable {
 		Host.RunSeconds(g.spawnProtectionSecs - 0.2f);
 		Assert.Equal(shots, shotsOf(bot).Count);
 		Assert.True(Host.RunUntil(() => shotsOf(bot).Count > shots, 200));
-		Assert.Empty(Host.exceptions);
 	}
 
 	[Fact]
@@ -260,7 +271,6 @@ public class GunsTests : EngineTest, IDisposable {
 		car.carCam.bossT = boss.transform;
 		Host.RunSeconds(1);
 		Assert.True(Vector3.Angle(arrow.forward, boss.transform.position - arrow.position) < 5);
-		Assert.Empty(Host.exceptions);
 	}
 
 	[Fact]
@@ -290,29 +300,33 @@ public class GunsTests : EngineTest, IDisposable {
 		Vector3 basePos = g.baseRed.transform.position;
 		Assert.True(Vector3.Distance(basePos + new Vector3(-450, 100, 0).normalized * 300, cam.position) < 0.01f);
 		Assert.True(Vector3.Angle(cam.forward, basePos + Vector3.up * 75 - cam.position) < 1);
-		Assert.Empty(Host.exceptions);
 	}
 
 	[Fact]
-	public void DeadClientsCameraPullsBackAlongTheDeathCurveAndReturnsOnRevival() {
+	public void CameraPullsBackWhileDeadSwitchesToWaterFogBelowTheWaterAndShakesOnShakeCam() {
 		startRace();
-		CarCam cam = car.carCam;
-		float dist = cam.dist;
+		CarCam cc = car.carCam;
+		Transform cam = Camera.main.transform;
+		float dist = cc.dist;
 		car.addHealth(-100, PlayerEntity.InjuryCause.None);
 		Host.RunSeconds(1);
-		Assert.Equal(dist + cam.deathCam.Evaluate(1 * cam.deathCamSpeed) * cam.deathCamDist, cam.dist, 1);
+		Assert.Equal(dist + cc.deathCam.Evaluate(1 * cc.deathCamSpeed) * cc.deathCamDist, cc.dist, 1);
 		Assert.True(Host.RunUntil(() => g.client.isActive, 500));
-		Host.Frame();
-		Assert.Equal(dist, cam.dist);
-	}
-
-	[Fact]
-	public void CameraShakesOnShakeCamAndSettles() {
-		startRace();
-		Transform cam = Camera.main.transform;
 		Host.RunSeconds(2);
+		Assert.Equal(dist, cc.dist);
+
+		g.worldHasWater = true;
+		g.waterY = cam.position.y + 20;
+		Host.Frame();
+		Assert.Equal(cc.underwaterFogColor, RenderSettings.fogColor);
+		Assert.Equal(cc.underwaterFogEnd, RenderSettings.fogEndDistance);
+		g.waterY = -100;
+		Host.Frame();
+		Assert.Equal(300, RenderSettings.fogEndDistance);
+		Assert.Equal(0, RenderSettings.fogStartDistance);
+
 		Vector3 rest = cam.position;
-		car.carCam.shakeCam(1);
+		cc.shakeCam(1);
 		float most = 0;
 		for (int i = 0; i < 25; i++) {
 			Host.Frame();
@@ -321,21 +335,6 @@ public class GunsTests : EngineTest, IDisposable {
 		Assert.True(most > 0.3f);
 		Host.RunSeconds(2);
 		Assert.Equal(rest.x, cam.position.x, 2);
-	}
-
-	[Fact]
-	public void UnderwaterTheCameraSwitchesToTheWaterFogAndBackAbove() {
-		startRace();
-		Camera cam = Camera.main;
-		g.worldHasWater = true;
-		g.waterY = cam.transform.position.y + 20;
-		Host.Frame();
-		Assert.Equal(car.carCam.underwaterFogColor, RenderSettings.fogColor);
-		Assert.Equal(car.carCam.underwaterFogEnd, RenderSettings.fogEndDistance);
-		g.waterY = -100;
-		Host.Frame();
-		Assert.Equal(300, RenderSettings.fogEndDistance);
-		Assert.Equal(0, RenderSettings.fogStartDistance);
 	}
 
 	[Fact]
@@ -351,7 +350,6 @@ public class GunsTests : EngineTest, IDisposable {
 		Host.RunFrames(2);
 		Assert.False(CarCam.viewModeCockpit || car.cockpit.gameObject.activeSelf);
 		Assert.Equal(car.carCam.nearClip, cam.nearClipPlane);
-		Assert.Empty(Host.exceptions);
 	}
 
 	[Fact]
@@ -390,7 +388,6 @@ public class GunsTests : EngineTest, IDisposable {
 		int chunks = 0;
 		foreach (Transform t in g.debriManager.transform) if (t.name == "SkidChunk") chunks++;
 		Assert.Equal(Mathf.FloorToInt(2 * ex.debriScale), chunks);
-		Assert.Empty(Host.exceptions);
 	}
 
 	void startOnline(Action build = null) {
@@ -430,7 +427,6 @@ public class GunsTests : EngineTest, IDisposable {
 		Assert.Equal("guns", r["room"]);
 		Host.RunSeconds(11);
 		Assert.Single(reports("Speeding"));
-		Assert.Empty(Host.exceptions);
 	}
 
 	[Fact]
@@ -468,6 +464,5 @@ public class GunsTests : EngineTest, IDisposable {
 		Assert.Equal("hi ", r["chat"]);
 		Host.RunSeconds(10);
 		Assert.Single(reports("SpeedHack"));
-		Assert.Empty(Host.exceptions);
 	}
 }

@@ -24,7 +24,7 @@ public class RaceTests : EngineTest {
 		MainMenu.pIsHost = true;
 		MainMenu.chosenRoomName = "Room1";
 		Host.RegisterScene("Splash", () => {});
-		SharedScene.register();
+		Host.RegisterScene(SharedScene.raceMapName, delegate { SharedScene.buildRaceMap(); });
 		SceneManager.LoadScene(SharedScene.raceMapName);
 		Host.Frame();
 		g = Game.s;
@@ -253,7 +253,7 @@ public class RaceTests : EngineTest {
 		g.flagBlue = new GameObject("FlagBlue").AddComponent<Flag>();
 		g.baseBlue = new GameObject("BaseBlue");
 		g.baseRed = new GameObject("BaseRed");
-		runToRacing();
+		Assert.True(Host.RunUntil(() => g.gameState == GameState.Battle, 500));
 		Assert.True(Host.RunUntil(() => gm.botManager.bots.Count == 2, 600));
 		Host.RunFrames(3);
 		BotBrain attacker = gm.botManager.bots[0].curEntity.botBrain;

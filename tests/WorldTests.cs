@@ -18,6 +18,10 @@ public class WorldTests : EngineTest {
 
 	void buildRoadMap(RoadType roadType) {
 		Game.isSinglePlayer = true;
+		Game.playMode = PlayMode.Race;
+		Game.arenaMode = ArenaMode.None;
+		Game.chosenPhase = 1;
+		Game.chosenCarNum = 1;
 		Host.Build(() => {
 			mm = RoadScenes.buildRoadMap(roadType);
 			mm.randomSeed = 7;
@@ -155,6 +159,7 @@ public class WorldTests : EngineTest {
 		Assert.Single(Host.log.FindAll(l => l == "GameManagerRace:StartGame()"));
 
 		Transform car = Game.s.client.drivingCar.tf;
+		Game.s.client.drivingCar.rb.isKinematic = true;
 		Vector3 onTile = car.position - tile(0, 0).transform.position;
 		Host.RunSeconds(0.6f);
 		Assert.Equal(0, car.position.x, 3);

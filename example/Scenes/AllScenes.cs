@@ -9,6 +9,7 @@ public static class AllScenes {
 		PlanetScenes.register();
 		RoadScenes.register();
 		BlockScenes.register();
+		ArenaScenes.register();
 	}
 
 	public static void startServer() {

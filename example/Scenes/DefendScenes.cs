@@ -5,10 +5,10 @@ using Zalritor;
 
 public static class DefendScenes {
 	public const string defendMapName = "Map5";
-	public const int ufoCarNum = 5;
-	public const int escapeVehicleCarNum = 6;
-	public static readonly Vector3[] homePositions = {new Vector3(150, -1, 150), new Vector3(-150, -1, 150), new Vector3(0, -1, -200)};
-	public static readonly Vector3 victimOffset = new Vector3(40, 1, 0);
+	const int ufoCarNum = 5;
+	const int escapeVehicleCarNum = 6;
+	static readonly Vector3[] homePositions = {new Vector3(150, -1, 150), new Vector3(-150, -1, 150), new Vector3(0, -1, -200)};
+	static readonly Vector3 victimOffset = new Vector3(40, 1, 0);
 
 	public static void register() {
 		Host.RegisterScene(defendMapName, delegate { buildDefendMap(); });
@@ -33,7 +33,7 @@ public static class DefendScenes {
 		gm.customSkin = SharedScene.skin();
 		gm.victimName = "Villager";
 		gm.escapeVehicleCarNum = escapeVehicleCarNum;
-		gm.escapeVehicleSpawnTF = point("EscapeVehicleSpawn", null, new Vector3(-40, 1, -40)).transform;
+		gm.escapeVehicleSpawnTF = point("EscapeVehicleSpawn", null, new Vector3(-40, 0, -40)).transform;
 
 		BotManager bm = managers.AddComponent<BotManager>();
 		bm.totalBots = 2;
@@ -74,7 +74,7 @@ public static class DefendScenes {
 	}
 
 	/// A villager standing at rest: tagged "Victim", with its body and collider.
-	public static Victim victim(string name, Vector3 pos) {
+	static Victim victim(string name, Vector3 pos) {
 		GameObject go = point(name, null, pos);
 		go.tag = "Victim";
 		Rigidbody rb = go.AddComponent<Rigidbody>();
@@ -87,7 +87,7 @@ public static class DefendScenes {
 	/// The UFO as its prefab holds it: a floating body (mgCar, BotBrain, UFO), its engine sound, the
 	/// abduction beam and the headlight (each a light with its volumetric effect and a plain cone), the
 	/// burst shown on an abduction, the beam's detector below it and a gun.
-	public static GameObject ufoPrefab() {
+	static GameObject ufoPrefab() {
 		GameObject ufo = Host.Prefab("UFO");
 		ufo.layer = LayerMask.NameToLayer("Player");
 		Rigidbody rb = ufo.AddComponent<Rigidbody>();

@@ -1,5 +1,5 @@
 // Scene pieces for the guns, the chase camera and explosions, laid on the game's car prefabs from SharedScene:
-// the chase camera's settings, the explosion a shot leaves and how long a shot lives, and a jet with a cockpit.
+// the chase camera's settings, the explosion a shot leaves and how long a shot lives, a jet with a cockpit and a tank.
 using UnityEngine;
 using Zalritor;
 
@@ -63,6 +63,17 @@ public static class GunsScenes {
 		c.cockpit = part("Cockpit", car.transform, new Vector3(0, 0.8f, 0.5f));
 		c.cockpit.gameObject.SetActive(false);
 		c.cockpitCamPos = part("CockpitCamPos", car.transform, new Vector3(0, 1.2f, 0.6f));
+	}
+
+	/// Turns a car prefab into a tank: the gun's turret turns an aim dummy carrying the barrel and its fire point.
+	public static void makeTank(GameObject car) {
+		car.GetComponent<mgCar>().isTank = true;
+		mgGun gun = car.GetComponentInChildren<mgGun>();
+		GunTurret turret = gun.gameObject.AddComponent<GunTurret>();
+		turret.aimDummyTF = part("AimDummy", gun.transform, Vector3.zero);
+		turret.recoilTF = part("Barrel", turret.aimDummyTF, new Vector3(0, 0, 1));
+		gun.firePoint.SetParent(turret.recoilTF, false);
+		gun.firePoint.localPosition = new Vector3(0, 0, 1.5f);
 	}
 
 	static Transform part(string name, Transform parent, Vector3 localPos) {

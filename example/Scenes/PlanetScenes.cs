@@ -9,7 +9,7 @@ public static class PlanetScenes {
 	public const int jetCarNum = 5;
 
 	public static void register() {
-		Host.RegisterScene(planetMapName, delegate { buildPlanetMap(); });
+		Host.RegisterScene(planetMapName, delegate { SharedScene.raceMode(ArenaMode.None); buildPlanetMap(); });
 	}
 
 	/// The race map's pieces with no bots, the jet as car 5, a planet whose surface is the ground, a carrier

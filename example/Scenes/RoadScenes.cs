@@ -11,7 +11,7 @@ public static class RoadScenes {
 	public const float waterY = 40;
 
 	public static void register() {
-		Host.RegisterScene(roadMapName, delegate { buildRoadMap(RoadType.Set); });
+		Host.RegisterScene(roadMapName, delegate { SharedScene.raceMode(ArenaMode.None); buildRoadMap(RoadType.Set); });
 	}
 
 	/// The game's road map: Game with its Optimizer, a sun, water and a reflection probe, GameManagerRace with the

@@ -11,7 +11,13 @@ public static class SharedScene {
 	public const int trackPoints = 16;
 
 	public static void register() {
-		Host.RegisterScene(raceMapName, delegate { buildRaceMap(); });
+		Host.RegisterScene(raceMapName, delegate { raceMode(ArenaMode.None); buildRaceMap(); });
+	}
+
+	/// The mode a race-type map is played in (the game's statics, kept across scenes).
+	public static void raceMode(ArenaMode arena) {
+		Game.playMode = PlayMode.Race;
+		Game.arenaMode = arena;
 	}
 
 	/// The game's race map: ground, the path points, start and finish, a stoplight, the bots' spawn points,
@@ -161,6 +167,7 @@ public static class SharedScene {
 		GameObject contrail = child("Contrail", car.transform, new Vector3(0, 0, -2));
 		contrail.AddComponent<TrailRenderer>();
 		contrail.AddComponent<Contrail>();
+		GunsScenes.armCar(car);
 		return car;
 	}
 

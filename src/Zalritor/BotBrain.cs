@@ -381,6 +381,7 @@ public class BotBrain : MonoBehaviour
                         botTargetPos = car.homeBase.transform.position + Vector3.up * 200;
                         if (Vector3.Distance(tf.position, car.homeBase.transform.position) < 600f)
                         {
+                            intent = Intention.None;
                             decideIntent();
                         }
                         break;

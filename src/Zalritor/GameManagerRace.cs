@@ -343,7 +343,7 @@ namespace Zalritor {
 
 			
 			// 2.   --------------------------    START GAME!	
-			StartCoroutine(g.setGameState(GameState.Racing));
+			StartCoroutine(g.setGameState(Game.arenaMode == ArenaMode.CaptureTheFlag ? GameState.Battle : GameState.Racing));
 			
 		}
 		

@@ -60,6 +60,7 @@ namespace Zalritor
 
 			if(loggedInAlready==false){
 				print("DEPRECATED:  InteropEventDispatcher > dispatchShowNameInputEvent()");
+				doShowNameInput();
 			}else{
 				mainPanel.gameObject.SetActive(true);
 			}

@@ -40,6 +40,8 @@ namespace Zalritor
 				errorText.enabled=true;
 			}else{
 				print("DEPRECATED: InteropEventDispatcher > dispatchNameInputDoneEvent()");
+				PlayerPrefs.SetString("name", nameField.text);
+				phpLogin.assignLogin(nameField.text, nickField.text);
 				mainRef.setCPanel(mainRef.mainPanel);
 			}
 		}

@@ -86,7 +86,7 @@ namespace Zalritor
                 if (Game.chosenPhase != Game.kPhaseFreeRoam){
                     g.gameManager.botManager.startSpawnBots();
                 }
-                g.StartCoroutine(g.setGameState(GameState.Racing));
+                g.StartCoroutine(g.setGameState(Game.arenaMode == ArenaMode.CaptureTheFlag ? GameState.Battle : GameState.Racing));
             }
 
         }

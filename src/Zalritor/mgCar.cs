@@ -181,7 +181,7 @@ namespace Zalritor {
 				if (next == 0) {
 					curLap++;
 					cPathsMetCurLap = 0;
-					if (curLap == g.totalLaps && Game.playMode == PlayMode.Race && Game.chosenPhase < Game.kPhaseKillAll) {
+					if (curLap == g.totalLaps && Game.playMode == PlayMode.Race && Game.arenaMode != ArenaMode.CaptureTheFlag && Game.chosenPhase < Game.kPhaseKillAll) {
 						finishRace();
 					}
 				}

@@ -47,6 +47,7 @@ namespace UnityEngine {
 
 		/// Destroys every object and prefab, and sets the clock, input, IMGUI and physics queues back to the start.
 		public static void Reset() {
+			foreach (GameObject g in liveObjects()) if (g.tf.parentTf == null) destroyNow(g);
 			foreach (GameObject g in objects.ToArray()) {
 				g.destroyed = true;
 				foreach (Component c in g.components) c.destroyed = true;

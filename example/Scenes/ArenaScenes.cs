@@ -1,0 +1,49 @@
+// Scene builders: the capture-the-flag arena (the race map's managers and track with the red and blue home
+// bases, each holding its team's flag, the bots' spawn at the blue base, and the event camera the capture shows).
+using UnityEngine;
+using Zalritor;
+
+public static class ArenaScenes {
+	public const string arenaMapName = "Map3";
+	public static readonly Vector3 redBasePos = new Vector3(0, -1, -500);
+	public static readonly Vector3 blueBasePos = new Vector3(0, -1, 500);
+
+	public static void register() {
+		Host.RegisterScene(arenaMapName, delegate { buildArenaMap(); });
+	}
+
+	/// The game's capture-the-flag map: Game in ArenaMode.CaptureTheFlag, the race map's GameManagerRace and
+	/// BotManager (the client joins red at the start line, the bots blue at their base), the bases
+	/// "BaseTeam-red" and "BaseTeam-blue" 1000 apart, each with its flag (a trigger) at its centre.
+	public static GameManagerRace buildArenaMap() {
+		Game.playMode = PlayMode.Race;
+		Game.arenaMode = ArenaMode.CaptureTheFlag;
+		GameManagerRace gm = SharedScene.buildRaceMap();
+		Game g = Object.FindObjectOfType<Game>();
+		new GameObject("GameData").AddComponent<GameData>();
+		GameObject eventCam = new GameObject("eventCam");
+		eventCam.transform.SetParent(GameObject.Find("Main Camera").transform, false);
+		eventCam.AddComponent<Camera>();
+
+		g.baseRed = homeBase("red", redBasePos);
+		g.flagRed = g.baseRed.GetComponentInChildren<Flag>();
+		g.baseBlue = homeBase("blue", blueBasePos);
+		g.flagBlue = g.baseBlue.GetComponentInChildren<Flag>();
+		gm.botManager.redSpawnTF.position = redBasePos + new Vector3(0, 2, 60);
+		gm.botManager.blueSpawnTF.position = blueBasePos + new Vector3(0, 2, -60);
+		gm.botManager.blueSpawnTF.rotation = Quaternion.LookRotation(Vector3.back);
+		return gm;
+	}
+
+	/// A team's home base with its flag: its trigger sphere 2 above the base's centre.
+	public static GameObject homeBase(string teamName, Vector3 pos) {
+		GameObject home = new GameObject("BaseTeam-" + teamName);
+		home.transform.position = pos;
+		GameObject flag = new GameObject("Flag-" + teamName);
+		flag.transform.SetParent(home.transform, false);
+		flag.transform.localPosition = new Vector3(0, 2, 0);
+		flag.AddComponent<SphereCollider>().radius = 8;
+		flag.AddComponent<Flag>();
+		return home;
+	}
+}
