@@ -7,7 +7,7 @@ using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 
 public static class Program {
-	public const string help = "commands: press KEY | hold KEY | release KEY | click NAME | gui LABEL | type FIELD TEXT | "
+	public const string help = "commands: press KEY | hold KEY | release KEY | axis NAME VALUE | click NAME | gui LABEL | type FIELD TEXT | "
 		+ "pick DROPDOWN OPTION | wait N | seconds S | load SCENE | screen | quit";
 
 	public static int Main(string[] args) {
@@ -49,9 +49,10 @@ public class Session {
 		try {
 			switch (verb) {
 				case "quit": return false;
-				case "press": Input.PressKey(key(arg)); Host.RunFrames(2); break;
-				case "hold": Input.SetKey(key(arg), true); Host.RunFrames(1); break;
-				case "release": Input.SetKey(key(arg), false); Host.RunFrames(1); break;
+				case "press": press(arg); Host.RunFrames(2); break;
+				case "hold": setKey(arg, true); Host.RunFrames(1); break;
+				case "release": setKey(arg, false); Host.RunFrames(1); break;
+				case "axis": axis(arg); Host.RunFrames(1); break;
 				case "click": click(arg); break;
 				case "gui": GUI.Click(arg); Host.RunFrames(2); break;
 				case "type": type(arg); break;
@@ -69,10 +70,23 @@ public class Session {
 		return true;
 	}
 
-	static string key(string name) {
+	// A KeyCode name (UpArrow, Space, M) or Unity's key name ("up", "left shift", "1").
+	static void press(string name) {
 		KeyCode k;
-		if (Enum.TryParse(name, true, out k)) return name;
-		return name.ToLowerInvariant();
+		if (Enum.TryParse(name, true, out k)) Input.PressKey(k);
+		else Input.PressKey(name.ToLowerInvariant());
+	}
+
+	static void setKey(string name, bool held) {
+		KeyCode k;
+		if (Enum.TryParse(name, true, out k)) Input.SetKey(k, held);
+		else Input.SetKey(name.ToLowerInvariant(), held);
+	}
+
+	// A gamepad stick: "axis Horizontal -0.3".
+	static void axis(string arg) {
+		string[] p = arg.Split(' ');
+		Input.SetAxis(p[0], float.Parse(p[1], System.Globalization.CultureInfo.InvariantCulture));
 	}
 
 	static T find<T>(string name) where T : Component {
@@ -116,7 +130,13 @@ public class Session {
 		foreach (Text t in Host.AllComponents<Text>())
 			if (t.gameObject.activeInHierarchy && t.enabled && !string.IsNullOrEmpty(t.text)) texts.Add(t.gameObject.name + ": " + t.text.Replace("\n", " / "));
 		if (panels.Count > 0) Console.WriteLine("  panels: " + string.Join(", ", panels));
+		GameObject arrow = GameObject.Find("arrowPointer");
+		if (arrow != null && Camera.main != null) {
+			Vector3 d = Camera.main.transform.InverseTransformDirection(arrow.transform.forward);
+			int deg = Mathf.RoundToInt(Mathf.Atan2(d.x, d.z) * Mathf.Rad2Deg);
+			Console.WriteLine("  arrow: " + Mathf.Abs(deg) + (deg < 0 ? " left" : " right"));
+		}
 		foreach (string t in texts) Console.WriteLine("  text " + t);
-		if (GUI.drawn.Count > 0) Console.WriteLine("  gui: " + string.Join(" | ", GUI.drawn));
+		if (GUI.drawn.Count > 0) Console.WriteLine("  gui: " + string.Join(" | ", GUI.drawn).Replace("\n", " / "));
 	}
 }

@@ -140,8 +140,8 @@ public class MenuTests : EngineTest, IDisposable {
 		Assert.Equal("Distruge toate masinile inainte linia de sosire!", m.phaseDescriptionTxt.GetComponent<Text>().text);
 		Assert.True(m.newRoomBtn.interactable);
 		click("ArrowL");
-		Assert.Equal(5, m.curMap);
-		Assert.Equal("Map5", Game.chosenMapName);
+		Assert.Equal(6, m.curMap);
+		Assert.Equal("Map6", Game.chosenMapName);
 		Assert.True(m.lockTxt.activeSelf);
 		click("ArrowR");
 		click("ArrowR");

@@ -5,7 +5,7 @@ using UnityEngine;
 using Renvofen;
 
 public static class BlockScenes {
-	public const string blockMapName = "UniCraft";
+	public const string blockMapName = "Map6";
 
 	public static void register() {
 		Host.RegisterScene(blockMapName, delegate { buildBlockMap(); });

@@ -5,7 +5,7 @@ using UnityEngine;
 using Zalritor;
 
 public static class PlanetScenes {
-	public const string planetMapName = "Planet";
+	public const string planetMapName = "Map4";
 	public const int jetCarNum = 5;
 
 	public static void register() {

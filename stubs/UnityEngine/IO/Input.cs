@@ -98,9 +98,17 @@ namespace UnityEngine {
 		public static bool GetMouseButtonDown(int button) { return mouseDown[button]; }
 		public static bool GetMouseButtonUp(int button) { return mouseUp[button]; }
 
+		/// An axis the host set, else the keys Unity's default input manager binds to it (arrows and WASD).
 		public static float GetAxis(string axisName) {
 			float v;
-			return axes.TryGetValue(axisName, out v) ? v : 0f;
+			if (axes.TryGetValue(axisName, out v) && v != 0f) return v;
+			if (axisName == "Vertical") return keyAxis("uparrow", "w") - keyAxis("downarrow", "s");
+			if (axisName == "Horizontal") return keyAxis("rightarrow", "d") - keyAxis("leftarrow", "a");
+			return 0f;
+		}
+
+		static float keyAxis(string key, string alt) {
+			return held.Contains(key) || held.Contains(alt) ? 1f : 0f;
 		}
 
 		public static Vector3 mousePosition {
