@@ -40,33 +40,27 @@ public class BezierSpline : MonoBehaviour {
 		}
 	}
 
-	public Vector3 GetPoint(float t) {
-		int i;
+	// The curve t falls on: t becomes the position along that curve; the result is the curve's first point.
+	int segment(ref float t) {
 		if (t >= 1f) {
 			t = 1f;
-			i = points.Length - 4;
-		} else {
-			t = Mathf.Clamp01(t) * CurveCount;
-			i = (int)t;
-			t -= i;
-			i *= 3;
+			return points.Length - 4;
 		}
+		t = Mathf.Clamp01(t) * CurveCount;
+		int i = (int)t;
+		t -= i;
+		return i * 3;
+	}
+
+	public Vector3 GetPoint(float t) {
+		int i = segment(ref t);
 		float u = 1f - t;
 		Vector3 p = u * u * u * points[i] + 3f * u * u * t * points[i + 1] + 3f * u * t * t * points[i + 2] + t * t * t * points[i + 3];
 		return transform.TransformPoint(p);
 	}
 
 	public Vector3 GetDirection(float t) {
-		int i;
-		if (t >= 1f) {
-			t = 1f;
-			i = points.Length - 4;
-		} else {
-			t = Mathf.Clamp01(t) * CurveCount;
-			i = (int)t;
-			t -= i;
-			i *= 3;
-		}
+		int i = segment(ref t);
 		float u = 1f - t;
 		Vector3 velocity = 3f * u * u * (points[i + 1] - points[i]) + 6f * u * t * (points[i + 2] - points[i + 1]) + 3f * t * t * (points[i + 3] - points[i + 2]);
 		return (transform.TransformPoint(velocity) - transform.position).normalized;
