@@ -12,6 +12,7 @@ public abstract class EngineTest {
 	protected EngineTest() {
 		Host.Reset();
 		PhotonNetwork.Reset();
+		UnityEngine.Random.InitState(1);
 		Zalritor.Game.playMode = Zalritor.PlayMode.Race;
 		Zalritor.Game.arenaMode = Zalritor.ArenaMode.None;
 		dataPath = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));

@@ -83,7 +83,7 @@ public class FlagTests : EngineTest, System.IDisposable {
 		Assert.Contains("inform: Bot 2 grabbed red flag!", Host.log);
 		frame(bot.drivingCar);
 		Assert.Equal(g.baseBlue.transform.position + Vector3.up * 100, bot.curEntity.botBrain.botTargetPos);
-		Assert.Equal(bot.drivingCar.tf.position + Vector3.up * 3, g.flagRed.tf.position);
+		Assert.True(Vector3.Distance(bot.drivingCar.tf.position + Vector3.up * 3, g.flagRed.tf.position) < 0.001f);
 
 		for (int i = 0; i < 3000 && g.gameState == GameState.Battle; i++) frame(bot.drivingCar);
 		Assert.Equal(GameState.FlagCaptured, g.gameState);

@@ -25,6 +25,7 @@ public class MenuTests : EngineTest, IDisposable {
 		phpLogin.assignLogin("bob", "Bobby");
 		phpLogin.formPassword = "Bobby";
 		phpLogin.curMotorBucks = 0;
+		mgChat.myMessagesTxt = "";
 		Game.returnToLobbyState = string.Empty;
 		Game.isSinglePlayer = false;
 		Game.chosenCarNum = 1;

@@ -247,6 +247,7 @@ public class WheelsTests : EngineTest {
 	public void MinionsChaseTheClientAsEnemyBotsAndSayOuch() {
 		planetMap(1, PlayMode.Race);
 		Minion.cID = 1;
+		typeof(Minion).GetField("lastOuchClipTime", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, 0f);
 		GameObject prefab = PlanetScenes.minionPrefab();
 		Vector3 far = client().tf.position + new Vector3(0, 0, -50);
 		Minion first = Object.Instantiate(prefab, far, Quaternion.identity).GetComponent<Minion>();
