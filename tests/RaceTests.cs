@@ -153,6 +153,21 @@ public class RaceTests : EngineTest {
 	}
 
 	[Fact]
+	public void RaceBotsTrackTheClientAndFireAtItInASinglePlayerRace() {
+		startRace(true);
+		runToRacing();
+		bool botFired = false;
+		Assert.True(driveUntil(delegate {
+			foreach (mgProjectile p in Object.FindObjectsOfType<mgProjectile>()) {
+				if (p.player && p.player.isBot) botFired = true;
+			}
+			return botFired;
+		}, 3000));
+		Assert.True(gm.botManager.bots[0].drivingCar.isTrackingPlayer);
+		Assert.Empty(Host.exceptions);
+	}
+
+	[Fact]
 	public void DisablingTheBotManagerOrAnotherPlayerJoiningDestroysTheBotsAndReenablingRespawns() {
 		startRace(true);
 		runToRacing();

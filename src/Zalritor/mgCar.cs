@@ -73,6 +73,9 @@ namespace Zalritor {
 			p.drivingCar = this;
 			p.isInCar = true;
 			isRaceBot = p.isBot && Game.playMode == PlayMode.Race && Game.arenaMode != ArenaMode.CaptureTheFlag;
+			if (isRaceBot) {
+				isTrackingPlayer = true;
+			}
 			if (planet && p.isClient) {
 				planet.assignPlayerRB(rb);
 			}
