@@ -170,6 +170,26 @@ public class WorldTests : EngineTest {
 	}
 
 	[Fact]
+	public void TheRoadMapRecentresAsTheCarDrivesOnAndPaintsItsNewTilesRoadUnderTheRoad() {
+		Game.isSinglePlayer = true;
+		Game.chosenCarNum = 1;
+		RoadScenes.register();
+		UnityEngine.SceneManagement.SceneManager.LoadScene(RoadScenes.roadMapName);
+		mm = MapManager.s;
+		Assert.True(Host.RunUntil(() => ProcRoad.s.hasSetCarPos, 300));
+		TerrainManager tm = tile(0, 0);
+		TerrainData data = tm.terrain.terrainData;
+		float[,,] splat = data.GetAlphamaps(0, 0, data.alphamapResolution, data.alphamapResolution);
+		float cell = data.size.x / data.alphamapResolution;
+		Vector3 onRoad = tm.gameObject.GetComponents<BezierSpline>()[0].GetPoint(0.5f) - tm.transform.position;
+		Assert.Equal(1, splat[(int)(onRoad.z / cell), (int)(onRoad.x / cell), 1]);
+		Assert.Equal(0, splat[(int)(onRoad.z / cell), (int)(onRoad.x / cell), 0]);
+		Assert.Equal(1, splat[(int)(onRoad.z / cell) + 8, (int)(onRoad.x / cell) + 8, 0]);
+
+		Assert.Empty(Host.exceptions);
+	}
+
+	[Fact]
 	public void APlayerStrayingOutsideTheSingleTileIsHurtAndToldToGetBack() {
 		buildRoadMap(RoadType.Set);
 		Player client = Game.s.client;

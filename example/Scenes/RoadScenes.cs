@@ -11,7 +11,7 @@ public static class RoadScenes {
 	public const float waterY = 40;
 
 	public static void register() {
-		Host.RegisterScene(roadMapName, delegate { SharedScene.raceMode(ArenaMode.None); buildRoadMap(RoadType.Set); });
+		Host.RegisterScene(roadMapName, delegate { SharedScene.raceMode(ArenaMode.None); buildRoadMap(RoadType.Infinite); });
 	}
 
 	/// The game's road map: Game with its Optimizer, a sun, water and a reflection probe, GameManagerRace with the
@@ -61,6 +61,7 @@ public static class RoadScenes {
 		mapMagic.terrainSize = terrainSize;
 		mapMagic.resolution = 513;
 		mapMagic.generateInfinite = roadType == RoadType.Infinite;
+		mapMagic.splatPrototypes = new SplatPrototype[] {new SplatPrototype(), new SplatPrototype()};
 		return mm;
 	}
 

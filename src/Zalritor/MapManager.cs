@@ -333,7 +333,7 @@ public class MapManager : MonoBehaviour {
 
 
 	void terrainIsReadyToBeVisible (TerrainManager tm) {
-		if (tm.tp.zone.trees.Length > 0) {
+		if (tm.tp.zone.trees.Length > 0 && !tm.containsRoad) {
 			tm.placeTrees();
 		}
 		tm.applySetMeOnGroundObjs ();

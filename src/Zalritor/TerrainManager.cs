@@ -23,6 +23,7 @@ public class TerrainManager : MonoBehaviour {
 
 	static int treesPerType = 12;
 	static float treeRoadClearance = 25;
+	static int roadSplatNum = 1;
 
 	public void init(Terrain terrain, Chunk chunk) {
 		this.terrain = terrain;
@@ -35,8 +36,19 @@ public class TerrainManager : MonoBehaviour {
 		}
 	}
 
-	// the engine stand-in keeps no alphamaps, so there is no splat layer to fill
 	public static void fillPaintSplat(Terrain terrain, int splatNum) {
+		TerrainData data = terrain.terrainData;
+		if (splatNum >= data.alphamapLayers) {
+			return;
+		}
+		int res = data.alphamapResolution;
+		float[,,] splat = new float[res, res, data.alphamapLayers];
+		for (int z = 0; z < res; z++) {
+			for (int x = 0; x < res; x++) {
+				splat[z, x, splatNum] = 1;
+			}
+		}
+		data.SetAlphamaps(0, 0, splat);
 	}
 
 	public void applyTerrainDataToHeights() {
@@ -66,8 +78,37 @@ public class TerrainManager : MonoBehaviour {
 		}
 	}
 
-	// the engine stand-in keeps no alphamaps to paint the road into; trees come with placeTrees
+	// the road layer under every spline, as wide as the road; then the zone's trees clear of it
 	public void paintRoadAndPlantTrees() {
+		TerrainData data = terrain.terrainData;
+		if (roadSplatNum < data.alphamapLayers) {
+			int res = data.alphamapResolution;
+			int layers = data.alphamapLayers;
+			float[,,] splat = data.GetAlphamaps(0, 0, res, res);
+			Vector3 origin = terrain.transform.position;
+			float cell = data.size.x / res;
+			int radius = Mathf.CeilToInt(ProcRoad.s.width / 2 / cell);
+			foreach (BezierSpline spline in gameObject.GetComponents<BezierSpline>()) {
+				if (spline.points.Length < 4) {
+					continue;
+				}
+				int steps = Mathf.CeilToInt(Vector3.Distance(spline.GetPoint(0), spline.GetPoint(1)) * 2 / cell) + 1;
+				for (int i = 0; i <= steps; i++) {
+					Vector3 p = spline.GetPoint(i / (float)steps) - origin;
+					int cx = Mathf.FloorToInt(p.x / cell);
+					int cz = Mathf.FloorToInt(p.z / cell);
+					for (int z = Mathf.Max(0, cz - radius); z <= Mathf.Min(res - 1, cz + radius); z++) {
+						for (int x = Mathf.Max(0, cx - radius); x <= Mathf.Min(res - 1, cx + radius); x++) {
+							for (int l = 0; l < layers; l++) {
+								splat[z, x, l] = l == roadSplatNum ? 1 : 0;
+							}
+						}
+					}
+				}
+			}
+			data.SetAlphamaps(0, 0, splat);
+		}
+		placeTrees();
 	}
 
 	public void placeTrees() {

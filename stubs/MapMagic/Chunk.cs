@@ -1,4 +1,4 @@
-// Stand-in for MapMagic's Chunk (MapMagic 1.x asset): one terrain tile; generate() makes its Terrain, fills its heights from seeded noise and announces it.
+// Stand-in for MapMagic's Chunk (MapMagic 1.x asset): one terrain tile; generate() makes its Terrain, fills its heights from seeded noise, its splat map with its first layer, and announces it.
 using UnityEngine;
 
 namespace MapMagic {
@@ -40,6 +40,15 @@ namespace MapMagic {
 				}
 			}
 			data.SetHeights(0, 0, heights);
+			data.alphamapResolution = res - 1;
+			data.splatPrototypes = mm.splatPrototypes;
+			if (data.alphamapLayers > 0) {
+				float[,,] splat = new float[res - 1, res - 1, data.alphamapLayers];
+				for (int z = 0; z < res - 1; z++) {
+					for (int x = 0; x < res - 1; x++) splat[z, x, 0] = 1;
+				}
+				data.SetAlphamaps(0, 0, splat);
+			}
 			locked = false;
 			generated = true;
 

@@ -20,6 +20,8 @@ namespace MapMagic {
 		public bool generateInfinite = true;
 		public ChunkGrid<Chunk> chunks = new ChunkGrid<Chunk>();
 		public GeneratorsAsset gens = new GeneratorsAsset();
+		// The layers its splat output paints each tile with; the first covers the whole tile.
+		public SplatPrototype[] splatPrototypes = new SplatPrototype[0];
 
 		internal float noiseSize = 400;
 

@@ -1,4 +1,5 @@
-// Stand-in for Unity's TerrainData (and the SplatPrototype it lists): a heightmap of heightmapResolution squared samples, [y, x] as Unity, over size.
+// Stand-in for Unity's TerrainData (and the SplatPrototype it lists): a heightmap of heightmapResolution squared samples, [y, x] as Unity, over size,
+// and the splat alphamaps: alphamapResolution squared weights [y, x, layer], a layer per splat prototype.
 using System;
 
 namespace UnityEngine {
@@ -10,7 +11,49 @@ namespace UnityEngine {
 		float[,] heights = new float[33, 33];
 
 		public Vector3 size { get; set; } = new Vector3(1000f, 600f, 1000f);
-		public SplatPrototype[] splatPrototypes { get; set; } = new SplatPrototype[0];
+		SplatPrototype[] splats = new SplatPrototype[0];
+		int alphaResolution = 512;
+		float[,,] alphamaps = new float[512, 512, 0];
+
+		// New layers or a new resolution start the alphamaps over, all weights 0.
+		public SplatPrototype[] splatPrototypes {
+			get { return splats; }
+			set {
+				splats = value ?? new SplatPrototype[0];
+				alphamaps = new float[alphaResolution, alphaResolution, splats.Length];
+			}
+		}
+
+		public int alphamapResolution {
+			get { return alphaResolution; }
+			set {
+				alphaResolution = Math.Max(1, value);
+				alphamaps = new float[alphaResolution, alphaResolution, splats.Length];
+			}
+		}
+
+		public int alphamapLayers { get { return splats.Length; } }
+
+		public float[,,] GetAlphamaps(int x, int y, int width, int height) {
+			int layers = splats.Length;
+			float[,,] result = new float[height, width, layers];
+			for (int j = 0; j < height; j++) {
+				for (int i = 0; i < width; i++) {
+					for (int l = 0; l < layers; l++) result[j, i, l] = alphamaps[y + j, x + i, l];
+				}
+			}
+			return result;
+		}
+
+		public void SetAlphamaps(int x, int y, float[,,] map) {
+			int h = map.GetLength(0), w = map.GetLength(1), layers = Math.Min(map.GetLength(2), splats.Length);
+			for (int j = 0; j < h; j++) {
+				for (int i = 0; i < w; i++) {
+					if (y + j >= alphaResolution || x + i >= alphaResolution) continue;
+					for (int l = 0; l < layers; l++) alphamaps[y + j, x + i, l] = map[j, i, l];
+				}
+			}
+		}
 
 		public TerrainData() { }
 
@@ -57,6 +100,7 @@ namespace UnityEngine {
 		internal override Object cloneAsset() {
 			TerrainData d = (TerrainData)base.cloneAsset();
 			d.heights = (float[,])heights.Clone();
+			d.alphamaps = (float[,,])alphamaps.Clone();
 			return d;
 		}
 	}
