@@ -80,11 +80,7 @@ public class VoxelTests : EngineTest {
 
 	[Fact]
 	public void WorldStartBuildsChunksAroundThePlayerAndFollowsItInAnInfiniteWorld() {
-		BlockScenes.register();
-		SceneManager.LoadScene(BlockScenes.blockMapName);
-		Host.RunFrames(2);
-		uc = UniCraft.s;
-		cm = ChunkManager.s;
+		start(null);
 		Transform player = ChunkManager.playerTF;
 		Assert.Equal("Player", player.name);
 		Assert.Same(player, Camera.main.transform.parent);

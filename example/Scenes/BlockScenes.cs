@@ -3,16 +3,23 @@
 using System.Collections.Generic;
 using UnityEngine;
 using Renvofen;
+using Zalritor;
 
 public static class BlockScenes {
 	public const string blockMapName = "Map6";
 
 	public static void register() {
-		Host.RegisterScene(blockMapName, delegate { buildBlockMap(); });
+		Host.RegisterScene(blockMapName, delegate { SharedScene.raceMode(ArenaMode.None); buildBlockMap(true); });
+	}
+
+	public static UniCraft buildBlockMap() {
+		return buildBlockMap(false);
 	}
 
 	/// The block map: its Start (UniCraft) runs ChunkManager.init, which builds the chunks around the player.
-	public static UniCraft buildBlockMap() {
+	/// With the car: the game, its client's car (dropped above the origin, its wheels denting the ground)
+	/// as the player the chunks follow, and TerraGen; else a bare player carrying the main camera.
+	public static UniCraft buildBlockMap(bool withCar) {
 		GameObject ucObj = new GameObject("UniCraft");
 		UniCraft uc = ucObj.AddComponent<UniCraft>();
 		uc.blockPrefabs = blockPrefabs();
@@ -27,6 +34,19 @@ public static class BlockScenes {
 		cm.renderDist = 6;
 		cm.seed = 7;
 		uc.chunkManager = cm;
+
+		if (withCar) {
+			Game g = SharedScene.buildGame();
+			GameManagerRace gm = RoadScenes.raceManagers(g, new Vector3(0, 24, 0));
+			foreach (GameObject car in gm.carPrefabs) {
+				foreach (SuperWheel wheel in car.GetComponentsInChildren<SuperWheel>(true)) {
+					wheel.pushTerrain = true;
+				}
+			}
+			new GameObject("TerraGen").AddComponent<TerraGen>();
+			uc.uniPlayer = ucObj.AddComponent<UniPlayer>();
+			return uc;
+		}
 
 		GameObject player = new GameObject("Player");
 		player.tag = "Player";
@@ -45,6 +65,7 @@ public static class BlockScenes {
 	public static GameObject chunkPrefab() {
 		GameObject chunk = Host.Prefab("Chunk");
 		chunk.tag = "Renvofen";
+		chunk.layer = LayerMask.NameToLayer("Ground");
 		chunk.AddComponent<Chunk>().hasMeshCollider = true;
 		chunk.AddComponent<MeshCollider>();
 		return chunk;

@@ -30,20 +30,7 @@ public static class RoadScenes {
 		g.worldHasWater = true;
 		g.waterY = waterY;
 
-		GameObject managers = new GameObject("GameManager");
-		GameManagerRace gm = managers.AddComponent<GameManagerRace>();
-		g.gameManager = gm;
-		gm.carPrefabs = SharedScene.carPrefabs();
-		gm.customSkin = SharedScene.skin();
-		gm.bgResultsRace = new Texture2D(600, 400);
-		gm.raceStartObj = Host.Prefab("RaceStart");
-		gm.raceFinishObj = Host.Prefab("RaceFinish");
-		gm.stoplight = new GameObject("Stoplight").AddComponent<Stoplight>();
-		gm.stoplight.flagGirl = new GameObject("FlagGirl");
-		gm.stoplight.lights = new GameObject[] {new GameObject("Light1"), new GameObject("Light2"), new GameObject("Light3")};
-		gm.botManager = managers.AddComponent<BotManager>();
-		gm.botManager.totalBots = 0;
-		g.paths.points.Add(new Point(new Vector3(terrainSize / 2, 0, terrainSize / 2), Quaternion.identity));
+		raceManagers(g, new Vector3(terrainSize / 2, 0, terrainSize / 2));
 
 		GameObject world = new GameObject("World");
 		MapManager mm = world.AddComponent<MapManager>();
@@ -63,6 +50,25 @@ public static class RoadScenes {
 		mapMagic.generateInfinite = roadType == RoadType.Infinite;
 		mapMagic.splatPrototypes = new SplatPrototype[] {new SplatPrototype(), new SplatPrototype()};
 		return mm;
+	}
+
+	/// GameManagerRace with the cars and a BotManager with no bots, the one path point the client starts at.
+	public static GameManagerRace raceManagers(Game g, Vector3 start) {
+		GameObject managers = new GameObject("GameManager");
+		GameManagerRace gm = managers.AddComponent<GameManagerRace>();
+		g.gameManager = gm;
+		gm.carPrefabs = SharedScene.carPrefabs();
+		gm.customSkin = SharedScene.skin();
+		gm.bgResultsRace = new Texture2D(600, 400);
+		gm.raceStartObj = Host.Prefab("RaceStart");
+		gm.raceFinishObj = Host.Prefab("RaceFinish");
+		gm.stoplight = new GameObject("Stoplight").AddComponent<Stoplight>();
+		gm.stoplight.flagGirl = new GameObject("FlagGirl");
+		gm.stoplight.lights = new GameObject[] {new GameObject("Light1"), new GameObject("Light2"), new GameObject("Light3")};
+		gm.botManager = managers.AddComponent<BotManager>();
+		gm.botManager.totalBots = 0;
+		g.paths.points.Add(new Point(start, Quaternion.identity));
+		return gm;
 	}
 
 	static Zone zone(string name, Transform world, GameObject tree, GameObject lamp) {

@@ -81,6 +81,12 @@ public class ChunkManager : MonoBehaviour {
         GameObject playerObj = GameObject.FindGameObjectWithTag("Player");
         if(playerObj){
             playerTF = playerObj.transform;
+            // a player that starts in or under the ground is dropped onto it from above
+            Vector3 start = playerTF.position;
+            int ground = uc.getHeight(Mathf.RoundToInt(start.x), Mathf.RoundToInt(start.z));
+            if(start.y < ground + 1){
+                playerTF.position = new Vector3(start.x, ground + 10, start.z);
+            }
         }
         tf = transform;
         if(playerTF == null){
