@@ -252,6 +252,10 @@ public static class MenuScenes {
 		GameObject canvas = ui("GarageCanvas", null);
 		canvas.AddComponent<Canvas>();
 		button("Race", canvas.transform).onClick.AddListener(mm.loadChosenMap);
+		for (int i = 1; i <= PlanetScenes.jetCarNum; i++) {
+			int carNum = i;
+			button(i == PlanetScenes.jetCarNum ? "Jet" : "Car" + i, canvas.transform).onClick.AddListener(delegate { mm.chooseCar(carNum); });
+		}
 	}
 
 	// ---- Profile ----

@@ -9,7 +9,34 @@ public static class PlanetScenes {
 	public const int jetCarNum = 5;
 
 	public static void register() {
-		Host.RegisterScene(planetMapName, delegate { SharedScene.raceMode(ArenaMode.None); buildPlanetMap(); });
+		Host.RegisterScene(planetMapName, delegate { buildCarrierMap(); });
+	}
+
+	/// The map of the carriers as the game plays it: defend mode, in which the client's jet starts on its team's
+	/// carrier. The planet map's ground, planet, carriers and net ball, GameManagerDefend with the cars and the jet,
+	/// BotManager sending two jets from the blue carrier, and minions behind the start line. Offline its Start
+	/// joins the client (team red) and starts the game.
+	public static GameManagerDefend buildCarrierMap() {
+		Game.playMode = PlayMode.Defend;
+		Game.arenaMode = ArenaMode.None;
+		Game g = SharedScene.buildGame();
+		SharedScene.buildGround();
+		GameObject managers = new GameObject("GameManager");
+		GameManagerDefend gm = managers.AddComponent<GameManagerDefend>();
+		g.gameManager = gm;
+		gm.carPrefabs = withJet(SharedScene.carPrefabs());
+		gm.customSkin = SharedScene.skin();
+		BotManager bm = managers.AddComponent<BotManager>();
+		bm.totalBots = 2;
+		bm.forceCarChoiceNum = jetCarNum;
+		gm.botManager = bm;
+		planetParts(g);
+		bm.blueSpawnTF = GameObject.Find("CarrierBlue").transform.Find("spawnPos");
+		GameObject minion = minionPrefab();
+		for (int i = 0; i < 3; i++) {
+			Object.Instantiate(minion, new Vector3(-6 + 6 * i, 0, -60), Quaternion.identity);
+		}
+		return gm;
 	}
 
 	/// The race map's pieces with no bots, the jet as car 5, a planet whose surface is the ground, a carrier
@@ -17,21 +44,29 @@ public static class PlanetScenes {
 	public static GameManagerRace buildPlanetMap() {
 		GameManagerRace gm = SharedScene.buildRaceMap();
 		gm.botManager.totalBots = 0;
-		GameObject[] cars = new GameObject[gm.carPrefabs.Length + 1];
-		for (int i = 0; i < gm.carPrefabs.Length; i++) {
-			addSkidParts(gm.carPrefabs[i]);
-			cars[i] = gm.carPrefabs[i];
+		gm.carPrefabs = withJet(gm.carPrefabs);
+		planetParts(Object.FindObjectOfType<Game>());
+		return gm;
+	}
+
+	/// The cars with their skid parts, then the jet as car jetCarNum.
+	static GameObject[] withJet(GameObject[] carPrefabs) {
+		GameObject[] cars = new GameObject[carPrefabs.Length + 1];
+		for (int i = 0; i < carPrefabs.Length; i++) {
+			addSkidParts(carPrefabs[i]);
+			cars[i] = carPrefabs[i];
 		}
 		cars[jetCarNum - 1] = jetPrefab();
-		gm.carPrefabs = cars;
+		return cars;
+	}
 
-		Game g = Object.FindObjectOfType<Game>();
+	/// A planet whose surface is the ground, a carrier for each team and a net ball.
+	static void planetParts(Game g) {
 		g.hasPlanet = true;
 		g.planet = planet(new Vector3(0, -20000, 0), 20000f);
 		carrier(TeamName.Red, new Vector3(-200, 0, 0));
 		carrier(TeamName.Blue, new Vector3(200, 0, 0));
 		netBall(new Vector3(0, 1, 30));
-		return gm;
 	}
 
 	/// Skid marks and dust smoke on every wheel of a car prefab, and the skid clip of its sound.
@@ -47,7 +82,7 @@ public static class PlanetScenes {
 		car.GetComponent<CarSound>().skidClip = new AudioClip();
 	}
 
-	/// The shared car turned jet: its JetParams with two wing trails, the net sphere the carrier's trigger
+	/// The shared car turned jet: its JetParams with two wing trails, the cockpit and its camera point, the net sphere the carrier's trigger
 	/// knows it by, and wheels that hurt it on hard landings off the runway.
 	public static GameObject jetPrefab() {
 		GameObject jet = SharedScene.carPrefab("Jet", jetCarNum, 1200);
@@ -65,6 +100,13 @@ public static class PlanetScenes {
 			wing.transform.localPosition = new Vector3(i == 0 ? -3 : 3, 0, 0);
 			jp.trailRenderers[i] = wing.AddComponent<TrailRenderer>();
 		}
+		car.cockpit = new GameObject("Cockpit").transform;
+		car.cockpit.SetParent(jet.transform, false);
+		car.cockpit.localPosition = new Vector3(0, 0.8f, 0.5f);
+		car.cockpit.gameObject.SetActive(false);
+		car.cockpitCamPos = new GameObject("CockpitCamPos").transform;
+		car.cockpitCamPos.SetParent(jet.transform, false);
+		car.cockpitCamPos.localPosition = new Vector3(0, 1.2f, 0.6f);
 		GameObject sphere = new GameObject("NetSphere");
 		sphere.transform.SetParent(jet.transform, false);
 		SphereCollider col = sphere.AddComponent<SphereCollider>();
@@ -113,10 +155,12 @@ public static class PlanetScenes {
 		return go.AddComponent<mgNetBall>();
 	}
 
-	/// A minion: its body, the PlayerEntity its bot player drives, a voice with three ouch clips.
+	/// A minion: its body (floating, pushed along the ground), the PlayerEntity its bot player drives, a voice with three ouch clips.
 	public static GameObject minionPrefab() {
 		GameObject m = Host.Prefab("Minion");
-		m.AddComponent<Rigidbody>().mass = 50f;
+		Rigidbody rb = m.AddComponent<Rigidbody>();
+		rb.mass = 50f;
+		rb.useGravity = false;
 		m.AddComponent<SphereCollider>();
 		m.AddComponent<PlayerEntity>();
 		m.AddComponent<AudioSource>();

@@ -763,6 +763,17 @@ namespace Zalritor
             GUILayout.EndArea();
         }
 
+        /// <summary>
+        /// The garage's car buttons: the car the client drives from the next map on, by its number in
+        /// the map's carPrefabs, named on the garage's stats board.
+        /// </summary>
+        public void chooseCar(int carNum)
+        {
+            Game.chosenCarNum = carNum;
+            carName = "Car " + carNum;
+            print("chooseCar: Game.chosenCarNum=" + Game.chosenCarNum);
+        }
+
         public void loadChosenMap()
         {
             // An empty map name falls back to the first level.

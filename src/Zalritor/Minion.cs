@@ -4,8 +4,8 @@ using UnityEngine;
 
 namespace Zalritor {
 /// <summary>
-/// A ground creature that spawns with the client as its target and is pushed along world Z while
-/// far from it.
+/// A ground creature that takes the client as its target when it starts, is pushed along world Z
+/// while far from it and says ouch when it bumps into something.
 /// </summary>
 public class Minion : MonoBehaviour
 {
@@ -40,7 +40,6 @@ public class Minion : MonoBehaviour
         audioSrc = GetComponent<AudioSource>();
 
         curEntity.init();
-        curEntity.assignTarget(Game.s.client.gameObject);
 
 
         player = gameObject.AddComponent<Player>();
@@ -59,7 +58,12 @@ public class Minion : MonoBehaviour
     }
 
     void Start() {
+        curEntity.assignTarget(Game.s.client.gameObject);
         player.assignTeam(Game.s.client.enemyTeamName, false);
+    }
+
+    void OnCollisionEnter(Collision col) {
+        sayOuch();
     }
 
     void OnDestroy() {
