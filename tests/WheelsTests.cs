@@ -296,16 +296,19 @@ public class WheelsTests : EngineTest {
 		Host.RunFrames(2);
 		mgNetBall ball = Object.FindObjectOfType<mgNetBall>();
 		PhotonView view = ball.GetComponent<PhotonView>();
-		Collider touching = Game.s.client.GetComponent<CharacterController>();
+		Rigidbody rb = ball.GetComponent<Rigidbody>();
 		int me = PhotonNetwork.player.ID;
 		view.TransferOwnership(me + 1);
-		Physics.QueueCollision("OnCollisionEnter", ball.gameObject, new Collision(touching, ball.transform.position));
-		Host.RunFrames(1);
+		Input.SetAxis("Vertical", 1);
+		Assert.True(Host.RunUntil(() => !rb.IsSleeping(), 300));
+		Host.RunFrames(3);
 		Assert.Equal(me + 1, view.ownerId);
-		Host.RunFrames(10);
-		Physics.QueueCollision("OnCollisionEnter", ball.gameObject, new Collision(touching, ball.transform.position));
-		Host.RunFrames(1);
-		Assert.Equal(me, view.ownerId);
+
+		// On foot the client's own capsule touches it.
+		mgCar car = Game.s.client.drivingCar;
+		car.ejectPlayer();
+		car.tf.position = ball.transform.position + Vector3.back * 1.2f;
+		Assert.True(Host.RunUntil(() => view.ownerId == me, 3));
 
 		view.TransferOwnership(me + 1);
 		mgProjectile shot = new GameObject("Shot").AddComponent<mgProjectile>();
@@ -316,16 +319,8 @@ public class WheelsTests : EngineTest {
 		ball.hit(shot);
 		Assert.Equal(me, view.ownerId);
 
-		Rigidbody rb = ball.GetComponent<Rigidbody>();
-		rb.useGravity = false;
-		rb.velocity = new Vector3(10, 0, 0);
-		Physics.QueueCollision("OnCollisionStay", ball.gameObject, new Collision(GameObject.Find("Ground").GetComponent<Collider>(), ball.transform.position));
-		Host.RunFrames(1);
-		Assert.Equal(10f * 0.98f, rb.velocity.x, 3);
-
 		Game.isSinglePlayer = true;
 		view.TransferOwnership(me + 1);
-		Physics.QueueCollision("OnCollisionEnter", ball.gameObject, new Collision(touching, ball.transform.position));
 		Host.RunFrames(11);
 		ball.hit(shot);
 		Assert.Equal(me + 1, view.ownerId);

@@ -42,7 +42,9 @@ public static class ArenaScenes {
 		GameObject flag = new GameObject("Flag-" + teamName);
 		flag.transform.SetParent(home.transform, false);
 		flag.transform.localPosition = new Vector3(0, 2, 0);
-		flag.AddComponent<SphereCollider>().radius = 8;
+		SphereCollider trigger = flag.AddComponent<SphereCollider>();
+		trigger.radius = 8;
+		trigger.isTrigger = true;
 		flag.AddComponent<Flag>();
 		return home;
 	}

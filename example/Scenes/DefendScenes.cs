@@ -120,7 +120,9 @@ public static class DefendScenes {
 
 		GameObject detector = point("BeamDetector", ufo.transform, new Vector3(0, -30, 0));
 		detector.layer = LayerMask.NameToLayer("Ignore Raycast");
-		detector.AddComponent<BoxCollider>().size = new Vector3(30, 60, 30);
+		BoxCollider beamBox = detector.AddComponent<BoxCollider>();
+		beamBox.size = new Vector3(30, 60, 30);
+		beamBox.isTrigger = true;
 		detector.AddComponent<BeamDetector>();
 
 		GameObject gunObj = point("Gun", ufo.transform, new Vector3(0, -4, 0));

@@ -13,7 +13,7 @@ public static class PlanetScenes {
 	}
 
 	/// The race map's pieces with no bots, the jet as car 5, a planet whose surface is the ground, a carrier
-	/// for each team and a net ball. The client joins when GameManagerRace starts.
+	/// for each team and a net ball resting on the ground. The client joins when GameManagerRace starts.
 	public static GameManagerRace buildPlanetMap() {
 		GameManagerRace gm = SharedScene.buildRaceMap();
 		gm.botManager.totalBots = 0;
@@ -89,7 +89,9 @@ public static class PlanetScenes {
 		GameObject runway = new GameObject("Runway");
 		runway.transform.SetParent(ship.transform, false);
 		runway.transform.localPosition = new Vector3(0, 5, 0);
-		runway.AddComponent<BoxCollider>().size = new Vector3(40, 10, 300);
+		BoxCollider runwayBox = runway.AddComponent<BoxCollider>();
+		runwayBox.size = new Vector3(40, 10, 300);
+		runwayBox.isTrigger = true;
 		AircraftCarrier c = runway.AddComponent<AircraftCarrier>();
 		c.teamName = team;
 		return c;
@@ -108,7 +110,9 @@ public static class PlanetScenes {
 		GameObject go = new GameObject("NetBall");
 		go.transform.position = pos;
 		go.AddComponent<PhotonView>();
-		go.AddComponent<Rigidbody>().mass = 10f;
+		Rigidbody rb = go.AddComponent<Rigidbody>();
+		rb.mass = 10f;
+		rb.Sleep();
 		go.AddComponent<SphereCollider>().radius = 1f;
 		return go.AddComponent<mgNetBall>();
 	}

@@ -152,7 +152,7 @@ public static class SharedScene {
 		gun.weapons = new WeaponLauncher[] {launcher};
 
 		GameObject dmgZone = child("DmgZone", car.transform, new Vector3(0, 0, 2));
-		dmgZone.AddComponent<BoxCollider>();
+		dmgZone.AddComponent<BoxCollider>().isTrigger = true;
 		dmgZone.AddComponent(typeof(mgCar).Assembly.GetType("Zalritor.CarDmgZone"));
 
 		GameObject antenna = child("Antenna", car.transform, new Vector3(0.8f, 0.5f, -1.8f));

@@ -1,9 +1,10 @@
-// Stand-in for Unity's Collider (UnityEngine.PhysicsModule): an enabled shape whose world bounds the physics queries test.
+// Stand-in for Unity's Collider (UnityEngine.PhysicsModule): an enabled shape whose world bounds the physics queries and contacts test.
 using System;
 
 namespace UnityEngine {
 	public class Collider : Component {
 		public bool enabled { get; set; } = true;
+		public bool isTrigger { get; set; }
 
 		public virtual Bounds bounds {
 			get { return new Bounds(transform.position, Vector3.zero); }
@@ -18,6 +19,14 @@ namespace UnityEngine {
 				return null;
 			}
 		}
+
+		// Where a ray from origin along the unit dir first meets the shape (a ray starting inside the bounds does not).
+		internal virtual bool raycast(Vector3 origin, Vector3 dir, out float distance, out Vector3 normal) {
+			return Physics.enterBox(bounds, origin, dir, out distance, out normal);
+		}
+
+		// Whether the shape meets a box already known to overlap its bounds.
+		internal virtual bool touches(Bounds box) { return true; }
 
 		// The world AABB of a local box (centre, size) under a transform.
 		internal static Bounds worldBounds(Transform t, Vector3 center, Vector3 size) {

@@ -1,4 +1,4 @@
-// Stand-in for Unity's WheelCollider and WheelHit (UnityEngine.VehiclesModule): GetGroundHit casts down from the wheel centre;
+// Stand-in for Unity's WheelCollider and WheelHit (UnityEngine.VehiclesModule): GetGroundHit casts down through the wheel;
 // each physics step the suspension spring and damper push the attached Rigidbody up off the ground it finds.
 namespace UnityEngine {
 	public struct WheelHit {
@@ -25,11 +25,12 @@ namespace UnityEngine {
 			Transform own = rb != null ? rb.transform : transform;
 			float reach = radius + suspensionDistance;
 			RaycastHit rh;
-			if (!Physics.cast(transform.position, -transform.up, reach, -1, own, out rh)) return false;
+			// Cast from the wheel's top, so a wheel sunk into rising ground still finds it.
+			if (!Physics.cast(transform.position + transform.up * radius, -transform.up, reach + radius, -1, own, out rh)) return false;
 			hit.collider = rh.collider;
 			hit.point = rh.point;
 			hit.normal = rh.normal;
-			hit.force = (reach - rh.distance) * suspensionSpring;
+			hit.force = (reach + radius - rh.distance) * suspensionSpring;
 			return true;
 		}
 

@@ -4,12 +4,12 @@ using System.Collections.Generic;
 
 namespace UnityEngine {
 	public sealed class Mesh : Object {
-		Vector3[] verts = new Vector3[0];
+		internal Vector3[] verts = new Vector3[0];
 		Vector3[] norms = new Vector3[0];
 		Vector4[] tangentArr = new Vector4[0];
 		Vector2[] uvs = new Vector2[0];
 		Color32[] cols = new Color32[0];
-		int[] tris = new int[0];
+		internal int[] tris = new int[0];
 		internal Bounds localBounds = new Bounds(Vector3.zero, Vector3.zero);
 
 		public Mesh() { }

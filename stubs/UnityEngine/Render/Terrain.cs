@@ -1,4 +1,5 @@
 // Stand-in for Unity's Terrain: keeps its TerrainData and detail settings; SampleHeight reads the heightmap; draws nothing.
+// CreateTerrainGameObject gives it its TerrainCollider, as Unity's does.
 namespace UnityEngine {
 	public class Terrain : Behaviour {
 		public TerrainData terrainData { get; set; }
@@ -14,6 +15,7 @@ namespace UnityEngine {
 		public static GameObject CreateTerrainGameObject(TerrainData assignTerrain) {
 			GameObject go = new GameObject("Terrain");
 			go.AddComponent<Terrain>().terrainData = assignTerrain;
+			go.AddComponent<TerrainCollider>().terrainData = assignTerrain;
 			return go;
 		}
 
