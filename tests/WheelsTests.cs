@@ -3,6 +3,7 @@ using UnityEngine;
 using Xunit;
 using Zalritor;
 using Renvofen;
+using UnityEngine.SceneManagement;
 
 // Wheels, skid marks, smoke, jets, planets and minions on the planet map, run by the frame loop.
 public class WheelsTests : EngineTest {
@@ -19,6 +20,20 @@ public class WheelsTests : EngineTest {
 	}
 
 	static mgCar client() { return Game.s.client.drivingCar; }
+
+	// The carriers' map as a user reaches it: the car picked by its garage button, then the map loaded.
+	static mgCar carrierMap(string carButton) {
+		Game.isSinglePlayer = true;
+		Game.chosenCarNum = 1;
+		MenuScenes.register();
+		PlanetScenes.register();
+		SceneManager.LoadScene("Garage");
+		Host.RunFrames(2);
+		GameObject.Find(carButton).GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+		SceneManager.LoadScene(PlanetScenes.planetMapName);
+		Host.RunFrames(2);
+		return client();
+	}
 
 	static Mesh skidMesh(mgCar car) { return GameObject.Find(car.name + "Skid").GetComponent<MeshFilter>().mesh; }
 
@@ -193,6 +208,54 @@ public class WheelsTests : EngineTest {
 		Host.RunSeconds(0.5f);
 		Assert.False(jet.jetParams.isOnRunway);
 		Assert.NotEqual(spawn.rotation, jet.tf.rotation);
+		Assert.Empty(Host.exceptions);
+	}
+
+	[Fact]
+	public void TheChosenJetStartsPinnedOnItsCarrierTakesOffAndClimbsWithTheCockpitViewOnC() {
+		mgCar jet = carrierMap("Jet");
+		Transform spawn = GameObject.Find("CarrierRed").transform.Find("spawnPos");
+		Assert.Equal(CarType.Jet, jet.carType);
+		Assert.True(jet.jetParams.isOnRunway);
+		Assert.True(Vector3.Distance(spawn.position, jet.tf.position) < 2);
+		Input.SetAxis("Vertical", 1);
+		Input.SetAxis("Horizontal", 1);
+		Host.RunSeconds(1);
+		Assert.Equal(spawn.rotation, jet.tf.rotation);
+		Input.SetAxis("Horizontal", 0);
+		Assert.True(Host.RunUntil(() => !jet.jetParams.isOnRunway, 1000));
+		float y = jet.tf.position.y;
+		Host.RunSeconds(5);
+		Assert.True(jet.tf.position.y > y + 10);
+		// the bots' jets, from the blue carrier, dodge the ground their rays meet ahead by climbing
+		Assert.Equal(2, BotManager.s.bots.Count);
+		foreach (Player bot in BotManager.s.bots) {
+			Assert.Equal(CarType.Jet, bot.drivingCar.carType);
+			Assert.True(bot.drivingCar.tf.position.y > 50);
+		}
+
+		Input.PressKey(KeyCode.C);
+		Host.Frame();
+		Assert.True(CarCam.viewModeCockpit);
+		Assert.Equal(jet.cockpitCamPos.position, Camera.main.transform.position);
+		CarCam.viewModeCockpit = false;
+		Assert.Empty(Host.exceptions);
+	}
+
+	[Fact]
+	public void MinionsOnTheCarriersMapChaseTheClientAndSayOuchWhenTheyBumpIntoItsCar() {
+		Minion.cID = 1;
+		typeof(Minion).GetField("lastOuchClipTime", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, 0f);
+		mgCar car = carrierMap("Car1");
+		Minion[] minions = Object.FindObjectsOfType<Minion>();
+		Assert.Equal(3, minions.Length);
+		Minion ahead = null;
+		foreach (Minion m in minions) if (Mathf.Abs(m.tf.position.x - car.tf.position.x) < 1) ahead = m;
+		Assert.Equal(car.player.tf, ahead.GetComponent<PlayerEntity>().targetTF);
+		float start = Vector3.Distance(ahead.tf.position, car.tf.position);
+		Assert.True(Host.RunUntil(() => ahead.GetComponent<AudioSource>().lastOneShot != null, 500));
+		Assert.True(Vector3.Distance(ahead.tf.position, car.tf.position) < Mathf.Min(5, start));
+		Host.RunSeconds(2);
 		Assert.Empty(Host.exceptions);
 	}
 

@@ -13,7 +13,7 @@ public static class PlanetScenes {
 	}
 
 	/// The map of the carriers as the game plays it: defend mode, in which the client's jet starts on its team's
-	/// carrier. The planet map's ground, planet, carriers and net ball, GameManagerDefend with the cars and the jet,
+	/// carrier. The planet map's ground, carriers and net ball under the sky (no planet pulling the jets down), GameManagerDefend with the cars and the jet,
 	/// BotManager sending two jets from the blue carrier, and minions behind the start line. Offline its Start
 	/// joins the client (team red) and starts the game.
 	public static GameManagerDefend buildCarrierMap() {
@@ -30,7 +30,7 @@ public static class PlanetScenes {
 		bm.totalBots = 2;
 		bm.forceCarChoiceNum = jetCarNum;
 		gm.botManager = bm;
-		planetParts(g);
+		carriersAndBall();
 		bm.blueSpawnTF = GameObject.Find("CarrierBlue").transform.Find("spawnPos");
 		GameObject minion = minionPrefab();
 		for (int i = 0; i < 3; i++) {
@@ -45,7 +45,10 @@ public static class PlanetScenes {
 		GameManagerRace gm = SharedScene.buildRaceMap();
 		gm.botManager.totalBots = 0;
 		gm.carPrefabs = withJet(gm.carPrefabs);
-		planetParts(Object.FindObjectOfType<Game>());
+		Game g = Object.FindObjectOfType<Game>();
+		g.hasPlanet = true;
+		g.planet = planet(new Vector3(0, -20000, 0), 20000f);
+		carriersAndBall();
 		return gm;
 	}
 
@@ -60,10 +63,7 @@ public static class PlanetScenes {
 		return cars;
 	}
 
-	/// A planet whose surface is the ground, a carrier for each team and a net ball.
-	static void planetParts(Game g) {
-		g.hasPlanet = true;
-		g.planet = planet(new Vector3(0, -20000, 0), 20000f);
+	static void carriersAndBall() {
 		carrier(TeamName.Red, new Vector3(-200, 0, 0));
 		carrier(TeamName.Blue, new Vector3(200, 0, 0));
 		netBall(new Vector3(0, 1, 30));
@@ -159,7 +159,7 @@ public static class PlanetScenes {
 		return go.AddComponent<mgNetBall>();
 	}
 
-	/// A minion: its body (floating, pushed along the ground), the PlayerEntity its bot player drives, a voice with three ouch clips.
+	/// A minion: its body (floating, pushed along the ground), the PlayerEntity and BotBrain of its bot player, a voice with three ouch clips.
 	public static GameObject minionPrefab() {
 		GameObject m = Host.Prefab("Minion");
 		Rigidbody rb = m.AddComponent<Rigidbody>();
@@ -167,6 +167,7 @@ public static class PlanetScenes {
 		rb.useGravity = false;
 		m.AddComponent<SphereCollider>();
 		m.AddComponent<PlayerEntity>();
+		m.AddComponent<BotBrain>();
 		m.AddComponent<AudioSource>();
 		Minion minion = m.AddComponent<Minion>();
 		minion.ouchClips = new AudioClip[] {new AudioClip(), new AudioClip(), new AudioClip()};
