@@ -170,22 +170,36 @@ public class WorldTests : EngineTest {
 	}
 
 	[Fact]
-	public void TheRoadMapRecentresAsTheCarDrivesOnAndPaintsItsNewTilesRoadUnderTheRoad() {
+	public void TheRoadMapRecentresAsTheCarDrivesOnAndPaintsTheRoadLayerUnderItsNewTilesRoads() {
 		Game.isSinglePlayer = true;
 		Game.chosenCarNum = 1;
 		RoadScenes.register();
 		UnityEngine.SceneManagement.SceneManager.LoadScene(RoadScenes.roadMapName);
 		mm = MapManager.s;
 		Assert.True(Host.RunUntil(() => ProcRoad.s.hasSetCarPos, 300));
-		TerrainManager tm = tile(0, 0);
-		TerrainData data = tm.terrain.terrainData;
+		List<TerrainManager> first = Host.AllComponents<TerrainManager>();
+		Vector3 world = mm.transform.position;
+		Transform car = Game.s.client.drivingCar.tf;
+		Input.SetAxis("Vertical", 1);
+		Assert.True(Host.RunUntil(() => mm.transform.position != world, 3000));
+		Assert.True(new Vector2(car.position.x, car.position.z).magnitude < 100);
+		Assert.True(car.position.y > tile(0, 0).terrain.SampleHeight(car.position) - 2);
+
+		TerrainManager paved = null;
+		Assert.True(Host.RunUntil(delegate {
+			foreach (TerrainManager tm in Host.AllComponents<TerrainManager>()) {
+				if (!first.Contains(tm) && tm.containsRoad && tm.buildingCompleted) paved = tm;
+			}
+			return paved != null;
+		}, 1500));
+		TerrainData data = paved.terrain.terrainData;
 		float[,,] splat = data.GetAlphamaps(0, 0, data.alphamapResolution, data.alphamapResolution);
 		float cell = data.size.x / data.alphamapResolution;
-		Vector3 onRoad = tm.gameObject.GetComponents<BezierSpline>()[0].GetPoint(0.5f) - tm.transform.position;
-		Assert.Equal(1, splat[(int)(onRoad.z / cell), (int)(onRoad.x / cell), 1]);
-		Assert.Equal(0, splat[(int)(onRoad.z / cell), (int)(onRoad.x / cell), 0]);
-		Assert.Equal(1, splat[(int)(onRoad.z / cell) + 8, (int)(onRoad.x / cell) + 8, 0]);
-
+		Vector3 onRoad = paved.gameObject.GetComponents<BezierSpline>()[0].GetPoint(0.5f) - paved.transform.position;
+		int x = (int)(onRoad.x / cell), z = (int)(onRoad.z / cell);
+		Assert.Equal(1, splat[z, x, 1]);
+		Assert.Equal(0, splat[z, x, 0]);
+		Assert.Equal(1, splat[z + 8, x + 8, 0]);
 		Assert.Empty(Host.exceptions);
 	}
 

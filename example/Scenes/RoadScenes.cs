@@ -36,6 +36,8 @@ public static class RoadScenes {
 		MapManager mm = world.AddComponent<MapManager>();
 		mm.roadType = roadType;
 		mm.centerOnPlayerDist = roadType == RoadType.Infinite ? 1000 : 0;
+		mm.terrainHeight = 120;
+		mm.terrainHeightRange = 40;
 		ProcRoad road = world.AddComponent<ProcRoad>();
 		road.roadMat = new Material();
 		road.roadShape = new AnimationCurve(new Keyframe(0, -0.5f), new Keyframe(0.1f, 0), new Keyframe(0.5f, 0.15f), new Keyframe(0.9f, 0), new Keyframe(1, -0.5f));
