@@ -130,19 +130,25 @@ public class BehaviourTests : EngineTest {
 		Assert.True(rb.IsSleeping());
 		Assert.Equal(RigidbodyConstraints.FreezeAll, rb.constraints);
 
-		GameObject wall = new GameObject("Wall");
-		Physics.QueueCollision("OnCollisionEnter", s.gameObject, new Collision(wall.AddComponent<BoxCollider>(), new Vector3(1, 0, 0)));
-		Host.RunFrames(1);
+		GameObject shot = new GameObject("Shot");
+		shot.transform.position = new Vector3(0, 3, 0);
+		shot.AddComponent<Rigidbody>().velocity = new Vector3(0, -20, 0);
+		BoxCollider tip = new GameObject("Tip").AddComponent<BoxCollider>();
+		tip.transform.SetParent(shot.transform, false);
+		shot.transform.SetParent(new GameObject("Static").transform);
+		Host.RunFrames(10);
+		Assert.True(shot.transform.position.y < -1);
 		Assert.Equal(RigidbodyConstraints.FreezeAll, rb.constraints);
 
 		GameObject car = new GameObject("Car");
-		car.AddComponent<Rigidbody>();
+		car.transform.position = new Vector3(-3, 0, 0);
+		Rigidbody body = car.AddComponent<Rigidbody>();
+		body.useGravity = false;
+		body.velocity = new Vector3(10, 0, 0);
 		BoxCollider wheel = new GameObject("Wheel").AddComponent<BoxCollider>();
-		wheel.transform.SetParent(car.transform);
-		Physics.QueueCollision("OnCollisionEnter", s.gameObject, new Collision(wheel, new Vector3(1, 0, 0)));
-		Host.RunFrames(1);
-		Assert.Equal(RigidbodyConstraints.None, rb.constraints);
-		Assert.Equal(new Vector3(1, 0, 0), GameObject.Find("Sparks(Clone)").transform.position);
+		wheel.transform.SetParent(car.transform, false);
+		Assert.True(Host.RunUntil(() => rb.constraints == RigidbodyConstraints.None, 30));
+		Assert.InRange(GameObject.Find("Sparks(Clone)").transform.position.x, -1f, 0f);
 		Host.RunSeconds(1.1f);
 		Assert.True(s == null);
 	}
@@ -189,11 +195,12 @@ public class BehaviourTests : EngineTest {
 		ResetBoundary b = add<ResetBoundary>("Boundary");
 		b.resetPos = new GameObject("Spawn").transform;
 		b.resetPos.position = new Vector3(0, 10, 0);
+		b.gameObject.AddComponent<BoxCollider>().isTrigger = true;
 		GameObject car = new GameObject("Car");
-		car.transform.position = new Vector3(100, -50, 0);
+		car.transform.position = new Vector3(0.5f, 0, 0);
+		car.AddComponent<Rigidbody>().useGravity = false;
 		BoxCollider body = new GameObject("Body").AddComponent<BoxCollider>();
-		body.transform.SetParent(car.transform);
-		Physics.QueueTrigger("OnTriggerEnter", b.gameObject, body);
+		body.transform.SetParent(car.transform, false);
 		Host.RunFrames(1);
 		Assert.Equal(new Vector3(0, 10, 0), car.transform.position);
 	}

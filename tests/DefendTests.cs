@@ -25,12 +25,8 @@ public class DefendTests : EngineTest {
 		return GameObject.Find("Villager" + num).GetComponent<Victim>();
 	}
 
-	// Unity's physics part: the beam detector's trigger fires when a collider's bounds meet it.
 	static bool beamTouches(UFO ufo, Collider other) {
-		BoxCollider detector = ufo.transform.Find("BeamDetector").GetComponent<BoxCollider>();
-		if (!detector.bounds.Intersects(other.bounds)) return false;
-		Physics.QueueTrigger("OnTriggerEnter", detector.gameObject, other);
-		return true;
+		return ufo.transform.Find("BeamDetector").GetComponent<BoxCollider>().bounds.Intersects(other.bounds);
 	}
 
 	static void putUnder(Victim v, UFO ufo) {
@@ -222,7 +218,6 @@ public class DefendTests : EngineTest {
 
 		Victim second = victim(2);
 		second.tf.position = ufo.tf.position + Vector3.down * 30;
-		Physics.QueueTrigger("OnTriggerEnter", ufo.transform.Find("BeamDetector").gameObject, second.GetComponent<Collider>());
 		Host.Frame();
 		Assert.Null(ufo.abductingVictim);
 		Assert.Empty(Host.exceptions);

@@ -8,7 +8,6 @@ using Zalritor;
 public class FlagTests : EngineTest, System.IDisposable {
 	GameManagerRace gm;
 	Game g;
-	List<Collider> inside = new List<Collider>();
 
 	// The arena map sets the static mode; other maps' tests expect none.
 	public void Dispose() {
@@ -37,26 +36,10 @@ public class FlagTests : EngineTest, System.IDisposable {
 		Assert.True(Host.RunUntil(() => g.gameState == GameState.Battle, 500));
 	}
 
-	// The host's part of the physics: a body entering a flag's trigger sphere sends it OnTriggerEnter once.
-	void frame(mgCar car) {
-		Collider body = car.GetComponent<Collider>();
-		foreach (Flag flag in new Flag[] {g.flagRed, g.flagBlue}) {
-			Collider trigger = flag.GetComponent<Collider>();
-			if (!trigger.bounds.Intersects(body.bounds)) {
-				inside.Remove(trigger);
-			} else if (!inside.Contains(trigger)) {
-				inside.Add(trigger);
-				Physics.QueueTrigger("OnTriggerEnter", flag.gameObject, body);
-			}
-		}
-		Host.Frame();
-	}
-
 	void moveTo(mgCar car, Vector3 pos) {
 		car.tf.position = pos;
 		car.rb.velocity = Vector3.zero;
-		frame(car);
-		frame(car);
+		Host.RunFrames(2);
 	}
 
 	Player spawnBot(Vector3 pos, Vector3 forward, int id) {
@@ -78,14 +61,14 @@ public class FlagTests : EngineTest, System.IDisposable {
 		Player bot = bm.bots[1];
 		Assert.Equal(BotBrain.Intention.CaptureFlag, bot.curEntity.botBrain.intent);
 
-		for (int i = 0; i < 3000 && !bot.drivingCar.flagAttached; i++) frame(bot.drivingCar);
+		Host.RunUntil(() => bot.drivingCar.flagAttached, 3000);
 		Assert.Equal(g.flagRed, bot.drivingCar.flagAttached);
 		Assert.Contains("inform: Bot 2 grabbed red flag!", Host.log);
-		frame(bot.drivingCar);
+		Host.Frame();
 		Assert.Equal(g.baseBlue.transform.position + Vector3.up * 100, bot.curEntity.botBrain.botTargetPos);
 		Assert.True(Vector3.Distance(bot.drivingCar.tf.position + Vector3.up * 3, g.flagRed.tf.position) < 0.001f);
 
-		for (int i = 0; i < 3000 && g.gameState == GameState.Battle; i++) frame(bot.drivingCar);
+		Host.RunUntil(() => g.gameState != GameState.Battle, 3000);
 		Assert.Equal(GameState.FlagCaptured, g.gameState);
 		Assert.Contains("inform: Bot 2 captured the flag! +1 blue Team!", Host.log);
 		Assert.Equal(1, g.teamBlueFlags);
@@ -99,19 +82,21 @@ public class FlagTests : EngineTest, System.IDisposable {
 	}
 
 	[Fact]
-	public void ClientCarriesTheBlueFlagHomeAndWinsTheRoundForRed() {
+	public void ClientDrivesThroughTheBlueFlagIsTurnedBackByTheWallAndCapturesItAtHome() {
 		startArena(true, 0);
 		runToBattle();
 		mgCar car = g.client.drivingCar;
-		moveTo(car, g.flagBlue.tf.position);
+		Input.SetAxis("Vertical", 1);
+		Assert.True(Host.RunUntil(() => car.flagAttached, 1000));
 		Assert.Equal(g.flagBlue, car.flagAttached);
-		car.tf.position = new Vector3(0, 0, 100);
+		Assert.True(Host.RunUntil(() => car.rb.velocity.z < -100, 500));
+		Assert.True(car.tf.position.z > ArenaScenes.wallDist - 10);
 		Host.RunSeconds(1.1f);
 		Assert.Contains(GUI.drawn, s => s.StartsWith("You\nK: 0  F: 0") && s.EndsWith("[FLAG]"));
 		Transform arrow = Camera.main.transform.Find("arrowPointer");
 		Assert.True(Vector3.Angle(arrow.forward, g.baseTrigRedPos - arrow.position) < 5);
 
-		moveTo(car, g.flagRed.tf.position);
+		Assert.True(Host.RunUntil(() => g.teamRedFlags > 0, 1000));
 		Assert.Contains("inform: You captured the flag! +1 red Team!", Host.log);
 		Assert.Equal(1, g.client.flagsWon);
 		Assert.Equal(1, g.teamRedFlags);
@@ -149,11 +134,11 @@ public class FlagTests : EngineTest, System.IDisposable {
 		Vector3 home = g.flagRed.tf.position;
 		Player bot = spawnBot(home, Vector3.forward, 1);
 		Host.Frame();
-		frame(bot.drivingCar);
+		Host.Frame();
 		Assert.Equal(g.flagRed, bot.drivingCar.flagAttached);
 		Assert.Contains("inform: Bot 0 grabbed red flag!", Host.log);
 		bot.drivingCar.addHealth(-100, PlayerEntity.InjuryCause.Projectile);
-		frame(bot.drivingCar);
+		Host.Frame();
 		Assert.Null(bot.drivingCar.flagAttached);
 		Assert.Equal(home, g.flagRed.tf.position);
 

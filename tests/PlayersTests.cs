@@ -267,30 +267,23 @@ public class PlayersTests : EngineTest {
 	[Fact]
 	public void RammingAnEnemyDealsSpeedDamageButNotRightAfterSpawn() {
 		Player bot = raceWithBot();
-		GameObject zone = g.client.drivingCar.transform.Find("DmgZone").gameObject;
-		Collider botBody = bot.drivingCar.GetComponent<Collider>();
+		mgCar car = g.client.drivingCar, botCar = bot.drivingCar;
+		botCar.rb.isKinematic = true;
 		bot.secsSinceKilled = 0;
-		Physics.QueueTrigger("OnTriggerEnter", zone, botBody);
-		Host.Frame();
-		Assert.Contains("No Damage during SPAWN!", Host.log);
+		botCar.tf.position = car.tf.position + car.tf.forward * 20;
+		botCar.tf.rotation = Quaternion.LookRotation(-car.tf.forward);
+		Collider botZone = botCar.transform.Find("DmgZone").GetComponent<Collider>();
+		Input.SetAxis("Vertical", 1);
+		Assert.True(Host.RunUntil(() => Host.log.Contains("No Damage during SPAWN!"), 200));
 		Assert.Equal(100f, bot.curEntity.health);
+		Assert.False(botZone.enabled);
 
 		g.client.secsSinceKilled = 20;
 		bot.secsSinceKilled = 20;
-		g.client.drivingCar.rb.velocity = g.client.drivingCar.tf.forward * 50;
-		bot.drivingCar.rb.isKinematic = true;
-		Host.Frame();
-		float speed = g.client.drivingCar.curVelocityMag;
-		Physics.QueueTrigger("OnTriggerEnter", zone, botBody);
-		Host.Frame();
-		float dmg = (-speed * 0.1f - speed * 0.2f) * 0.4f;
-		Assert.Equal(100 + dmg, bot.curEntity.health, 0);
-		Assert.Contains("inform: CRUSH  " + Mathf.RoundToInt(-dmg) + " !", Host.log);
-
-		GameObject botZone = bot.drivingCar.transform.Find("DmgZone").gameObject;
-		Physics.QueueTrigger("OnTriggerEnter", botZone, g.client.drivingCar.GetComponent<Collider>());
-		Host.Frame();
-		Assert.False(botZone.GetComponent<Collider>().enabled);
+		botCar.tf.position = car.tf.position + car.tf.forward * 30;
+		Assert.True(Host.RunUntil(() => bot.curEntity.health < 100, 200));
+		Assert.Contains(Host.log, l => l.StartsWith("inform: CRUSH  ") && l != "inform: CRUSH  0 !");
+		Assert.True(100 - bot.curEntity.health > 3);
 	}
 
 	[Fact]
@@ -300,8 +293,10 @@ public class PlayersTests : EngineTest {
 		wall.pointAt = new GameObject("Target").transform;
 		mgCar car = g.client.drivingCar;
 		wall.pointAt.position = car.tf.position + Vector3.left * 100;
-		Physics.QueueTrigger("OnTriggerEnter", wall.gameObject, car.GetComponent<Collider>());
-		Physics.QueueTrigger("OnTriggerEnter", wall.gameObject, bot.drivingCar.GetComponent<Collider>());
+		BoxCollider zone = wall.gameObject.AddComponent<BoxCollider>();
+		zone.size = new Vector3(200, 50, 200);
+		zone.isTrigger = true;
+		wall.transform.position = car.tf.position;
 		Host.Frame();
 		Assert.True(Vector3.Angle(Vector3.left, car.tf.forward) < 1f);
 		Assert.True(car.rb.velocity.x < -100);

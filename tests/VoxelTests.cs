@@ -58,15 +58,14 @@ public class VoxelTests : EngineTest {
 		return b;
 	}
 
-	// Plays the contact solver's part: once the block reaches top it rests there and touches the collider every step.
-	static void restOn(GameObject block, Collider ground, float top, int frames) {
+	// Plays the contact solver's part: once the block reaches top it rests there, just touching the collider.
+	static void restOn(GameObject block, float top, int frames) {
 		Rigidbody rb = block.GetComponent<Rigidbody>();
 		Host.RunUntil(delegate {
 			if (block == null) return true;
-			if (!rb.isKinematic && rb.position.y < top + 0.5f) {
-				rb.position = new Vector3(rb.position.x, top + 0.5f, rb.position.z);
+			if (!rb.isKinematic && rb.position.y < top + 0.45f) {
+				rb.position = new Vector3(rb.position.x, top + 0.45f, rb.position.z);
 				rb.velocity = Vector3.zero;
-				Physics.QueueCollision("OnCollisionStay", block, new Collision(ground, rb.position));
 			}
 			return false;
 		}, frames);
@@ -235,9 +234,8 @@ public class VoxelTests : EngineTest {
 		Vector3 cell = new Vector3(8, uc.getHeight(8, 12) + 1, 12);
 		Assert.Null(uc.getSolidBlock(cell));
 		Chunk chunk = cm.getChunkContaining(cell);
-		GameObject falling = dropBlock(cell + Vector3.up * 3, 1);
-		restOn(falling, chunk.GetComponent<MeshCollider>(), cell.y - 0.5f, 100);
-		Assert.True(falling == null);
+		GameObject falling = dropBlock(cell + Vector3.up * 6, 1);
+		Assert.True(Host.RunUntil(() => falling == null, 200));
 		Block b = uc.getSolidBlock(cell);
 		Assert.Equal(1, b.rot);
 		Assert.False(b.isSupport);
@@ -254,7 +252,9 @@ public class VoxelTests : EngineTest {
 		GameObject part = new GameObject("Part");
 		part.layer = LayerMask.NameToLayer("UniShape");
 		GameObject falling = dropBlock(cell + Vector3.up * 4, 0);
-		restOn(falling, part.AddComponent<BoxCollider>(), cell.y + 1.5f, 200);
+		part.transform.position = cell + Vector3.up;
+		part.AddComponent<BoxCollider>();
+		restOn(falling, cell.y + 1.5f, 200);
 		Assert.True(falling == null);
 		Assert.False(uc.getSolidBlock(cell).isSupport);
 		Assert.Empty(Host.exceptions);
@@ -267,7 +267,9 @@ public class VoxelTests : EngineTest {
 		GameObject ground = new GameObject("Ground");
 		ground.tag = "Renvofen";
 		GameObject falling = dropBlock(cell + Vector3.up * 3, 0);
-		restOn(falling, ground.AddComponent<BoxCollider>(), cell.y - 0.5f, 60);
+		ground.transform.position = cell + Vector3.down;
+		ground.AddComponent<BoxCollider>();
+		restOn(falling, cell.y - 0.5f, 60);
 		Assert.True(falling != null);
 		Assert.Contains("WARNING: chunk not available:" + cell, Host.log);
 

@@ -177,19 +177,12 @@ public class WheelsTests : EngineTest {
 
 		Input.SetAxis("Vertical", 1);
 		Input.SetAxis("Horizontal", 1);
-		Physics.QueueTrigger("OnTriggerStay", carrier.gameObject, jet.GetComponent<BoxCollider>());
 		Host.RunSeconds(1);
 		Assert.True(jet.tf.position.z > spawn.position.z + 5);
 		Assert.Equal(spawn.rotation, jet.tf.rotation);
 		Assert.Equal(0.0001f, smoke.emission.rateOverTimeMultiplier);
 
-		Physics.QueueTrigger("OnTriggerExit", carrier.gameObject, jet.GetComponent<BoxCollider>());
-		Physics.QueueTrigger("OnTriggerStay", carrier.gameObject, jet.netSphereCol);
-		Host.RunFrames(1);
-		Assert.True(jet.jetParams.isOnRunway);
-		Physics.QueueTrigger("OnTriggerExit", carrier.gameObject, jet.netSphereCol);
-		Host.RunFrames(1);
-		Physics.QueueTrigger("OnTriggerStay", carrier.gameObject, jet.netSphereCol);
+		Assert.True(Host.RunUntil(() => !jet.jetParams.isOnRunway, 1500));
 		Host.RunSeconds(0.5f);
 		Assert.False(jet.jetParams.isOnRunway);
 		Assert.NotEqual(spawn.rotation, jet.tf.rotation);

@@ -170,6 +170,28 @@ public class WorldTests : EngineTest {
 	}
 
 	[Fact]
+	public void TheCarDrivesOnTheRoadAndTheTerrainUntilItLeavesTheMap() {
+		buildRoadMap(RoadType.Set);
+		Player client = Game.s.client;
+		mgCar car = client.drivingCar;
+		Input.SetAxis("Vertical", 1);
+		float lowest = float.MaxValue, travelled = 0;
+		Vector3 start = car.tf.position;
+		Assert.True(Host.RunUntil(delegate {
+			foreach (Terrain t in Host.AllComponents<Terrain>()) {
+				Vector3 local = car.tf.position - t.transform.position;
+				if (local.x < 0 || local.z < 0 || local.x > t.terrainData.size.x || local.z > t.terrainData.size.z) continue;
+				lowest = Mathf.Min(lowest, car.tf.position.y - t.transform.position.y - t.SampleHeight(car.tf.position));
+			}
+			travelled = Mathf.Max(travelled, Vector3.Distance(start, car.tf.position));
+			return client.isOutOfBounds;
+		}, 4000));
+		Assert.True(lowest > -1);
+		Assert.True(travelled > 500);
+		Assert.Contains("Get Back to Battle!", GUI.drawn);
+	}
+
+	[Fact]
 	public void APlayerStrayingOutsideTheSingleTileIsHurtAndToldToGetBack() {
 		buildRoadMap(RoadType.Set);
 		Player client = Game.s.client;

@@ -1,5 +1,6 @@
 // Scene builders: the capture-the-flag arena (the race map's managers and track with the red and blue home
-// bases, each holding its team's flag, the bots' spawn at the blue base, and the event camera the capture shows).
+// bases, each holding its team's flag, the bots' spawn at the blue base, the event camera the capture shows, and the
+// wall-reverse zones behind the bases).
 using UnityEngine;
 using Zalritor;
 
@@ -7,6 +8,7 @@ public static class ArenaScenes {
 	public const string arenaMapName = "Map3";
 	public static readonly Vector3 redBasePos = new Vector3(0, -1, -500);
 	public static readonly Vector3 blueBasePos = new Vector3(0, -1, 500);
+	public const float wallDist = 700;
 
 	public static void register() {
 		Host.RegisterScene(arenaMapName, delegate { buildArenaMap(); });
@@ -32,7 +34,22 @@ public static class ArenaScenes {
 		gm.botManager.redSpawnTF.position = redBasePos + new Vector3(0, 2, 60);
 		gm.botManager.blueSpawnTF.position = blueBasePos + new Vector3(0, 2, -60);
 		gm.botManager.blueSpawnTF.rotation = Quaternion.LookRotation(Vector3.back);
+		Transform centre = new GameObject("ArenaCentre").transform;
+		wallReverse("WallReverse-north", new Vector3(0, 0, wallDist), centre);
+		wallReverse("WallReverse-south", new Vector3(0, 0, -wallDist), centre);
 		return gm;
+	}
+
+	/// A wall zone across an end of the arena, behind a base: a trigger that turns the client back to the centre.
+	public static WallReverse wallReverse(string name, Vector3 pos, Transform pointAt) {
+		GameObject wall = new GameObject(name);
+		wall.transform.position = pos;
+		BoxCollider box = wall.AddComponent<BoxCollider>();
+		box.size = new Vector3(2000, 100, 10);
+		box.isTrigger = true;
+		WallReverse w = wall.AddComponent<WallReverse>();
+		w.pointAt = pointAt;
+		return w;
 	}
 
 	/// A team's home base with its flag: its trigger sphere 2 above the base's centre.

@@ -11,7 +11,8 @@ public static class BlockScenes {
 		Host.RegisterScene(blockMapName, delegate { buildBlockMap(); });
 	}
 
-	/// The block map: its Start (UniCraft) runs ChunkManager.init, which builds the chunks around the player.
+	/// The block map: its Start (UniCraft) runs ChunkManager.init, which builds the chunks around the player; a
+	/// falling block hangs above them.
 	public static UniCraft buildBlockMap() {
 		GameObject ucObj = new GameObject("UniCraft");
 		UniCraft uc = ucObj.AddComponent<UniCraft>();
@@ -39,6 +40,7 @@ public static class BlockScenes {
 		camObj.AddComponent<Camera>();
 		camObj.transform.parent = player.transform;
 		camObj.transform.localPosition = new Vector3(0, 2, -6);
+		Object.Instantiate(fallingBlockPrefab(), new Vector3(2, 40, 2), Quaternion.identity);
 		return uc;
 	}
 

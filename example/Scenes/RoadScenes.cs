@@ -80,6 +80,9 @@ public static class RoadScenes {
 		go.AddComponent<MeshFilter>().sharedMesh = boxMesh(new Vector3(0.5f, height, 0.5f));
 		go.AddComponent<MeshRenderer>().sharedMaterial = new Material();
 		go.AddComponent<Rigidbody>();
+		BoxCollider trunk = go.AddComponent<BoxCollider>();
+		trunk.center = new Vector3(0, height / 2, 0);
+		trunk.size = new Vector3(0.5f, height, 0.5f);
 		go.AddComponent<SleepRBuntilHit>();
 		GameObject top = new GameObject("Top");
 		top.transform.SetParent(go.transform, false);
