@@ -1,4 +1,4 @@
-// Stand-in for Unity's Collision and ContactPoint (UnityEngine.PhysicsModule): what the host hands to OnCollisionEnter/Stay/Exit.
+// Stand-in for Unity's Collision and ContactPoint (UnityEngine.PhysicsModule): what Physics hands to OnCollisionEnter/Stay/Exit.
 namespace UnityEngine {
 	public struct ContactPoint {
 		Vector3 contactPoint;
@@ -12,8 +12,8 @@ namespace UnityEngine {
 		Collider other;
 		ContactPoint[] contactPoints;
 
-		// Host side: a collision with the collider `collider`, touching at `point`.
-		public Collision(Collider collider, Vector3 point) {
+		// A collision with the collider `collider`, touching at `point`.
+		internal Collision(Collider collider, Vector3 point) {
 			other = collider;
 			contactPoints = new ContactPoint[] { new ContactPoint(point) };
 		}

@@ -1,32 +1,14 @@
 // Stand-in for Unity's Physics (UnityEngine.PhysicsModule): bounds-based queries, Rigidbody integration per fixed step, and the
-// collision/trigger messages of the colliders that overlap after it (and any the host queued). No solver pushes bodies apart.
+// collision/trigger messages of the colliders that overlap after it. No solver pushes bodies apart.
 using System;
 using System.Collections.Generic;
 
 namespace UnityEngine {
 	public static class Physics {
-		class QueuedMessage {
-			public string message;
-			public GameObject target;
-			public object arg;
-		}
-
 		static readonly Vector3 gravity = new Vector3(0f, -9.81f, 0f);
-		static List<QueuedMessage> queue = new List<QueuedMessage>();
 		static Dictionary<long, Collider[]> touching = new Dictionary<long, Collider[]>();
 
-		// Host side: OnCollisionEnter/Stay/Exit for target, sent at the next fixed step.
-		public static void QueueCollision(string message, GameObject target, Collision collision) {
-			queue.Add(new QueuedMessage { message = message, target = target, arg = collision });
-		}
-
-		// Host side: OnTriggerEnter/Stay/Exit for target, sent at the next fixed step.
-		public static void QueueTrigger(string message, GameObject target, Collider other) {
-			queue.Add(new QueuedMessage { message = message, target = target, arg = other });
-		}
-
 		internal static void Reset() {
-			queue.Clear();
 			touching.Clear();
 		}
 
@@ -38,16 +20,6 @@ namespace UnityEngine {
 				if (rb == null || !rb.gameObject.activeInHierarchy || rb.gameObject.isAsset) continue;
 				if (rb.isKinematic || rb.IsSleeping()) continue;
 				rb.integrate(dt, gravity);
-			}
-			List<QueuedMessage> due = queue;
-			queue = new List<QueuedMessage>();
-			foreach (QueuedMessage m in due) {
-				if (m.target == null) continue;
-				if (m.arg is Collision) {
-					Rigidbody rb = m.target.GetComponent<Rigidbody>();
-					if (rb != null) rb.wakeUp();
-				}
-				m.target.SendMessage(m.message, m.arg, SendMessageOptions.DontRequireReceiver);
 			}
 			sendContacts();
 		}
