@@ -16,8 +16,8 @@ public static class BlockScenes {
 		return buildBlockMap(false);
 	}
 
-	/// The block map: its Start (UniCraft) runs ChunkManager.init, which builds the chunks around the player.
-	/// With the car: the game, its client's car (dropped above the origin, its wheels denting the ground)
+	/// The block map: its Start (UniCraft) runs ChunkManager.init, which builds the chunks around the player; a
+	/// falling block hangs above them. With the car: the game, its client's car (dropped above the origin, its wheels denting the ground)
 	/// as the player the chunks follow, and TerraGen; else a bare player carrying the main camera.
 	public static UniCraft buildBlockMap(bool withCar) {
 		GameObject ucObj = new GameObject("UniCraft");
@@ -34,6 +34,7 @@ public static class BlockScenes {
 		cm.renderDist = 6;
 		cm.seed = 7;
 		uc.chunkManager = cm;
+		Object.Instantiate(fallingBlockPrefab(), new Vector3(2, 40, 2), Quaternion.identity);
 
 		if (withCar) {
 			Game g = SharedScene.buildGame();
