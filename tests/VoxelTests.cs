@@ -77,6 +77,65 @@ public class VoxelTests : EngineTest {
 		return block;
 	}
 
+	// The block world as a user meets it: the client's car dropped onto the ground, the chunks following it.
+	Zalritor.mgCar startBlockWorld() {
+		Zalritor.Game.isSinglePlayer = true;
+		Zalritor.Game.chosenCarNum = 1;
+		Zalritor.Game.chosenPhase = 1;
+		BlockScenes.register();
+		SceneManager.LoadScene(BlockScenes.blockMapName);
+		Host.RunFrames(3);
+		uc = UniCraft.s;
+		cm = ChunkManager.s;
+		return Zalritor.Game.s.client.drivingCar;
+	}
+
+	// Drives full throttle until the car is dist along z, noting how low it came over the ground once off its landing dent.
+	float driveOn(Zalritor.mgCar car, float dist) {
+		Input.SetAxis("Vertical", 1);
+		float lowest = float.MaxValue;
+		Assert.True(Host.RunUntil(delegate {
+			Vector3 p = car.tf.position;
+			if (p.z > 5) lowest = Mathf.Min(lowest, p.y - uc.getHeight(Mathf.RoundToInt(p.x), Mathf.RoundToInt(p.z)));
+			return p.z > dist;
+		}, 2000));
+		return lowest;
+	}
+
+	[Fact]
+	public void TheClientDrivesItsCarOnTheBlockGround() {
+		Zalritor.mgCar car = startBlockWorld();
+		Assert.Same(car.tf, ChunkManager.playerTF);
+		Assert.True(driveOn(car, 60) > 0.5f);
+		Assert.Empty(Host.exceptions);
+	}
+
+	[Fact]
+	public void ChunksAreBuiltAheadOfTheCarAndDroppedBehindIt() {
+		Zalritor.mgCar car = startBlockWorld();
+		Assert.NotNull(cm.getChunkAt(Vector3.zero));
+		Assert.Null(cm.getChunkAt(new Vector3(0, 0, 128)));
+		driveOn(car, 100);
+		Assert.True(Host.RunUntil(() => cm.getChunkAt(new Vector3(0, 0, 128)) != null, 100));
+		Assert.Null(cm.getChunkAt(Vector3.zero));
+		Assert.Empty(Host.exceptions);
+	}
+
+	[Fact]
+	public void AHardLandingDigsOutTheGroundBlocksUnderTheWheels() {
+		startBlockWorld();
+		List<Vector3> ground = new List<Vector3>();
+		for (int x = -2; x <= 2; x++) {
+			for (int z = -3; z <= 3; z++) ground.Add(new Vector3(x, uc.getHeight(x, z), z));
+		}
+		foreach (Vector3 p in ground) Assert.NotNull(uc.getSolidBlock(p));
+		Assert.True(Host.RunUntil(() => ground.Exists(p => uc.getSolidBlock(p) == null), 600));
+		Vector3 dug = ground.Find(p => uc.getSolidBlock(p) == null);
+		Assert.Equal(0, topFaceTriangles(cm.getChunkContaining(dug), dug));
+		Assert.True(ground.Exists(p => uc.getSolidBlock(p) != null));
+		Assert.Empty(Host.exceptions);
+	}
+
 	[Fact]
 	public void WorldStartBuildsChunksAroundThePlayerAndFollowsItInAnInfiniteWorld() {
 		start(null);

@@ -37,11 +37,13 @@ public static class BlockScenes {
 		Object.Instantiate(fallingBlockPrefab(), new Vector3(2, 40, 2), Quaternion.identity);
 
 		if (withCar) {
+			cm.seed = 11;
 			Game g = SharedScene.buildGame();
 			GameManagerRace gm = RoadScenes.raceManagers(g, new Vector3(0, 24, 0));
 			foreach (GameObject car in gm.carPrefabs) {
 				foreach (SuperWheel wheel in car.GetComponentsInChildren<SuperWheel>(true)) {
 					wheel.pushTerrain = true;
+					wheel.springPressureCoef = 3;
 				}
 			}
 			new GameObject("TerraGen").AddComponent<TerraGen>();

@@ -85,7 +85,7 @@ public class ChunkManager : MonoBehaviour {
             Vector3 start = playerTF.position;
             int ground = uc.getHeight(Mathf.RoundToInt(start.x), Mathf.RoundToInt(start.z));
             if(start.y < ground + 1){
-                playerTF.position = new Vector3(start.x, ground + 10, start.z);
+                playerTF.position = new Vector3(start.x, ground + 30, start.z);
             }
         }
         tf = transform;

@@ -5,7 +5,7 @@ namespace Renvofen {
 public class TerraGen : MonoBehaviour {
 	public static TerraGen s;
 
-	// density of each grid point that has been dug into; untouched points are solid (1), below half a block there is dug out
+	// density of each grid point that has been dug into; untouched points are solid (1); a block at a point dug into is removed
 	public Dictionary<Vector3, float> densities = new Dictionary<Vector3, float>();
 
 	void Awake() {
@@ -28,7 +28,7 @@ public class TerraGen : MonoBehaviour {
 						density = 1;
 					}
 					densities[p] = Mathf.Max(0, density - amount * (1 - d / radius));
-					if (densities[p] < 0.5f && density >= 0.5f && UniCraft.s.getSolidBlock(p) != null) {
+					if (density == 1 && densities[p] < 1 && UniCraft.s.getSolidBlock(p) != null) {
 						ChunkManager.s.removeBlockAt(p, true);
 					}
 				}
