@@ -39,7 +39,7 @@ public static class BlockScenes {
 		if (withCar) {
 			cm.seed = 11;
 			Game g = SharedScene.buildGame();
-			GameManagerRace gm = RoadScenes.raceManagers(g, new Vector3(0, 24, 0));
+			GameManagerRace gm = RoadScenes.raceManagers(g, new Vector3(0, 20, 400));
 			foreach (GameObject car in gm.carPrefabs) {
 				foreach (SuperWheel wheel in car.GetComponentsInChildren<SuperWheel>(true)) {
 					wheel.pushTerrain = true;
