@@ -236,6 +236,17 @@ public class WheelsTests : EngineTest {
 	}
 
 	[Fact]
+	public void AJetChosenForAMapWithoutJetsGivesWayToTheFirstCar() {
+		Game.isSinglePlayer = true;
+		Game.chosenCarNum = PlanetScenes.jetCarNum;
+		Host.Build(() => SharedScene.buildRaceMap());
+		Host.RunFrames(2);
+		Assert.Equal(1, client().typeNum);
+		Assert.Equal(PlanetScenes.jetCarNum, Game.chosenCarNum);
+		Assert.Empty(Host.exceptions);
+	}
+
+	[Fact]
 	public void MinionsOnTheCarriersMapChaseTheClientAndSayOuchWhenTheyBumpIntoItsCar() {
 		Minion.cID = 1;
 		typeof(Minion).GetField("lastOuchClipTime", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, 0f);

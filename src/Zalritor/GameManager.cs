@@ -100,7 +100,9 @@ namespace Zalritor {
 					clientObj.AddComponent<HackOff>();
 					clientObj.AddComponent<HackOffSpeed>();
 				}
-				client.init(true, photonID, photonID, Game.chosenCarNum);
+				// A car this map does not hold (the jet off the carriers' map) gives way to the first.
+				int carNum = Game.chosenCarNum <= carPrefabs.Length ? Game.chosenCarNum : 1;
+				client.init(true, photonID, photonID, carNum);
 				client.assignLevel(phpLogin.honorPoints);
 			}
 			g.client.assignTeam(teamName);
