@@ -46,8 +46,8 @@ public class mandelbox : MonoBehaviour {
                 for (float x=1f+pos.x; x<pos.x+hres; x++) {
                     for (float z=1f+pos.z; z<pos.z+hres; z++) {
                         y = heightScale * EstimateDistance (new Vector3 (x, z, 0) * xyScale);
-                        int posX = (int)(x - pos.x);
-                        int posZ = (int)(z - pos.z);
+                        int posX = Mathf.RoundToInt(x - pos.x);
+                        int posZ = Mathf.RoundToInt(z - pos.z);
                         if (invertY)
                             heights [posZ, posX] = y;
                         else

@@ -98,7 +98,7 @@ public class BehaviourTests : EngineTest {
 		});
 		Host.RunFrames(400);
 		Assert.True(cam.readyForLogo);
-		Assert.True(mars.transform.localRotation != Quaternion.identity);
+		Assert.Equal(0.1f * 0.02f * 400 * Mathf.Rad2Deg, mars.transform.localEulerAngles.y, 1);
 	}
 
 	[Fact]
@@ -281,14 +281,17 @@ public class BehaviourTests : EngineTest {
 			mb = add<mandelbox>("Fractal");
 			mb.terrainObj = t;
 			mb.realtimeUpdates = true;
-			mb.stepPos = new Vector3(0.5f, 0, 0);
+			mb.stepPos = new Vector3(0.1f, 0.05f, 0.3f);
 		});
 		Host.RunFrames(2);
 		float[,] h = td.GetHeights(0, 0, 33, 33);
 		Assert.Equal(0f, h[0, 5]);
 		Assert.Equal(1f - mb.heightScale * mb.EstimateDistance(new Vector3(5, 7, 0) * (1f / 16.5f)), h[7, 5], 4);
 		Host.RunSeconds(1.05f);
-		Assert.Equal(new Vector3(0.5f, 0, 0), mb.pos);
+		Assert.Equal(mb.stepPos, mb.pos);
+		h = td.GetHeights(0, 0, 33, 33);
+		for (int c = 1; c < 33; c++)
+			Assert.Equal(Mathf.Clamp01(1f - mb.heightScale * mb.EstimateDistance(new Vector3(c + mb.pos.x, 7 + mb.pos.z, 0) * (1f / 16.5f))), h[7, c], 4);
 	}
 
 	[Fact]

@@ -47,6 +47,11 @@ public class FoundationTests : EngineTest {
 		foreach (AStar.Point p in path) Assert.True(grid[p.X, p.Y].IsWalkable);
 		for (int i = 1; i < path.Count; i++)
 			Assert.True(System.Math.Abs(path[i].X - path[i - 1].X) <= 1 && System.Math.Abs(path[i].Y - path[i - 1].Y) <= 1);
+		// a second search on the same grid, back the other way, ends (the start keeps no parent)
+		System.Threading.Tasks.Task<List<AStar.Point>> back = System.Threading.Tasks.Task.Run(() => astar.FindPath(new AStar.Point(4, 0), new AStar.Point(0, 0)));
+		Assert.True(back.Wait(5000));
+		Assert.Equal(new AStar.Point(0, 0), back.Result[back.Result.Count - 1]);
+		Assert.Equal(path.Count, back.Result.Count);
 
 		grid[4, 4].IsWalkable = false;
 		Assert.Empty(new AStar(grid, (p1, p2) => 0).FindPath(new AStar.Point(0, 0), new AStar.Point(4, 4)));

@@ -39,8 +39,8 @@ namespace MapMagicExternalGenerators {
             sw.Start();
             List<Point> path = new List<Point>();
             
-            // GCost, HCost and ParentNode are written onto the grid's own nodes and are not
-            // cleared here, so each call sees whatever an earlier call left.
+            // GCost, HCost and ParentNode are written onto the grid's own nodes; only the start's
+            // parent is cleared here, so each call sees whatever else an earlier call left.
             Node fromNode = grid[from.X, from.Y];
             Node toNode = grid[to.X, to.Y];
             bool pathFound = false;
@@ -52,6 +52,7 @@ namespace MapMagicExternalGenerators {
                 closed = new List<Node>();
                 open = new PriorityQueue<Node>();
                     
+                fromNode.ParentNode = null;
                 open.Enqueue(fromNode);
             
                 while (open.Count > 0) {
