@@ -75,7 +75,7 @@ public class UniCraft : MonoBehaviour {
 		return getHeight(Mathf.RoundToInt(xz.x), Mathf.RoundToInt(xz.y));
 	}
 
-	// altered heights first, else two octaves of value noise: wavelength perlinIterations blocks, amplitude altitudeCoef * perlinScale
+	// altered heights first, else two octaves of Perlin noise offset by the seed: wavelength perlinIterations blocks, amplitude altitudeCoef * perlinScale
 	public int getHeight(int x, int z) {
 		int height;
 		if (alteredHeights.TryGetValue(new Vector2(x, z), out height)) {
@@ -83,7 +83,8 @@ public class UniCraft : MonoBehaviour {
 		}
 		TerrainProto tp = chunkManager.tp;
 		float wave = Mathf.Max(1, tp.perlinIterations);
-		float n = noise(x / wave, z / wave) + noise(x * 2 / wave, z * 2 / wave) * 0.5f;
+		int seed = chunkManager.seed;
+		float n = Mathf.PerlinNoise(x / wave + seed, z / wave + seed) + Mathf.PerlinNoise(x * 2 / wave + seed, z * 2 / wave + seed) * 0.5f;
 		return Mathf.RoundToInt(n / 1.5f * tp.altitudeCoef * tp.perlinScale);
 	}
 
@@ -137,27 +138,6 @@ public class UniCraft : MonoBehaviour {
 			quarter += Block.RotationTypes.Length;
 		}
 		return (byte)quarter;
-	}
-
-	float noise(float x, float z) {
-		int x0 = Mathf.FloorToInt(x);
-		int z0 = Mathf.FloorToInt(z);
-		float tx = x - x0;
-		float tz = z - z0;
-		tx = tx * tx * (3 - 2 * tx);
-		tz = tz * tz * (3 - 2 * tz);
-		float a = Mathf.Lerp(hash(x0, z0), hash(x0 + 1, z0), tx);
-		float b = Mathf.Lerp(hash(x0, z0 + 1), hash(x0 + 1, z0 + 1), tx);
-		return Mathf.Lerp(a, b, tz);
-	}
-
-	float hash(int x, int z) {
-		unchecked {
-			uint h = (uint)chunkManager.seed * 374761393u + (uint)x * 668265263u + (uint)z * 2246822519u;
-			h = (h ^ (h >> 13)) * 1274126177u;
-			h ^= h >> 16;
-			return (h & 0xffff) / 65535f;
-		}
 	}
 }
 }

@@ -145,23 +145,9 @@ public class TerrainManager : MonoBehaviour {
 		obj.transform.position = pos;
 	}
 
-	// world height of the ground under pos, read from allHeights
+	// world height of the ground under pos
 	public float getGroundHeight(Vector3 pos) {
-		TerrainData data = terrain.terrainData;
-		Vector3 origin = terrain.transform.position;
-		if (allHeights == null) {
-			return origin.y;
-		}
-		int res = allHeights.GetLength(0);
-		float fx = Mathf.Clamp((pos.x - origin.x) / data.size.x, 0, 1) * (res - 1);
-		float fz = Mathf.Clamp((pos.z - origin.z) / data.size.z, 0, 1) * (res - 1);
-		int x0 = Mathf.Min((int)fx, res - 2);
-		int z0 = Mathf.Min((int)fz, res - 2);
-		float tx = fx - x0;
-		float tz = fz - z0;
-		float h0 = Mathf.Lerp(allHeights[z0, x0], allHeights[z0, x0 + 1], tx);
-		float h1 = Mathf.Lerp(allHeights[z0 + 1, x0], allHeights[z0 + 1, x0 + 1], tx);
-		return origin.y + Mathf.Lerp(h0, h1, tz) * data.size.y;
+		return terrain.transform.position.y + terrain.SampleHeight(pos);
 	}
 
 	public void finishedPavingRoads() {
