@@ -14,8 +14,6 @@ namespace UnityEngine {
 			set { objName = value; }
 		}
 
-		public int GetInstanceID() { return instanceId; }
-
 		static bool isNull(Object o) { return ReferenceEquals(o, null) || o.destroyed; }
 
 		public static bool operator ==(Object a, Object b) {

@@ -8,6 +8,5 @@ namespace UnityEngine {
 		public static float deltaTime { get { return dt; } }
 		public static float fixedDeltaTime { get { return fixedDt; } set { fixedDt = value; } }
 		public static float timeSinceLevelLoad { get { return t - levelLoadTime; } }
-		public static int frameCount { get { return frames; } }
 	}
 }

@@ -175,12 +175,6 @@ namespace UnityEngine {
 			return normalize(new Quaternion(a.x * wa + b.x * wb, a.y * wa + b.y * wb, a.z * wa + b.z * wb, a.w * wa + b.w * wb));
 		}
 
-		public static Quaternion RotateTowards(Quaternion from, Quaternion to, float maxDegreesDelta) {
-			float angle = Angle(from, to);
-			if (angle == 0f) return to;
-			return slerpUnclamped(from, to, Math.Min(1f, maxDegreesDelta / angle));
-		}
-
 		static Quaternion normalize(Quaternion q) {
 			float mag = (float)Math.Sqrt(Dot(q, q));
 			if (mag < Mathf.Epsilon) return identity;

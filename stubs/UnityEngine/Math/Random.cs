@@ -58,13 +58,5 @@ namespace UnityEngine {
 		public static Vector3 insideUnitSphere {
 			get { return onUnitSphere * (float)Math.Pow(value, 1.0 / 3.0); }
 		}
-
-		public static Vector2 insideUnitCircle {
-			get {
-				float t = Range(0f, 2f * Mathf.PI);
-				float r = (float)Math.Sqrt(value);
-				return new Vector2(r * (float)Math.Cos(t), r * (float)Math.Sin(t));
-			}
-		}
 	}
 }
