@@ -14,6 +14,8 @@ public class MenuTests : EngineTest, IDisposable {
 		phpLogin.formPassword = "";
 		phpLogin.chatBanned = false;
 		Game.upgradesEnabled = false;
+		MainMenu.chosenFogLevel = 0;
+		MainMenu.chosenDeclutter = 0;
 	}
 
 	public MenuTests() {
@@ -207,9 +209,9 @@ public class MenuTests : EngineTest, IDisposable {
 		Assert.Equal("15 Players\n1 Room", ui.playersRoomsTxt.text);
 		ui.roomBtnsParentTF.GetChild(1).GetComponent<Button>().onClick.Invoke();
 		Assert.True(ui.panel_createRoom.activeSelf);
-		click("CreateMap3");
+		click("CreateIsland");
 		Assert.Equal("Garage", SceneManager.GetActiveScene().name);
-		Assert.Equal("Map3", Game.chosenMapName);
+		Assert.Equal("Island", Game.chosenMapName);
 		Assert.True(MainMenu.pIsHost);
 		Assert.True(Host.RunUntil(() => !GameServer.lobbyPlayers.ContainsKey("bob"), 500));
 		Assert.Empty(Host.exceptions);
@@ -416,5 +418,183 @@ public class MenuTests : EngineTest, IDisposable {
 		Host.Build(() => { s = MenuScenes.connectingStatus(); });
 		Host.RunFrames(2);
 		Assert.True(s == null);
+	}
+
+	// From the lobby's create-room panel through the Garage onto the map, as the room's host.
+	static void hostFromLobby(string map) {
+		AllScenes.register();
+		click("TabCreateRoom");
+		click("Create" + map);
+		click("Race");
+		Host.RunSeconds(2);
+	}
+
+	// Another player hosts a room on the defend map, then bob's client starts in the lobby.
+	static void hostedBy(string name, string nickname, int honorPoints) {
+		GameServer.addAccount(name, nickname, nickname, honorPoints, 0);
+		phpLogin.assignLogin(name, nickname);
+		phpLogin.formPassword = nickname;
+		load("Splash");
+		login();
+		hostFromLobby(DefendScenes.defendMapName);
+		PhotonNetwork.NewLocalClient();
+		phpLogin.logged = false;
+		phpLogin.assignLogin("bob", "Bobby");
+		phpLogin.formPassword = "Bobby";
+		load("Splash");
+		login();
+	}
+
+	[Fact]
+	public void AfterAnOnlineRaceThePlayerLeavesItsRoomAndRacesAgainInAListedRoom() {
+		load("Splash");
+		login();
+		hostFromLobby("Map1");
+		((GameManagerRace)Game.s.gameManager).inactivityLogout = 1;
+		Assert.True(Host.RunUntil(() => SceneManager.GetActiveScene().name == "Splash", 2000));
+		Assert.False(PhotonNetwork.inRoom);
+		Assert.Empty(PhotonNetwork.GetRoomList());
+		Hashtable p = new Hashtable();
+		p["levelName"] = "Map1";
+		p["curGameState"] = (int)GameState.Lobby;
+		PhotonNetwork.AddOthersRoom("Ann's", 10, 1, p);
+		Host.RunSeconds(2.1f);
+		Transform room = SplashUI.s.roomBtnsParentTF.GetChild(0);
+		Assert.Equal("Ann's", room.Find("Text_Room").GetComponent<Text>().text);
+		room.GetComponent<Button>().onClick.Invoke();
+		Host.RunFrames(1);
+		click("Race");
+		Assert.Equal("Ann's", PhotonNetwork.room.Name);
+		Assert.Equal(2, PhotonNetwork.room.PlayerCount);
+		Assert.True(Host.RunUntil(() => Game.s.gameState == GameState.Racing, 600));
+		Assert.Empty(Host.exceptions);
+	}
+
+	[Theory]
+	[InlineData("Map1")]
+	[InlineData("Map2")]
+	[InlineData("Island")]
+	[InlineData("Map4")]
+	[InlineData("Military")]
+	[InlineData("Map6")]
+	public void EveryMapStartsOnlineFromTheLobby(string map) {
+		load("Splash");
+		login();
+		hostFromLobby(map);
+		Assert.Equal(map, SceneManager.GetActiveScene().name);
+		if (map == BlockScenes.blockMapName) {
+			Assert.NotEmpty(Host.AllComponents<Renvofen.Chunk>());
+		} else {
+			Assert.Equal(map, PhotonNetwork.room.CustomProperties["levelName"]);
+			Assert.True(Game.s.client.drivingCar);
+			Assert.NotEqual(GameState.Lobby, Game.s.gameState);
+		}
+		Assert.Empty(Host.exceptions);
+	}
+
+	[Fact]
+	public void ARoomMadeWithHeavyFogAndBarePlaysFoggedWithItsClutterHidden() {
+		load("Splash");
+		login();
+		click("TabCreateRoom");
+		GUI.Click("Heavy Fog");
+		Host.Frame();
+		GUI.Click("Bare");
+		Host.Frame();
+		hostFromLobby(ArenaScenes.arenaMapName);
+		Assert.True(RenderSettings.fog);
+		Assert.Equal(Game.s.gameManager.heavyFogEndDistance, RenderSettings.fogEndDistance);
+		Assert.Contains(Host.log, l => l.EndsWith("Declutter: mode 2 on 'Island' hid 6 objects across 6 prefixes"));
+		Assert.Null(GameObject.Find("Rock1"));
+		Assert.True(Game.s.client.drivingCar);
+	}
+
+	[Fact]
+	public void FindTabFindsARoomByAPlayersNickname() {
+		hostedBy("ann", "Ann", 0);
+		click("TabFind");
+		Host.RunSeconds(1.1f);
+		Transform room = SplashUI.s.roomBtnsParentTF.GetChild(0);
+		Assert.Equal("Ann", room.Find("Text_Players").GetComponent<Text>().text);
+		Assert.Equal(DefendScenes.defendMapName, room.Find("Text_Map").GetComponent<Text>().text);
+	}
+
+	[Fact]
+	public void ARoomAboveThePlayersLevelIsNotListed() {
+		hostedBy("ace", "Ace", 1600);
+		Host.RunSeconds(4.1f);
+		Assert.Equal(1, SplashUI.s.roomBtnsParentTF.childCount);
+		Assert.Equal("[ CREATE NEW ]", SplashUI.s.roomBtnsParentTF.GetChild(0).Find("Text_Room").GetComponent<Text>().text);
+	}
+
+	[Fact]
+	public void LobbyBackLeadsToTheMenuAndProfileBackToTheLobby() {
+		load("Splash");
+		login();
+		click("TabProfile");
+		click("Back");
+		Assert.Equal("Splash", SceneManager.GetActiveScene().name);
+		Host.RunSeconds(1.1f);
+		click("Back");
+		Assert.Equal("Menu", SceneManager.GetActiveScene().name);
+		Assert.Equal(menu().mainPanel, menu().cPanel);
+		Assert.Empty(Host.exceptions);
+	}
+
+	[Fact]
+	public void AReturningPlayerGetsTheMenuWithContinueWithoutBeingAskedForAName() {
+		phpLogin.assignLogin("", "");
+		PlayerPrefs.SetString("name", "");
+		load("Menu");
+		Assert.Equal(menu().namePanel, menu().cPanel);
+		find<InputField>("NameField").text = "ann";
+		find<InputField>("NickField").text = "Ann";
+		click("OK");
+		PlayerPrefs.SetInt("ann-numberOfRacesDone", 1);
+		phpLogin.assignLogin("", "");
+		PlayerPrefs.Reload();
+		load("Menu");
+		MainMenuControler c = menu();
+		Assert.Equal(c.mainPanel, c.cPanel);
+		Assert.True(c.mainPanel.Find("Continue").gameObject.activeSelf);
+		Assert.False(c.namePanel.gameObject.activeSelf);
+		Assert.Equal("Ann", phpLogin.formNickname);
+	}
+
+	[Fact]
+	public void ANewPlayerBuysUpgradesWithItsStartingBucksAndRacesWithThem() {
+		load("Menu");
+		MainMenuControler c = menu();
+		click("Multiplayer");
+		Assert.True(Host.RunUntil(() => c.cPanel == c.mapPanelMP && !c.isAnimating, 500));
+		Assert.Equal(GameServer.startingMotorBucks, phpLogin.curMotorBucks);
+		click("Back");
+		menu();
+		click("NewGame");
+		menu();
+		click("Go");
+		Assert.True(Host.RunUntil(() => SceneManager.GetActiveScene().name == "Garage", 100));
+		GUI.Click("statsBtnPlus");
+		Host.Frame();
+		GUI.Click("statsBtnPlus");
+		Host.Frame();
+		GUI.Click("statsBtnMinus");
+		Host.Frame();
+		Assert.Equal(GameServer.startingMotorBucks - Game.costForUpgrade(0), phpLogin.curMotorBucks);
+		click("Race");
+		Assert.True(Host.RunUntil(() => Game.s.gameState == GameState.Racing, 600));
+		Assert.Equal("1,0,0,0,0,0", PhotonNetwork.player.CustomProperties["upgrades"]);
+		Assert.Empty(Host.exceptions);
+	}
+
+	[Fact]
+	public void OnlineMapPanelKeepsTheLockTextsHidden() {
+		load("Menu");
+		MainMenuControler c = menu();
+		click("Multiplayer");
+		Assert.True(Host.RunUntil(() => c.cPanel == c.mapPanelMP && !c.isAnimating, 500));
+		MapPanel m = c.mapPanelMP.GetComponent<MapPanel>();
+		Assert.False(m.lockTxt.activeSelf);
+		Assert.False(m.lockTxtPhase.activeSelf);
 	}
 }

@@ -93,6 +93,28 @@ public class RaceTests : EngineTest {
 	}
 
 	[Fact]
+	public void OnlineTheClientsHudTagShowsOnce() {
+		startRace(false);
+		runToRacing();
+		Host.RunSeconds(1.1f);
+		Assert.Single(GUI.drawn.FindAll(l => l.StartsWith(g.client.nickname + "\nKills")));
+	}
+
+	[Fact]
+	public void OnlineMapShowsConnectingUntilInItsRoomAndCarsCarryTheirDriversAvatars() {
+		PlayerPrefs.SetString(MTAvatar.prefName, "Male|face|red_face|eyes|plain_eyes|hair|blue_hair|top|plain_top|pants|plain_pants|shoes|plain_shoes");
+		startRace(false);
+		Assert.Contains("Status: Joined", GUI.drawn);
+		Assert.False(Object.FindObjectOfType<ShowStatusWhenConnecting>().enabled);
+		runToRacing();
+		Assert.True(Host.RunUntil(() => gm.botManager.bots.Count > 0, 500));
+		Host.RunSeconds(1);
+		Assert.Equal(6, g.client.drivingCar.GetComponentInChildren<MTAvatar>().GetComponentsInChildren<Renderer>().Length);
+		Assert.Equal(6, gm.botManager.bots[0].drivingCar.GetComponentInChildren<MTAvatar>().GetComponentsInChildren<Renderer>().Length);
+		Assert.Empty(Host.exceptions);
+	}
+
+	[Fact]
 	public void SinglePlayerRaceRunsToTheResultsBoardAndBackToTheLobby() {
 		startRace(true);
 		runToRacing();

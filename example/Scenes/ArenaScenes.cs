@@ -4,7 +4,7 @@ using UnityEngine;
 using Zalritor;
 
 public static class ArenaScenes {
-	public const string arenaMapName = "Map3";
+	public const string arenaMapName = "Island";
 	public static readonly Vector3 redBasePos = new Vector3(0, -1, -500);
 	public static readonly Vector3 blueBasePos = new Vector3(0, -1, 500);
 
@@ -32,6 +32,7 @@ public static class ArenaScenes {
 		gm.botManager.redSpawnTF.position = redBasePos + new Vector3(0, 2, 60);
 		gm.botManager.blueSpawnTF.position = blueBasePos + new Vector3(0, 2, -60);
 		gm.botManager.blueSpawnTF.rotation = Quaternion.LookRotation(Vector3.back);
+		SharedScene.props(new string[] {"Fence1A", "House", "Mast", "Rock", "Tower", "Cliff"}, new Vector3(80, -1, 0));
 		return gm;
 	}
 

@@ -4,7 +4,7 @@ using UnityEngine;
 using Zalritor;
 
 public static class DefendScenes {
-	public const string defendMapName = "Map5";
+	public const string defendMapName = "Military";
 	const int ufoCarNum = 5;
 	const int escapeVehicleCarNum = 6;
 	static readonly Vector3[] homePositions = {new Vector3(150, -1, 150), new Vector3(-150, -1, 150), new Vector3(0, -1, -200)};
@@ -45,6 +45,7 @@ public static class DefendScenes {
 			victimHome("Home" + (i + 1), homePositions[i]);
 			victim("Villager" + (i + 1), homePositions[i] + victimOffset);
 		}
+		SharedScene.props(new string[] {"Big_building", "Chimney", "Gate", "LightTower", "WoodFence", "Container", "OilTank", "WoodCrate"}, new Vector3(-300, -1, 0));
 		return gm;
 	}
 

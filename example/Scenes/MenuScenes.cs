@@ -100,6 +100,8 @@ public static class MenuScenes {
 		m.arrowR = button("ArrowR", p);
 		m.lockTxt = text("LockText", p, "Finish more races to unlock this map.").gameObject;
 		m.lockTxtPhase = text("LockPhaseText", p, "Complete the previous phase to unlock.").gameObject;
+		m.lockTxt.SetActive(false);
+		m.lockTxtPhase.SetActive(false);
 		m.phaseDescriptionTxt = text("PhaseDescription", p, "").gameObject;
 		ui("lineBG", p);
 		m.roomBtns = new GameObject[0];
@@ -182,6 +184,7 @@ public static class MenuScenes {
 		s.tLobbyNicknames = text("LobbyNicknames", canvas.transform, "");
 		s.playersRoomsTxt = text("PlayersRooms", canvas.transform, "");
 		s.bBack = button("Back", canvas.transform);
+		s.bBack.onClick.AddListener(delegate { mm.loadLevel("Menu"); });
 		s.panel_RoomListing = panel("RoomListingPanel", canvas.transform, true).gameObject;
 		s.roomBtnsParentTF = ui("Rooms", s.panel_RoomListing.transform).transform;
 		s.panel_leaders = panel("LeadersPanel", canvas.transform, false).gameObject;
@@ -261,6 +264,13 @@ public static class MenuScenes {
 		cam.AddComponent<Camera>();
 		MTAvatar avatar = new GameObject("Avatar").AddComponent<MTAvatar>();
 		avatar.bgPanel = tex("avatarPanel");
+		new GameObject("Game").AddComponent<Game>();
+		GameObject photon = new GameObject("Photon");
+		photon.AddComponent<phpLogin>();
+		MainMenu mm = mainMenu(photon);
+		GameObject canvas = ui("ProfileCanvas", null);
+		canvas.AddComponent<Canvas>();
+		button("Back", canvas.transform).onClick.AddListener(delegate { mm.loadLevel("Splash"); });
 	}
 
 	/// The "Connecting . . ." overlay a map scene holds for online play.

@@ -49,6 +49,7 @@ public static class SharedScene {
 	/// The Game object (Game, DebriManager), the main camera with its arrow and health bar, the game
 	/// canvas (clock, info tags, car dash) and the chat.
 	public static Game buildGame() {
+		MenuScenes.connectingStatus();
 		GameObject go = new GameObject("Game");
 		Game g = go.AddComponent<Game>();
 		g.debriManager = go.AddComponent<DebriManager>();
@@ -117,7 +118,7 @@ public static class SharedScene {
 
 	/// A car as its prefab holds it: Rigidbody, body collider, mgCar, BotBrain, CarCam, CarSound, four wheels
 	/// (SuperWheel + WheelCollider, front ones named FL/FR steer), a gun with its launcher, the ram zone,
-	/// an antenna and a contrail.
+	/// an antenna, a contrail and the driver's avatar.
 	public static GameObject carPrefab(string name, int typeNum, float mass) {
 		GameObject car = Host.Prefab(name);
 		car.layer = LayerMask.NameToLayer("Player");
@@ -167,6 +168,10 @@ public static class SharedScene {
 		GameObject contrail = child("Contrail", car.transform, new Vector3(0, 0, -2));
 		contrail.AddComponent<TrailRenderer>();
 		contrail.AddComponent<Contrail>();
+		MTAvatar driver = child("Driver", car.transform, new Vector3(0, 0.5f, 0)).AddComponent<MTAvatar>();
+		driver.isEditor = false;
+		driver.isDataLocal = true;
+		driver.allFabs = MenuScenes.avatarPack();
 		GunsScenes.armCar(car);
 		return car;
 	}
@@ -240,6 +245,14 @@ public static class SharedScene {
 		}
 		s.customStyles = styles;
 		return s;
+	}
+
+	/// The map's scenery: a prop per name ("Rock1", ...), a row of them 20 apart from start.
+	public static void props(string[] names, Vector3 start) {
+		for (int i = 0; i < names.Length; i++) {
+			GameObject prop = new GameObject(names[i] + "1");
+			prop.transform.position = start + new Vector3(0, 0, 20 * i);
+		}
 	}
 
 	static GameObject child(string name, Transform parent, Vector3 localPos) {

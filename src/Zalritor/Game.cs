@@ -32,7 +32,7 @@ namespace Zalritor {
 		public static int chosenCarNum = 1;
 		public static float xpCoef = 1f;
 		public static string chosenMapName = string.Empty;
-		public static string[] levelNames = new string[] {"Map1", "Map2", "Map3", "Map4", "Map5", "Map6"};
+		public static string[] levelNames = new string[] {"Map1", "Map2", "Island", "Map4", "Military", "Map6"};
 		public static int[] carLevelOrder = new int[] {1, 2, 3, 4};
 		public static float flagWinBonusCoef = 100f;
 		public static float distBetweenBasesFlagWinBonusCoef = 0.001f;

@@ -18,6 +18,8 @@ namespace Zalritor {
 		public GUISkin customSkin;
 		public float inactivityLogout = 120;
 		public float attemptingRoomConnectionTimeout = 10;
+		public float lightFogEndDistance = 400;
+		public float heavyFogEndDistance = 120;
 
 		[HideInInspector]
 		public Game g;
@@ -67,7 +69,49 @@ namespace Zalritor {
 		}
 
 		void OnJoinedRoom() {
+			setRoomNickname(true);
+			applyRoomChoices();
 			joinGame();
+		}
+
+		/// <summary>
+		/// What the lobby reads of a room the host makes: the host's level (rooms above a player's
+		/// level are not listed to it), the players' nicknames (the Find tab), and the fog and
+		/// declutter chosen in the create-room panel.
+		/// </summary>
+		public void addRoomChoices(Hashtable props) {
+			props["curLevel"] = phpLogin.curLevel;
+			props["roomNicknames"] = ",";
+			props["fogLevel"] = MainMenu.chosenFogLevel;
+			props["declutter"] = MainMenu.chosenDeclutter;
+		}
+
+		/// <summary>
+		/// The room's nicknames as ",Ann,Bob,": the local player's is added on joining, taken out on leaving.
+		/// </summary>
+		void setRoomNickname(bool inRoom) {
+			string nicknames = PhotonNetwork.room.CustomProperties["roomNicknames"] as string;
+			if (nicknames == null) nicknames = ",";
+			nicknames = nicknames.Replace("," + phpLogin.formNickname + ",", ",");
+			if (inRoom) nicknames += phpLogin.formNickname + ",";
+			setMyRoomProp("roomNicknames", nicknames);
+		}
+
+		/// <summary>
+		/// The map takes the room's fog (Light or Heavy closes it in) and hides the clutter its
+		/// declutter mode names, before the cars come; the fog is kept for ApplyRoomFog.
+		/// </summary>
+		void applyRoomChoices() {
+			Hashtable props = PhotonNetwork.room.CustomProperties;
+			if (props["fogLevel"] != null && (int)props["fogLevel"] > 0) {
+				RenderSettings.fog = true;
+				RenderSettings.fogEndDistance = (int)props["fogLevel"] == 2 ? heavyFogEndDistance : lightFogEndDistance;
+			}
+			if (props["declutter"] != null) {
+				Declutter.Apply((int)props["declutter"]);
+			}
+			roomFogColor = RenderSettings.fogColor;
+			roomFogEndDistance = RenderSettings.fogEndDistance;
 		}
 
 		/// <summary>
@@ -102,8 +146,8 @@ namespace Zalritor {
 				}
 				client.init(true, photonID, photonID, Game.chosenCarNum);
 				client.assignLevel(phpLogin.honorPoints);
+				client.assignTeam(teamName);
 			}
-			g.client.assignTeam(teamName);
 		}
 
 		/// <summary>
@@ -127,6 +171,10 @@ namespace Zalritor {
 
 		public void LeaveRoom() {
 			print("LeaveRoom: back to the lobby");
+			if (PhotonNetwork.inRoom) {
+				setRoomNickname(false);
+				PhotonNetwork.LeaveRoom();
+			}
 			SceneManager.LoadScene("Splash");
 		}
 

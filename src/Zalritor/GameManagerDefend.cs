@@ -1,5 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
+using UnityEngine.SceneManagement;
+using Hashtable = ExitGames.Client.Photon.Hashtable;
 
 namespace Zalritor {
 	/// <summary>
@@ -35,6 +37,22 @@ namespace Zalritor {
 				}
 			}
 			doStart();
+			if (Game.isSinglePlayer) return;
+			if (MainMenu.pIsHost) {
+				Hashtable customProps = new Hashtable();
+				customProps.Add("levelName", SceneManager.GetActiveScene().name);
+				customProps.Add("netVersion", Game.netVersion);
+				customProps.Add("curGameState", (int) GameState.Lobby);
+				addRoomChoices(customProps);
+				RoomOptions roomOptions = new RoomOptions();
+				roomOptions.CustomRoomProperties = customProps;
+				roomOptions.CustomRoomPropertiesForLobby = new string[] {"levelName", "netVersion", "curGameState", "curLevel", "roomNicknames"};
+				roomOptions.MaxPlayers = (byte) Game.maxPlayers;
+				PhotonNetwork.CreateRoom(MainMenu.chosenRoomName, roomOptions, TypedLobby.Default);
+			} else {
+				PhotonNetwork.JoinRoom(MainMenu.chosenRoomName);
+				StartCoroutine(checkConnection());
+			}
 		}
 
 		/// <summary>

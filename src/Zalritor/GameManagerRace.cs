@@ -66,9 +66,10 @@ namespace Zalritor {
 				customProps.Add("curGameState", (int) GameState.Lobby);
 				customProps.Add("countdownToRace", -1.0);
 				customProps.Add("totalTimeRaceCountdown", Game.totalTimeRaceCountdown);
+				addRoomChoices(customProps);
 
 				// These keys are the ones lobby listings can see before joining.
-				string[] lobbyProperties = new string[] {"levelName", "countdownToRace", "netVersion", "curGameState"};
+				string[] lobbyProperties = new string[] {"levelName", "countdownToRace", "netVersion", "curGameState", "curLevel", "roomNicknames"};
 
 				int maxPlayers = Game.maxPlayers;
 				if (!Game.isSinglePlayer)

@@ -38,6 +38,10 @@ namespace Zalritor
 			{
 				car = transform.root.GetComponent<PlayerEntity>();
 				netPlayer = transform.root.GetComponent<mgNetPlayer>();
+				// A car nobody drives (the garage's) has no driver to show; the client's car is not
+				// under its network player, which the car's player holds.
+				if (car != null && !car.player) yield break;
+				if (netPlayer == null && car != null) netPlayer = car.player.netPlayer;
 
 				if (car != null && car.player.isBot)
 				{

@@ -41,6 +41,7 @@ namespace Zalritor
 			}else{
 				print("DEPRECATED: InteropEventDispatcher > dispatchNameInputDoneEvent()");
 				PlayerPrefs.SetString("name", nameField.text);
+				PlayerPrefs.SetString("nickname", nickField.text);
 				phpLogin.assignLogin(nameField.text, nickField.text);
 				mainRef.setCPanel(mainRef.mainPanel);
 			}

@@ -33,8 +33,12 @@ namespace Zalritor
 		public string guiMode = "login";
 		private bool isLoggingIn = false;
 
+		/// <summary>
+		/// A returning player's stored name and nickname are the login before any panel reads it.
+		/// </summary>
 		void Awake () {
 			s = this;
+			if (formLogin.Length == 0) assignLogin(PlayerPrefs.GetString("name"), PlayerPrefs.GetString("nickname"));
 		}
 
 		void Start () {

@@ -24,6 +24,8 @@ public static class GameServer {
 	public static List<Dictionary<string, string>> reports = new List<Dictionary<string, string>>();
 	public static string news = "No news today.";
 	public static int maxChatLines = 30;
+	/// The motor bucks a new account starts with: environment variable GAME_SERVER_STARTING_BUCKS, else 1000.
+	public static int startingMotorBucks = int.Parse(Environment.GetEnvironmentVariable("GAME_SERVER_STARTING_BUCKS") ?? "1000");
 	public static readonly object sync = new object();
 
 	static Dictionary<string, string> sessions = new Dictionary<string, string>();
@@ -198,14 +200,14 @@ public static class GameServer {
 		return "Unknown callback: " + name;
 	}
 
-	/// An unknown login is registered with the given password; a known one must give its password.
+	/// An unknown login is registered with the given password and the starting motor bucks; a known one must give its password.
 	/// Answers "success~hash~loggedWithIP~chatBanned~honorPoints~motorBucks", where loggedWithIP is the
 	/// login first seen from this address when it differs from this one.
 	static string doLogin(string login, string password, string nickname, string ip) {
 		if (login.Length == 0 || password.Length == 0) return "Please enter a login and password.";
 		Account a;
 		if (!accounts.TryGetValue(login, out a)) {
-			a = addAccount(login, password, nickname, 0, 0);
+			a = addAccount(login, password, nickname, 0, startingMotorBucks);
 		} else if (a.password != password) {
 			return "Wrong login or password.";
 		}

@@ -283,6 +283,7 @@ namespace UnityEngine {
 			coroutines.Clear(); invokes.Clear(); destroys.Clear();
 			activeScene = newScene(scenes[index].Key, index);
 			Time.levelLoadTime = Time.t;
+			RenderSettings.Reset();
 			Build(scenes[index].Value);
 		}
 

@@ -1,4 +1,4 @@
-// Stand-in for Unity's RenderSettings: the scene's fog settings, kept as state.
+// Stand-in for Unity's RenderSettings: the scene's fog settings, kept as state; each scene load starts from the defaults.
 namespace UnityEngine {
 	public static class RenderSettings {
 		public static bool fog { get; set; }
