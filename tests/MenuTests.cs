@@ -564,11 +564,8 @@ public class MenuTests : EngineTest, IDisposable {
 	[Fact]
 	public void ANewPlayerBuysUpgradesWithItsStartingBucksAndRacesWithThem() {
 		load("Menu");
-		MainMenuControler c = menu();
-		click("Multiplayer");
-		Assert.True(Host.RunUntil(() => c.cPanel == c.mapPanelMP && !c.isAnimating, 500));
+		login();
 		Assert.Equal(GameServer.startingMotorBucks, phpLogin.curMotorBucks);
-		click("Back");
 		menu();
 		click("NewGame");
 		menu();
@@ -589,6 +586,7 @@ public class MenuTests : EngineTest, IDisposable {
 
 	[Fact]
 	public void OnlineMapPanelKeepsTheLockTextsHidden() {
+		phpLogin.logged = true;
 		load("Menu");
 		MainMenuControler c = menu();
 		click("Multiplayer");

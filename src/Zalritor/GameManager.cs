@@ -106,6 +106,7 @@ namespace Zalritor {
 			if (props["fogLevel"] != null && (int)props["fogLevel"] > 0) {
 				RenderSettings.fog = true;
 				RenderSettings.fogEndDistance = (int)props["fogLevel"] == 2 ? heavyFogEndDistance : lightFogEndDistance;
+				print("Room fog: level " + props["fogLevel"] + ", fogEndDistance=" + RenderSettings.fogEndDistance);
 			}
 			if (props["declutter"] != null) {
 				Declutter.Apply((int)props["declutter"]);
