@@ -5,15 +5,19 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
+using Zalritor;
 
 public static class Program {
-	public const string help = "commands: press KEY | hold KEY | release KEY | axis NAME VALUE | click NAME | gui LABEL | type FIELD TEXT | "
-		+ "pick DROPDOWN OPTION | wait N | seconds S | load SCENE | screen | quit";
+	public const string help = "commands: press KEY | hold KEY | release KEY | mouse X Y | axis NAME VALUE | click NAME | gui LABEL [@N] | "
+		+ "type FIELD TEXT | pick DROPDOWN OPTION | wait N | seconds S | load SCENE | screen | quit";
 
 	public static int Main(string[] args) {
 		Console.WriteLine(help);
 		Session s = new Session();
+		GameServer.accountsFile = System.IO.Path.Combine(Application.persistentDataPath, "server-accounts.txt");
 		s.start(args.Length > 0 ? args[0] : null);
+		Host.realTime = true;
+		GameServer.latency = 150;
 		string line;
 		while ((line = Console.ReadLine()) != null) {
 			if (!s.command(line)) break;
@@ -40,6 +44,8 @@ public class Session {
 
 	// Runs one command; false to quit.
 	public bool command(string line) {
+		int comment = line.IndexOf(" #");
+		if (comment >= 0) line = line.Substring(0, comment);
 		line = line.Trim();
 		if (line == "" || line.StartsWith("#")) return true;
 		string[] parts = line.Split(new char[] { ' ' }, 2);
@@ -52,9 +58,10 @@ public class Session {
 				case "press": press(arg); Host.RunFrames(2); break;
 				case "hold": setKey(arg, true); Host.RunFrames(1); break;
 				case "release": setKey(arg, false); Host.RunFrames(1); break;
+				case "mouse": mouse(arg); Host.RunFrames(1); break;
 				case "axis": axis(arg); Host.RunFrames(1); break;
 				case "click": click(arg); break;
-				case "gui": GUI.Click(arg); Host.RunFrames(2); break;
+				case "gui": guiClick(arg); Host.RunFrames(2); break;
 				case "type": type(arg); break;
 				case "pick": pick(arg); break;
 				case "wait": Host.RunFrames(int.Parse(arg)); break;
@@ -70,23 +77,55 @@ public class Session {
 		return true;
 	}
 
+	// A mouse button by Unity's KeyCode name: Mouse0 (left), Mouse1 (right), Mouse2 (middle); -1 for a key.
+	static int mouseButton(string name) {
+		name = name.ToLowerInvariant();
+		return name.Length == 6 && name.StartsWith("mouse") && name[5] >= '0' && name[5] <= '2' ? name[5] - '0' : -1;
+	}
+
 	// A KeyCode name (UpArrow, Space, M) or Unity's key name ("up", "left shift", "1").
 	static void press(string name) {
+		int b = mouseButton(name);
+		if (b >= 0) {
+			Input.SetMouseButton(b, true);
+			Host.RunFrames(1);
+			Input.SetMouseButton(b, false);
+			return;
+		}
 		KeyCode k;
 		if (Enum.TryParse(name, true, out k)) Input.PressKey(k);
 		else Input.PressKey(name.ToLowerInvariant());
 	}
 
 	static void setKey(string name, bool held) {
+		int b = mouseButton(name);
+		if (b >= 0) {
+			Input.SetMouseButton(b, held);
+			return;
+		}
 		KeyCode k;
 		if (Enum.TryParse(name, true, out k)) Input.SetKey(k, held);
 		else Input.SetKey(name.ToLowerInvariant(), held);
 	}
 
-	// A gamepad stick: "axis Horizontal -0.3".
+	// A gamepad stick or the mouse's motion: "axis Horizontal -0.3", "axis Mouse X -1".
 	static void axis(string arg) {
+		int i = arg.LastIndexOf(' ');
+		Input.SetAxis(arg.Substring(0, i), float.Parse(arg.Substring(i + 1), System.Globalization.CultureInfo.InvariantCulture));
+	}
+
+	// The mouse position in screen pixels, from the bottom left: "mouse 400 300".
+	static void mouse(string arg) {
 		string[] p = arg.Split(' ');
-		Input.SetAxis(p[0], float.Parse(p[1], System.Globalization.CultureInfo.InvariantCulture));
+		Input.SetMousePosition(new Vector3(float.Parse(p[0], System.Globalization.CultureInfo.InvariantCulture),
+			float.Parse(p[1], System.Globalization.CultureInfo.InvariantCulture), 0));
+	}
+
+	// "LABEL" clicks the first GUI button with that label, "LABEL @N" the Nth of them in the order drawn.
+	static void guiClick(string arg) {
+		int at = arg.LastIndexOf(" @");
+		if (at < 0) GUI.Click(arg);
+		else GUI.Click(arg.Substring(0, at), int.Parse(arg.Substring(at + 2)) - 1);
 	}
 
 	static T find<T>(string name) where T : Component {
@@ -96,8 +135,9 @@ public class Session {
 
 	static void click(string name) {
 		Button b = find<Button>(name);
-		if (b != null) b.onClick.Invoke();
-		else GUI.Click(name);
+		if (b != null && !b.interactable) Console.WriteLine("! " + name + " is locked: not interactable");
+		else if (b != null) b.onClick.Invoke();
+		else guiClick(name);
 		Host.RunFrames(2);
 	}
 
@@ -105,7 +145,7 @@ public class Session {
 		string[] p = arg.Split(new char[] { ' ' }, 2);
 		InputField f = find<InputField>(p[0]);
 		if (f != null) f.text = p.Length > 1 ? p[1] : "";
-		else GUI.Type(arg);
+		else GUI.Type(p.Length > 1 ? p[1] : "");
 		Host.RunFrames(1);
 	}
 
@@ -125,17 +165,32 @@ public class Session {
 		List<string> panels = new List<string>(), texts = new List<string>();
 		foreach (Transform t in Host.AllComponents<Transform>()) {
 			if (!t.gameObject.activeInHierarchy) continue;
-			if (t.gameObject.name.EndsWith("Panel")) panels.Add(t.gameObject.name);
+			if (t.gameObject.name.Contains("Panel")) panels.Add(t.gameObject.name);
 		}
+		List<string> buttons = new List<string>();
+		foreach (Button b in Host.AllComponents<Button>())
+			if (b.gameObject.activeInHierarchy) buttons.Add(b.gameObject.name + (b.interactable ? "" : " (locked)"));
 		foreach (Text t in Host.AllComponents<Text>())
 			if (t.gameObject.activeInHierarchy && t.enabled && !string.IsNullOrEmpty(t.text)) texts.Add(t.gameObject.name + ": " + t.text.Replace("\n", " / "));
 		if (panels.Count > 0) Console.WriteLine("  panels: " + string.Join(", ", panels));
+		if (buttons.Count > 0) Console.WriteLine("  buttons: " + string.Join(", ", buttons));
 		GameObject arrow = GameObject.Find("arrowPointer");
 		if (arrow != null && Camera.main != null) {
 			Vector3 d = Camera.main.transform.InverseTransformDirection(arrow.transform.forward);
 			int deg = Mathf.RoundToInt(Mathf.Atan2(d.x, d.z) * Mathf.Rad2Deg);
 			Console.WriteLine("  arrow: " + Mathf.Abs(deg) + (deg < 0 ? " left" : " right"));
 		}
+		if (Camera.main != null) {
+			foreach (PlayerEntity e in Host.AllComponents<PlayerEntity>()) {
+				if (!e.gameObject.activeInHierarchy || e.player == null || e.player.isClient) continue;
+				Vector3 p = Camera.main.WorldToScreenPoint(e.transform.position);
+				if (p.z > 0 && p.x >= 0 && p.y >= 0 && p.x <= Screen.width && p.y <= Screen.height)
+					Console.WriteLine("  in view: " + e.player.nickname + " at " + Mathf.RoundToInt(p.x) + " " + Mathf.RoundToInt(p.y) + ", "
+						+ Mathf.RoundToInt(p.z) + " m, health " + Mathf.RoundToInt(e.health));
+			}
+		}
+		int explosions = Host.AllComponents<Explosion>().Count;
+		if (explosions > 0) Console.WriteLine("  explosions: " + explosions);
 		foreach (string t in texts) Console.WriteLine("  text " + t);
 		if (GUI.drawn.Count > 0) Console.WriteLine("  gui: " + string.Join(" | ", GUI.drawn).Replace("\n", " / "));
 	}

@@ -25,6 +25,10 @@ public static class GameServer {
 	public static string news = "No news today.";
 	public static int maxChatLines = 30;
 	public static readonly object sync = new object();
+	/// Milliseconds each answer takes, as a round trip to a remote web server does; 0 answers at once.
+	public static int latency;
+	/// A file keeping the accounts between runs, as the real server's database does; null keeps them in memory only.
+	public static string accountsFile;
 
 	static Dictionary<string, string> sessions = new Dictionary<string, string>();
 	static Dictionary<string, string> ipLogins = new Dictionary<string, string>();
@@ -36,6 +40,12 @@ public static class GameServer {
 	/// Starts the server once per process and returns its address, e.g. "http://127.0.0.1:41234/".
 	public static string Start() {
 		if (listener != null) return _url;
+		if (accountsFile != null && File.Exists(accountsFile)) {
+			foreach (string line in File.ReadAllLines(accountsFile)) {
+				string[] f = line.Split('\t');
+				if (f.Length == 3) addAccount(f[0], f[1], f[2], 0, 0);
+			}
+		}
 		for (int attempt = 0; ; attempt++) {
 			TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
 			probe.Start();
@@ -66,7 +76,7 @@ public static class GameServer {
 		_url = null;
 	}
 
-	/// Forgets every account, session, lobby player, chat line and report.
+	/// Forgets every account, session, lobby player, chat line and report, and answers at once again.
 	public static void Reset() {
 		lock (sync) {
 			accounts.Clear();
@@ -76,6 +86,7 @@ public static class GameServer {
 			chat.Clear();
 			reports.Clear();
 			news = "No news today.";
+			latency = 0;
 		}
 	}
 
@@ -86,7 +97,14 @@ public static class GameServer {
 		a.nickname = nickname;
 		a.honorPoints = honorPoints;
 		a.motorBucks = motorBucks;
-		lock (sync) accounts[login] = a;
+		lock (sync) {
+			accounts[login] = a;
+			if (accountsFile != null) {
+				List<string> lines = new List<string>();
+				foreach (Account k in accounts.Values) lines.Add(k.login + "\t" + k.password + "\t" + k.nickname);
+				File.WriteAllLines(accountsFile, lines);
+			}
+		}
 		return a;
 	}
 
@@ -124,6 +142,7 @@ public static class GameServer {
 			status = 500;
 			body = e.Message;
 		}
+		if (latency > 0) Thread.Sleep(latency);
 		try {
 			byte[] data = Encoding.UTF8.GetBytes(body);
 			ctx.Response.StatusCode = status;

@@ -32,6 +32,8 @@ namespace UnityEngine {
 		public static float deltaTime = 0.02f;
 		/// Every line logged through Debug or print.
 		public static List<string> log = new List<string>();
+		/// Whether each frame lasts at least deltaTime of wall-clock time, as Unity's frames do (the example's play).
+		public static bool realTime;
 		/// Whether Debug lines also go to the console as they are logged.
 		public static bool echoLog = true;
 		/// Exceptions thrown by scripts' messages and coroutines (Unity logs them and goes on).
@@ -54,7 +56,7 @@ namespace UnityEngine {
 			}
 			objects.Clear(); coroutines.Clear(); invokes.Clear(); destroys.Clear();
 			timeD = 0; fixedTimeD = 0; Time.t = 0; Time.dt = 0; Time.frames = 0; Time.levelLoadTime = 0; Time.fixedDt = 0.02f;
-			pendingLoad = -1; inFrame = false; deferAwake = false;
+			pendingLoad = -1; inFrame = false; deferAwake = false; realTime = false;
 			activeScene = newScene("", -1);
 			log.Clear(); exceptions.Clear();
 			Input.Reset();
@@ -98,6 +100,7 @@ namespace UnityEngine {
 
 		/// One frame in Unity's order.
 		public static void Frame() {
+			long started = Environment.TickCount64;
 			inFrame = true;
 			try {
 				Time.frames++;
@@ -165,7 +168,10 @@ namespace UnityEngine {
 				pendingLoad = -1;
 				doLoad(i);
 			}
-			if (waitingIO > 0) {
+			if (realTime) {
+				long left = started + (long)(deltaTime * 1000) - Environment.TickCount64;
+				if (left > 0) Thread.Sleep((int)left);
+			} else if (waitingIO > 0) {
 				// While a request is in flight a frame lasts up to deltaTime of real time, so game-time timeouts never
 				// run ahead of the network.
 				long until = Environment.TickCount64 + (long)(deltaTime * 1000);

@@ -171,13 +171,15 @@ namespace UnityEngine.Networking {
 
 	public class UnityWebRequestAsyncOperation : CustomYieldInstruction {
 		UnityWebRequest request;
+		int sentFrame = Time.frameCount;
 
 		internal UnityWebRequestAsyncOperation(UnityWebRequest request) {
 			this.request = request;
 		}
 
+		// As in Unity, a coroutine waiting for the request never resumes in the frame that sent it.
 		public override bool keepWaiting {
-			get { return !request.isDone; }
+			get { return !request.isDone || Time.frameCount == sentFrame; }
 		}
 	}
 

@@ -5,6 +5,7 @@ using UnityEngine.Networking;
 namespace UnityEngine {
 	public class WWW : CustomYieldInstruction, IDisposable {
 		UnityWebRequest request;
+		int sentFrame = Time.frameCount;
 
 		public WWW(string url) {
 			request = UnityWebRequest.Get(url);
@@ -18,7 +19,7 @@ namespace UnityEngine {
 		}
 
 		public override bool keepWaiting {
-			get { return !request.isDone; }
+			get { return !request.isDone || Time.frameCount == sentFrame; }
 		}
 
 		public bool isDone {
