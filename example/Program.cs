@@ -28,7 +28,7 @@ public static class Program {
 }
 
 public class Session {
-	int logShown;
+	int logShown, reportsShown;
 
 	public void start(string firstScene) {
 		Host.Reset();
@@ -161,6 +161,11 @@ public class Session {
 	// What changed on screen: new log lines, the active panels, visible texts and the GUI labels drawn.
 	public void show() {
 		for (; logShown < Host.log.Count; logShown++) Console.WriteLine("  log: " + Host.log[logShown].Split('\n')[0]);
+		lock (GameServer.sync)
+			for (; reportsShown < GameServer.reports.Count; reportsShown++) {
+				Dictionary<string, string> r = GameServer.reports[reportsShown];
+				Console.WriteLine("  server got a report: " + r["type"] + " on " + r["reportNickname"]);
+			}
 		Console.WriteLine("  scene: " + SceneManager.GetActiveScene().name);
 		List<string> panels = new List<string>(), texts = new List<string>();
 		foreach (Transform t in Host.AllComponents<Transform>()) {

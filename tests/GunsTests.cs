@@ -465,4 +465,32 @@ public class GunsTests : EngineTest, IDisposable {
 		Host.RunSeconds(10);
 		Assert.Single(reports("SpeedHack"));
 	}
+
+	[Fact]
+	public void TheExamplesMouseCommandsFireAtABotAndPanTheAim() {
+		startRace();
+		Player bot = spawnBot(car.tf.position + new Vector3(0, 0, 20));
+		Session s = new Session();
+		Vector3 p = Camera.main.WorldToScreenPoint(bot.drivingCar.tf.position);
+		s.command("mouse " + Mathf.RoundToInt(p.x) + " " + Mathf.RoundToInt(p.y));
+		s.command("hold Mouse0");
+		Assert.True(Host.RunUntil(() => Host.AllComponents<Explosion>().Count > 0, 50));
+		s.command("release Mouse0");
+		Assert.True(bot.curEntity.health < 100);
+		s.command("hold Mouse1");
+		s.command("axis Mouse X -1");
+		s.command("wait 10");
+		Assert.True(car.gun.isPanning && Vector3.Angle(car.tf.forward, car.gun.aimPos - car.gun.tf.position) > 10);
+		s.command("release Mouse1");
+		Assert.False(car.gun.isPanning);
+	}
+
+	[Fact]
+	public void OnlineRaceInRealTimeFilesNoSpeedHackReport() {
+		Host.realTime = true;
+		startOnline();
+		Host.RunSeconds(0.5f);
+		Assert.Empty(reports("SpeedHack"));
+		Assert.False(g.client.GetComponent<HackOffSpeed>().reported);
+	}
 }

@@ -14,6 +14,7 @@ public class MenuTests : EngineTest, IDisposable {
 		phpLogin.formPassword = "";
 		phpLogin.chatBanned = false;
 		Game.upgradesEnabled = false;
+		MainMenu.typedRoomName = "";
 	}
 
 	public MenuTests() {
@@ -295,6 +296,23 @@ public class MenuTests : EngineTest, IDisposable {
 		Host.RunSeconds(2);
 		Assert.True(Vector3.Distance(Camera.main.transform.position, new Vector3(-2, 5, -10)) < before);
 		Assert.Empty(Host.exceptions);
+	}
+
+	[Fact]
+	public void TheExampleClicksAGarageButtonByItsOrderAndTypesOnlyTheTextIntoTheRoomName() {
+		Game.upgradesEnabled = true;
+		phpLogin.curMotorBucks = 700;
+		load("Garage");
+		Session s = new Session();
+		s.command("gui statsBtnPlus @3");
+		Assert.Equal(0, PlayerPrefs.GetInt("bob.1.1"));
+		Assert.Equal(1, PlayerPrefs.GetInt("bob.1.3"));
+		load("Splash");
+		login();
+		s.command("click TabCreateRoom");
+		s.command("type RoomName Fast lane");
+		s.command("click CreateMap2");
+		Assert.Equal("Fast lane", MainMenu.chosenRoomName);
 	}
 
 	static void png(string dir, string name) {

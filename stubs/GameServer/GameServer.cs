@@ -27,7 +27,8 @@ public static class GameServer {
 	public static readonly object sync = new object();
 	/// Milliseconds each answer takes, as a round trip to a remote web server does; 0 answers at once.
 	public static int latency;
-	/// A file keeping the accounts between runs, as the real server's database does; null keeps them in memory only.
+	/// A file keeping the accounts between runs, as the real server's database does, a line each:
+	/// login, password, nickname, honor points and motor bucks, tab-separated. Null keeps them in memory only.
 	public static string accountsFile;
 
 	static Dictionary<string, string> sessions = new Dictionary<string, string>();
@@ -43,7 +44,7 @@ public static class GameServer {
 		if (accountsFile != null && File.Exists(accountsFile)) {
 			foreach (string line in File.ReadAllLines(accountsFile)) {
 				string[] f = line.Split('\t');
-				if (f.Length == 3) addAccount(f[0], f[1], f[2], 0, 0);
+				if (f.Length == 5) addAccount(f[0], f[1], f[2], int.Parse(f[3]), int.Parse(f[4]));
 			}
 		}
 		for (int attempt = 0; ; attempt++) {
@@ -101,7 +102,7 @@ public static class GameServer {
 			accounts[login] = a;
 			if (accountsFile != null) {
 				List<string> lines = new List<string>();
-				foreach (Account k in accounts.Values) lines.Add(k.login + "\t" + k.password + "\t" + k.nickname);
+				foreach (Account k in accounts.Values) lines.Add(k.login + "\t" + k.password + "\t" + k.nickname + "\t" + k.honorPoints + "\t" + k.motorBucks);
 				File.WriteAllLines(accountsFile, lines);
 			}
 		}
