@@ -158,7 +158,8 @@ public class Session {
 		Host.RunFrames(1);
 	}
 
-	// What changed on screen: new log lines, the active panels, visible texts and the GUI labels drawn.
+	// What changed on screen: new log lines and server reports, the active panels and buttons, the cars in view, explosions,
+	// visible texts and the GUI labels drawn.
 	public void show() {
 		for (; logShown < Host.log.Count; logShown++) Console.WriteLine("  log: " + Host.log[logShown].Split('\n')[0]);
 		lock (GameServer.sync)
