@@ -5,7 +5,7 @@ using UnityEngine;
 using Zalritor;
 
 public static class ArenaScenes {
-	public const string arenaMapName = "Map3";
+	public const string arenaMapName = "Island";
 	public static readonly Vector3 redBasePos = new Vector3(0, -1, -500);
 	public static readonly Vector3 blueBasePos = new Vector3(0, -1, 500);
 	public const float wallDist = 700;
@@ -37,6 +37,7 @@ public static class ArenaScenes {
 		Transform centre = new GameObject("ArenaCentre").transform;
 		wallReverse("WallReverse-north", new Vector3(0, 0, wallDist), centre);
 		wallReverse("WallReverse-south", new Vector3(0, 0, -wallDist), centre);
+		SharedScene.props(new string[] {"Fence1A", "House", "Mast", "Rock", "Tower", "Cliff"}, new Vector3(80, -1, 0));
 		return gm;
 	}
 

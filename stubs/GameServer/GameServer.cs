@@ -24,7 +24,14 @@ public static class GameServer {
 	public static List<Dictionary<string, string>> reports = new List<Dictionary<string, string>>();
 	public static string news = "No news today.";
 	public static int maxChatLines = 30;
+	/// The motor bucks a new account starts with: environment variable GAME_SERVER_STARTING_BUCKS, else 1000.
+	public static int startingMotorBucks = int.Parse(Environment.GetEnvironmentVariable("GAME_SERVER_STARTING_BUCKS") ?? "1000");
 	public static readonly object sync = new object();
+	/// Milliseconds each answer takes, as a round trip to a remote web server does; 0 answers at once.
+	public static int latency;
+	/// A file keeping the accounts between runs, as the real server's database does, a line each:
+	/// login, password, nickname, honor points and motor bucks, tab-separated. Null keeps them in memory only.
+	public static string accountsFile;
 
 	static Dictionary<string, string> sessions = new Dictionary<string, string>();
 	static Dictionary<string, string> ipLogins = new Dictionary<string, string>();
@@ -36,6 +43,12 @@ public static class GameServer {
 	/// Starts the server once per process and returns its address, e.g. "http://127.0.0.1:41234/".
 	public static string Start() {
 		if (listener != null) return _url;
+		if (accountsFile != null && File.Exists(accountsFile)) {
+			foreach (string line in File.ReadAllLines(accountsFile)) {
+				string[] f = line.Split('\t');
+				if (f.Length == 5) addAccount(f[0], f[1], f[2], int.Parse(f[3]), int.Parse(f[4]));
+			}
+		}
 		for (int attempt = 0; ; attempt++) {
 			TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
 			probe.Start();
@@ -66,7 +79,7 @@ public static class GameServer {
 		_url = null;
 	}
 
-	/// Forgets every account, session, lobby player, chat line and report.
+	/// Forgets every account, session, lobby player, chat line and report, and answers at once again.
 	public static void Reset() {
 		lock (sync) {
 			accounts.Clear();
@@ -76,6 +89,7 @@ public static class GameServer {
 			chat.Clear();
 			reports.Clear();
 			news = "No news today.";
+			latency = 0;
 		}
 	}
 
@@ -86,7 +100,14 @@ public static class GameServer {
 		a.nickname = nickname;
 		a.honorPoints = honorPoints;
 		a.motorBucks = motorBucks;
-		lock (sync) accounts[login] = a;
+		lock (sync) {
+			accounts[login] = a;
+			if (accountsFile != null) {
+				List<string> lines = new List<string>();
+				foreach (Account k in accounts.Values) lines.Add(k.login + "\t" + k.password + "\t" + k.nickname + "\t" + k.honorPoints + "\t" + k.motorBucks);
+				File.WriteAllLines(accountsFile, lines);
+			}
+		}
 		return a;
 	}
 
@@ -124,6 +145,7 @@ public static class GameServer {
 			status = 500;
 			body = e.Message;
 		}
+		if (latency > 0) Thread.Sleep(latency);
 		try {
 			byte[] data = Encoding.UTF8.GetBytes(body);
 			ctx.Response.StatusCode = status;
@@ -198,14 +220,14 @@ public static class GameServer {
 		return "Unknown callback: " + name;
 	}
 
-	/// An unknown login is registered with the given password; a known one must give its password.
+	/// An unknown login is registered with the given password and the starting motor bucks; a known one must give its password.
 	/// Answers "success~hash~loggedWithIP~chatBanned~honorPoints~motorBucks", where loggedWithIP is the
 	/// login first seen from this address when it differs from this one.
 	static string doLogin(string login, string password, string nickname, string ip) {
 		if (login.Length == 0 || password.Length == 0) return "Please enter a login and password.";
 		Account a;
 		if (!accounts.TryGetValue(login, out a)) {
-			a = addAccount(login, password, nickname, 0, 0);
+			a = addAccount(login, password, nickname, 0, startingMotorBucks);
 		} else if (a.password != password) {
 			return "Wrong login or password.";
 		}
