@@ -10,6 +10,7 @@ public static class PlanetScenes {
 
 	public static void register() {
 		Host.RegisterScene(planetMapName, delegate { buildCarrierMap(); });
+		Host.RegisterScene("Planet", delegate { buildPlanetMap(); });
 	}
 
 	/// The map of the carriers as the game plays it: defend mode, in which the client's jet starts on its team's
