@@ -1,5 +1,5 @@
-// Stand-in for Unity's TerrainCollider (UnityEngine.TerrainPhysicsModule): solid at its TerrainData's sampled height; a ray meets
-// it where it passes from above the surface to below it.
+// Stand-in for Unity's TerrainCollider (UnityEngine.TerrainPhysicsModule): solid at and below its TerrainData's sampled height; a
+// ray meets it where it passes from above the surface to below it, or at once when it starts below it going down.
 using System;
 
 namespace UnityEngine {
@@ -34,7 +34,11 @@ namespace UnityEngine {
 			float step = flat > 1e-4f ? Math.Max(cell * 0.5f / flat, 1e-3f) : exit - enter;
 			float prev = enter;
 			Vector3 p = origin + dir * prev;
-			if (p.y < surface(p)) return false;
+			if (p.y < surface(p)) {
+				// Under the surface the terrain is solid below it, as its heightfield is: a ray going down meets it at once.
+				distance = prev;
+				return dir.y < 0f;
+			}
 			while (prev < exit) {
 				float next = Math.Min(prev + step, exit);
 				p = origin + dir * next;
