@@ -62,6 +62,7 @@ public class StartTests : EngineTest, IDisposable {
 		GameServer.Reset();
 		GameServer.addAccount("bob", "secret", "Bobby", 0, 0);
 		GameServer.latency = 150;
+		Host.realTime = true;
 		s.command("click Multiplayer");
 		MainMenuControler c = UnityEngine.Object.FindObjectOfType<MainMenuControler>();
 		Assert.True(Host.RunUntil(() => c.cPanel == c.msgPanel && !c.isAnimating, 100));

@@ -172,9 +172,9 @@ namespace UnityEngine {
 				long left = started + (long)(deltaTime * 1000) - Environment.TickCount64;
 				if (left > 0) Thread.Sleep((int)left);
 			} else if (waitingIO > 0) {
-				// While a request is in flight a frame lasts up to deltaTime of real time, so game-time timeouts never
-				// run ahead of the network.
-				long until = Environment.TickCount64 + (long)(deltaTime * 1000);
+				// Unpaced, a frame waits for the requests in flight (up to 10 s), so game-time timeouts never run ahead
+				// of the network however busy the machine is.
+				long until = Environment.TickCount64 + 10000;
 				do Thread.Sleep(1); while (waitingIO > 0 && Environment.TickCount64 < until);
 			}
 		}
