@@ -195,6 +195,25 @@ public class Session {
 						+ Mathf.RoundToInt(p.z) + " m, health " + Mathf.RoundToInt(e.health));
 			}
 		}
+		foreach (UFO u in Host.AllComponents<UFO>())
+			if (u.car && u.car.isTrackingPlayer && u.car.player) Console.WriteLine("  tracking you: " + u.car.player.nickname);
+		foreach (mgNetBall b in Host.AllComponents<mgNetBall>()) {
+			Vector3 p = Camera.main != null ? Camera.main.WorldToScreenPoint(b.transform.position) : Vector3.zero;
+			Console.WriteLine("  ball held by " + (b.photonView.ownerId == PhotonNetwork.player.ID ? "you" : b.photonView.ownerId == 0 ? "nobody" : "player " + b.photonView.ownerId)
+				+ (p.z > 0 && p.x >= 0 && p.y >= 0 && p.x <= Screen.width && p.y <= Screen.height ? ", at " + Mathf.RoundToInt(p.x) + " " + Mathf.RoundToInt(p.y) + ", " + Mathf.RoundToInt(p.z) + " m" : ""));
+		}
+		string propAhead = "";
+		int knocked = 0;
+		float propDist = 0;
+		foreach (SleepRBuntilHit s in Host.AllComponents<SleepRBuntilHit>()) {
+			if (s.GetComponent<Rigidbody>().constraints != RigidbodyConstraints.FreezeAll) knocked++;
+			Vector3 p = Camera.main != null ? Camera.main.WorldToScreenPoint(s.transform.position) : Vector3.zero;
+			if (s.gameObject.activeInHierarchy && p.z > 0 && p.x >= 0 && p.y >= 0 && p.x <= Screen.width && p.y <= Screen.height && (propAhead == "" || p.z < propDist)) {
+				propDist = p.z;
+				propAhead = s.gameObject.name.Replace("(Clone)", "") + " at " + Mathf.RoundToInt(p.x) + " " + Mathf.RoundToInt(p.y) + ", " + Mathf.RoundToInt(p.z) + " m";
+			}
+		}
+		if (propAhead != "" || knocked > 0) Console.WriteLine("  prop ahead: " + (propAhead == "" ? "none" : propAhead) + "; knocked loose: " + knocked);
 		int explosions = Host.AllComponents<Explosion>().Count;
 		if (explosions > 0) Console.WriteLine("  explosions: " + explosions);
 		foreach (string t in texts) Console.WriteLine("  text " + t);

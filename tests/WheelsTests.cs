@@ -393,4 +393,23 @@ public class WheelsTests : EngineTest {
 		Assert.Equal(me + 1, view.ownerId);
 		foreach (System.Exception e in Host.exceptions) Assert.DoesNotContain("mgNetBall", e.StackTrace);
 	}
+
+	[Fact]
+	public void TheRoomsNetBallIsTakenByTheClientsShot() {
+		Game.isSinglePlayer = false;
+		MainMenu.pIsHost = true;
+		MainMenu.chosenRoomName = "Planet room";
+		Game.playMode = PlayMode.Race;
+		Game.chosenPhase = Game.kPhaseFreeRoam;
+		Game.chosenCarNum = 1;
+		Host.Build(() => { PlanetScenes.buildPlanetMap(); });
+		Host.RunFrames(20);
+		mgNetBall ball = Object.FindObjectOfType<mgNetBall>();
+		PhotonView view = ball.GetComponent<PhotonView>();
+		Assert.Equal(0, view.ownerId);
+		Input.SetMousePosition(Camera.main.WorldToScreenPoint(ball.transform.position));
+		Input.SetMouseButton(0, true);
+		Assert.True(Host.RunUntil(() => view.ownerId == PhotonNetwork.player.ID, 100));
+		Input.SetMouseButton(0, false);
+	}
 }

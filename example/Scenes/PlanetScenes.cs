@@ -149,10 +149,11 @@ public static class PlanetScenes {
 		return p;
 	}
 
+	/// The net ball: a scene view, so the room's (owner 0) until a player takes it.
 	public static mgNetBall netBall(Vector3 pos) {
 		GameObject go = new GameObject("NetBall");
 		go.transform.position = pos;
-		go.AddComponent<PhotonView>();
+		go.AddComponent<PhotonView>().TransferOwnership(0);
 		Rigidbody rb = go.AddComponent<Rigidbody>();
 		rb.mass = 10f;
 		rb.Sleep();
