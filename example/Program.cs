@@ -16,6 +16,9 @@ public static class Program {
 		Session s = new Session();
 		GameServer.accountsFile = System.IO.Path.Combine(Application.persistentDataPath, "server-accounts.txt");
 		s.start(args.Length > 0 ? args[0] : null);
+		// Unity seeds Random anew at each start; a fixed seed lets a recorded run (example/race.txt) replay as it was typed.
+		string seed = Environment.GetEnvironmentVariable("GAME_RANDOM_SEED");
+		if (seed != null) UnityEngine.Random.InitState(int.Parse(seed));
 		Host.realTime = true;
 		GameServer.latency = 150;
 		string line;
@@ -159,6 +162,14 @@ public class Session {
 	}
 
 	// What changed on screen: new log lines and server reports, the active panels and buttons, the cars in view, explosions,
+	// " at X Y, D m" where the main camera sees a point on screen, else "".
+	static string inView(Vector3 world) {
+		if (Camera.main == null) return "";
+		Vector3 p = Camera.main.WorldToScreenPoint(world);
+		if (p.z <= 0 || p.x < 0 || p.y < 0 || p.x > Screen.width || p.y > Screen.height) return "";
+		return " at " + Mathf.RoundToInt(p.x) + " " + Mathf.RoundToInt(p.y) + ", " + Mathf.RoundToInt(p.z) + " m";
+	}
+
 	// visible texts and the GUI labels drawn.
 	public void show() {
 		for (; logShown < Host.log.Count; logShown++) Console.WriteLine("  log: " + Host.log[logShown].Split('\n')[0]);
@@ -186,31 +197,26 @@ public class Session {
 			int deg = Mathf.RoundToInt(Mathf.Atan2(d.x, d.z) * Mathf.Rad2Deg);
 			Console.WriteLine("  arrow: " + Mathf.Abs(deg) + (deg < 0 ? " left" : " right"));
 		}
-		if (Camera.main != null) {
-			foreach (PlayerEntity e in Host.AllComponents<PlayerEntity>()) {
-				if (!e.gameObject.activeInHierarchy || e.player == null || e.player.isClient) continue;
-				Vector3 p = Camera.main.WorldToScreenPoint(e.transform.position);
-				if (p.z > 0 && p.x >= 0 && p.y >= 0 && p.x <= Screen.width && p.y <= Screen.height)
-					Console.WriteLine("  in view: " + e.player.nickname + " at " + Mathf.RoundToInt(p.x) + " " + Mathf.RoundToInt(p.y) + ", "
-						+ Mathf.RoundToInt(p.z) + " m, health " + Mathf.RoundToInt(e.health));
-			}
+		foreach (PlayerEntity e in Host.AllComponents<PlayerEntity>()) {
+			if (!e.gameObject.activeInHierarchy || e.player == null || e.player.isClient) continue;
+			string at = inView(e.transform.position);
+			if (at != "") Console.WriteLine("  in view: " + e.player.nickname + at + ", health " + Mathf.RoundToInt(e.health));
 		}
 		foreach (UFO u in Host.AllComponents<UFO>())
 			if (u.car && u.car.isTrackingPlayer && u.car.player) Console.WriteLine("  tracking you: " + u.car.player.nickname);
-		foreach (mgNetBall b in Host.AllComponents<mgNetBall>()) {
-			Vector3 p = Camera.main != null ? Camera.main.WorldToScreenPoint(b.transform.position) : Vector3.zero;
+		foreach (mgNetBall b in Host.AllComponents<mgNetBall>())
 			Console.WriteLine("  ball held by " + (b.photonView.ownerId == PhotonNetwork.player.ID ? "you" : b.photonView.ownerId == 0 ? "nobody" : "player " + b.photonView.ownerId)
-				+ (p.z > 0 && p.x >= 0 && p.y >= 0 && p.x <= Screen.width && p.y <= Screen.height ? ", at " + Mathf.RoundToInt(p.x) + " " + Mathf.RoundToInt(p.y) + ", " + Mathf.RoundToInt(p.z) + " m" : ""));
-		}
+				+ inView(b.transform.position).Replace(" at ", ", at "));
 		string propAhead = "";
 		int knocked = 0;
 		float propDist = 0;
 		foreach (SleepRBuntilHit s in Host.AllComponents<SleepRBuntilHit>()) {
 			if (s.GetComponent<Rigidbody>().constraints != RigidbodyConstraints.FreezeAll) knocked++;
-			Vector3 p = Camera.main != null ? Camera.main.WorldToScreenPoint(s.transform.position) : Vector3.zero;
-			if (s.gameObject.activeInHierarchy && p.z > 0 && p.x >= 0 && p.y >= 0 && p.x <= Screen.width && p.y <= Screen.height && (propAhead == "" || p.z < propDist)) {
-				propDist = p.z;
-				propAhead = s.gameObject.name.Replace("(Clone)", "") + " at " + Mathf.RoundToInt(p.x) + " " + Mathf.RoundToInt(p.y) + ", " + Mathf.RoundToInt(p.z) + " m";
+			string at = s.gameObject.activeInHierarchy ? inView(s.transform.position) : "";
+			float dist = at != "" ? Camera.main.WorldToScreenPoint(s.transform.position).z : 0;
+			if (at != "" && (propAhead == "" || dist < propDist)) {
+				propDist = dist;
+				propAhead = s.gameObject.name.Replace("(Clone)", "") + at;
 			}
 		}
 		if (propAhead != "" || knocked > 0) Console.WriteLine("  prop ahead: " + (propAhead == "" ? "none" : propAhead) + "; knocked loose: " + knocked);
