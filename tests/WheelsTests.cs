@@ -351,8 +351,8 @@ public class WheelsTests : EngineTest {
 		Assert.Empty(Host.exceptions);
 	}
 
-	[Fact]
-	public void ANetBallGoesToWhoeverTouchesOrShootsItAtMostEveryTenSteps() {
+	// The planet map online, hosted by the client, run for some frames; its net ball.
+	static mgNetBall onlinePlanetBall(int frames) {
 		Game.isSinglePlayer = false;
 		MainMenu.pIsHost = true;
 		MainMenu.chosenRoomName = "Planet room";
@@ -360,8 +360,13 @@ public class WheelsTests : EngineTest {
 		Game.chosenPhase = Game.kPhaseFreeRoam;
 		Game.chosenCarNum = 1;
 		Host.Build(() => { PlanetScenes.buildPlanetMap(); });
-		Host.RunFrames(2);
-		mgNetBall ball = Object.FindObjectOfType<mgNetBall>();
+		Host.RunFrames(frames);
+		return Object.FindObjectOfType<mgNetBall>();
+	}
+
+	[Fact]
+	public void ANetBallGoesToWhoeverTouchesOrShootsItAtMostEveryTenSteps() {
+		mgNetBall ball = onlinePlanetBall(2);
 		PhotonView view = ball.GetComponent<PhotonView>();
 		Rigidbody rb = ball.GetComponent<Rigidbody>();
 		int me = PhotonNetwork.player.ID;
@@ -396,15 +401,7 @@ public class WheelsTests : EngineTest {
 
 	[Fact]
 	public void TheRoomsNetBallIsTakenByTheClientsShot() {
-		Game.isSinglePlayer = false;
-		MainMenu.pIsHost = true;
-		MainMenu.chosenRoomName = "Planet room";
-		Game.playMode = PlayMode.Race;
-		Game.chosenPhase = Game.kPhaseFreeRoam;
-		Game.chosenCarNum = 1;
-		Host.Build(() => { PlanetScenes.buildPlanetMap(); });
-		Host.RunFrames(20);
-		mgNetBall ball = Object.FindObjectOfType<mgNetBall>();
+		mgNetBall ball = onlinePlanetBall(20);
 		PhotonView view = ball.GetComponent<PhotonView>();
 		Assert.Equal(0, view.ownerId);
 		Input.SetMousePosition(Camera.main.WorldToScreenPoint(ball.transform.position));
