@@ -12,6 +12,7 @@ public static class RoadScenes {
 
 	public static void register() {
 		Host.RegisterScene(roadMapName, delegate { SharedScene.raceMode(ArenaMode.None); buildRoadMap(RoadType.Infinite); });
+		Host.RegisterScene("Roads", delegate { SharedScene.raceMode(ArenaMode.None); buildRoadMap(RoadType.Set); });
 	}
 
 	/// The game's road map: Game with its Optimizer, a sun, water and a reflection probe, GameManagerRace with the
