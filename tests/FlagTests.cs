@@ -128,17 +128,23 @@ public class FlagTests : EngineTest, System.IDisposable {
 	}
 
 	[Fact]
-	public void CarrierThatDiesOrLeavesDropsTheFlagBackOnItsBase() {
+	public void CarrierThatTheClientShootsDeadOrThatLeavesDropsTheFlagBackOnItsBase() {
 		startArena(true, 0);
 		runToBattle();
 		Vector3 home = g.flagRed.tf.position;
-		Player bot = spawnBot(home, Vector3.forward, 1);
-		Host.Frame();
-		Host.Frame();
-		Assert.Equal(g.flagRed, bot.drivingCar.flagAttached);
+		Player bot = spawnBot(home + Vector3.down, Vector3.forward, 1);
+		bot.drivingCar.rb.isKinematic = true;
+		Assert.True(Host.RunUntil(() => bot.drivingCar.flagAttached == g.flagRed, 5));
 		Assert.Contains("inform: Bot 0 grabbed red flag!", Host.log);
-		bot.drivingCar.addHealth(-100, PlayerEntity.InjuryCause.Projectile);
-		Host.Frame();
+		moveTo(g.client.drivingCar, home + Vector3.back * 20);
+		Input.SetMouseButton(0, true);
+		Assert.True(Host.RunUntil(() => {
+			Input.SetMousePosition(Camera.main.WorldToScreenPoint(bot.drivingCar.tf.position));
+			return !bot.isActive;
+		}, 500));
+		Input.SetMouseButton(0, false);
+		Assert.Equal(1, g.client.killsWon);
+		bot.drivingCar.rb.isKinematic = false;
 		Assert.Null(bot.drivingCar.flagAttached);
 		Assert.Equal(home, g.flagRed.tf.position);
 

@@ -363,22 +363,23 @@ public class GunsTests : EngineTest, IDisposable {
 	}
 
 	[Fact]
-	public void ShotExplodesOnTheBotItHitsPushingDamagingAndThrowingEffectsAndDebris() {
+	public void ShotsExplodeOnTheBotTheyHitThrowingEffectsAndDebrisAndItsDeathIsTheClientsKill() {
 		startRace();
 		Player bot = spawnBot(car.tf.position + new Vector3(0, 0, 20));
-		Input.SetMouseButton(0, true);
-		Assert.True(Host.RunUntil(() => {
+		bot.drivingCar.rb.isKinematic = true;
+		Func<bool> aim = () => {
 			Input.SetMousePosition(Camera.main.WorldToScreenPoint(bot.drivingCar.tf.position));
 			return Host.AllComponents<Explosion>().Count > 0;
-		}, 50));
+		};
+		Input.SetMouseButton(0, true);
+		Assert.True(Host.RunUntil(aim, 50));
 		Input.SetMouseButton(0, false);
 		Explosion ex = Host.AllComponents<Explosion>()[0];
 		Assert.Equal(100 - 10 * bot.curEntity.armorCoef, bot.curEntity.health);
 		Host.Frame();
 
-		Assert.True(bot.curEntity.health < 90);
+		Assert.Equal(100 - 10 * bot.curEntity.armorCoef, bot.curEntity.health, 2);
 		Assert.Equal(100, car.health);
-		Assert.True(car.rb.velocity.z < -0.1f);
 		Assert.Same(ex.Sounds[0], AudioSource.lastClipAtPoint);
 		Transform fx = ex.transform.GetChild(0);
 		Assert.Equal(Vector3.one * ex.scaleFX, fx.localScale);
@@ -388,6 +389,14 @@ public class GunsTests : EngineTest, IDisposable {
 		int chunks = 0;
 		foreach (Transform t in g.debriManager.transform) if (t.name == "SkidChunk") chunks++;
 		Assert.Equal(Mathf.FloorToInt(2 * ex.debriScale), chunks);
+
+		Input.SetMouseButton(0, true);
+		Assert.True(Host.RunUntil(() => aim() && !bot.isActive, 1000));
+		Input.SetMouseButton(0, false);
+		Assert.Equal(1, g.client.killsWon);
+		Assert.True(g.client.xpEarned > 0 && gm.curInformKillTextureXP == g.client.xpEarned);
+		Host.RunSeconds(1);
+		Assert.Contains(g.client.nickname + "\nKills: 1  Lvl: 1", GUI.drawn);
 	}
 
 	void startOnline(Action build = null) {

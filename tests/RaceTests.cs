@@ -138,11 +138,13 @@ public class RaceTests : EngineTest {
 	}
 
 	[Fact]
-	public void InactiveRacerIsWarnedForTenSecondsThenLeavesTheRoom() {
+	public void InactiveRacerIsWarnedForTenSecondsFromItsStartThenLeavesTheRoom() {
 		startRace(false);
 		gm.inactivityLogout = 8;
 		runToRacing();
-		Host.RunSeconds(3f);
+		Host.RunSeconds(7f);
+		Assert.DoesNotContain("inform: [INACTIVE] You will be logged out in:10", Host.log);
+		Host.RunSeconds(2f);
 		Assert.Contains("inform: [INACTIVE] You will be logged out in:10", Host.log);
 		Assert.True(Host.RunUntil(() => SceneManager.GetActiveScene().name == "Splash", 600));
 		Assert.Contains("inform: [INACTIVE] You will be logged out in:1", Host.log);

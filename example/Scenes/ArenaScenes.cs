@@ -44,6 +44,7 @@ public static class ArenaScenes {
 	/// A wall zone across an end of the arena, behind a base: a trigger that turns the client back to the centre.
 	public static WallReverse wallReverse(string name, Vector3 pos, Transform pointAt) {
 		GameObject wall = new GameObject(name);
+		wall.layer = LayerMask.NameToLayer("Ignore Raycast");
 		wall.transform.position = pos;
 		BoxCollider box = wall.AddComponent<BoxCollider>();
 		box.size = new Vector3(2000, 100, 10);
@@ -58,6 +59,7 @@ public static class ArenaScenes {
 		GameObject home = new GameObject("BaseTeam-" + teamName);
 		home.transform.position = pos;
 		GameObject flag = new GameObject("Flag-" + teamName);
+		flag.layer = LayerMask.NameToLayer("Ignore Raycast");
 		flag.transform.SetParent(home.transform, false);
 		flag.transform.localPosition = new Vector3(0, 2, 0);
 		SphereCollider trigger = flag.AddComponent<SphereCollider>();

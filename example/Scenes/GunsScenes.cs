@@ -33,8 +33,6 @@ public static class GunsScenes {
 		GameObject go = Host.Prefab("Explosion");
 		Explosion ex = go.AddComponent<Explosion>();
 		ex.radius = 20;
-		ex.force = 300000;
-		ex.playerForceCoef = 1;
 		ex.clientForceCoef = 0.5f;
 		ex.debriScale = 2.5f;
 		ex.scaleFX = 2;

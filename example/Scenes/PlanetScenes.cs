@@ -130,6 +130,7 @@ public static class PlanetScenes {
 		spawn.transform.SetParent(ship.transform, false);
 		spawn.transform.localPosition = new Vector3(0, 1, -120);
 		GameObject runway = new GameObject("Runway");
+		runway.layer = LayerMask.NameToLayer("Ignore Raycast");
 		runway.transform.SetParent(ship.transform, false);
 		runway.transform.localPosition = new Vector3(0, 5, 0);
 		BoxCollider runwayBox = runway.AddComponent<BoxCollider>();

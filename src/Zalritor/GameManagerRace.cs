@@ -339,6 +339,7 @@ namespace Zalritor {
 			// 1. SPAWN STUFF~!
 			print("StartRace() > startClient()");
 			startClient("red");
+			g.client.timeOfLastActivity = Time.time;
 			
 			botManager.startSpawnBots();
 
