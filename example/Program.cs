@@ -127,8 +127,10 @@ public class Session {
 	// "LABEL" clicks the first GUI button with that label, "LABEL @N" the Nth of them in the order drawn.
 	static void guiClick(string arg) {
 		int at = arg.LastIndexOf(" @");
-		if (at < 0) GUI.Click(arg);
-		else GUI.Click(arg.Substring(0, at), int.Parse(arg.Substring(at + 2)) - 1);
+		string label = at < 0 ? arg : arg.Substring(0, at);
+		int n = at < 0 ? 1 : int.Parse(arg.Substring(at + 2));
+		if (GUI.drawn.FindAll(l => l == label).Count < n) Console.WriteLine("! " + arg + " is not on screen");
+		else GUI.Click(label, n - 1);
 	}
 
 	static T find<T>(string name) where T : Component {
@@ -150,18 +152,23 @@ public class Session {
 		if (f != null) f.text = p.Length > 1 ? p[1] : "";
 		else GUI.Type(p.Length > 1 ? p[1] : "");
 		Host.RunFrames(1);
+		// a GUI text field shows the text it took
+		if (f == null && p.Length > 1 && !GUI.drawn.Exists(l => p[1].StartsWith(l))) Console.WriteLine("! " + p[0] + " is not on screen");
 	}
 
 	static void pick(string arg) {
 		string[] p = arg.Split(new char[] { ' ' }, 2);
 		Dropdown d = find<Dropdown>(p[0]);
-		if (d == null) throw new ArgumentException("no dropdown " + p[0]);
+		if (d == null) throw new ArgumentException(p[0] + " is not on screen");
 		string option = p.Length > 1 ? p[1] : "";
-		for (int i = 0; i < d.options.Count; i++) if (d.options[i].text == option) d.value = i;
+		int picked = d.options.FindIndex(o => o.text == option);
+		if (picked < 0) throw new ArgumentException(option + " is not on screen: not an option of " + p[0]);
+		d.value = picked;
 		Host.RunFrames(1);
 	}
 
-	// What changed on screen: new log lines and server reports, the active panels and buttons, the cars in view, explosions,
+	// What changed on screen: new log lines and server reports, the active panels and buttons, the cars in view, your health,
+	// a jet's height and cockpit view, explosions,
 	// " at X Y, D m" where the main camera sees a point on screen, else "".
 	static string inView(Vector3 world) {
 		if (Camera.main == null) return "";
@@ -202,6 +209,10 @@ public class Session {
 			string at = inView(e.transform.position);
 			if (at != "") Console.WriteLine("  in view: " + e.player.nickname + at + ", health " + Mathf.RoundToInt(e.health));
 		}
+		if (CarCam.camHealthBarGreenTF != null) Console.WriteLine("  health: " + Mathf.RoundToInt(CarCam.camHealthBarGreenTF.localScale.x * 100));
+		mgCar jet = Game.s != null && Game.s.client != null && Game.s.client.isInCar ? Game.s.client.drivingCar : null;
+		if (jet != null && jet.carType == CarType.Jet)
+			Console.WriteLine("  jet: height " + Mathf.RoundToInt(jet.altitude) + " m, cockpit view " + (CarCam.viewModeCockpit ? "on" : "off"));
 		foreach (UFO u in Host.AllComponents<UFO>())
 			if (u.car && u.car.isTrackingPlayer && u.car.player) Console.WriteLine("  tracking you: " + u.car.player.nickname);
 		foreach (mgNetBall b in Host.AllComponents<mgNetBall>())

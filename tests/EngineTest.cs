@@ -21,6 +21,16 @@ public abstract class EngineTest {
 		PlayerPrefs.Reload();
 	}
 
+	// The lines the example prints after a command typed to it.
+	protected static string[] shown(Session s, string line) {
+		StringWriter w = new StringWriter();
+		TextWriter was = Console.Out;
+		Console.SetOut(w);
+		s.command(line);
+		Console.SetOut(was);
+		return w.ToString().Split(Environment.NewLine);
+	}
+
 	protected static Camera mainCamera(Vector3 pos) {
 		GameObject c = new GameObject("Main Camera");
 		c.tag = "MainCamera";

@@ -486,6 +486,20 @@ public class GunsTests : EngineTest, IDisposable {
 	}
 
 	[Fact]
+	public void TheScreenShowsTheClientsHealthFallUnderARaceBotsShots() {
+		startRace();
+		// on a rise: the bots aim a metre over the car's pivot, which on level ground clears its body
+		Player bot = spawnBot(car.tf.position + new Vector3(6, 10, 0));
+		bot.drivingCar.botBrain.intendTargetClient();
+		bot.drivingCar.startFreezeMode();
+		car.curPathNum = bot.drivingCar.curPathNum + 7;
+		Session s = new Session();
+		Assert.Contains("  health: 100", shown(s, "screen"));
+		Assert.True(Host.RunUntil(() => car.health < 100, 500));
+		Assert.Contains("  health: " + Mathf.RoundToInt(car.health), shown(s, "screen"));
+	}
+
+	[Fact]
 	public void OnlineRaceInRealTimeFilesNoSpeedHackReport() {
 		Host.realTime = true;
 		startOnline();

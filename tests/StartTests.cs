@@ -50,6 +50,7 @@ public class StartTests : EngineTest, IDisposable {
 		s.command("click NewGame");
 		s.command("wait 10");
 		s.command("click Phase2");
+		Assert.Contains("! Nowhere is not on screen", shown(s, "click Nowhere"));
 		s.command("click Go");
 		s.command("seconds 5");
 		Assert.Equal("Menu", SceneManager.GetActiveScene().name);

@@ -236,6 +236,23 @@ public class WheelsTests : EngineTest {
 	}
 
 	[Fact]
+	public void TheScreenShowsTheJetsHeightRiseAfterTakeOffAndItsCockpitViewOnC() {
+		mgCar jet = carrierMap("Jet");
+		Session s = new Session();
+		Assert.Contains("  jet: height 2 m, cockpit view off", shown(s, "axis Vertical 1"));
+		Assert.True(Host.RunUntil(() => !jet.jetParams.isOnRunway, 1000));
+		string[] lines = shown(s, "seconds 5");
+		Assert.True(jet.altitude > 12);
+		Assert.Contains(line(jet, "off"), lines);
+		lines = shown(s, "press C");
+		Assert.Contains(line(jet, "on"), lines);
+		lines = shown(s, "press C");
+		Assert.Contains(line(jet, "off"), lines);
+	}
+
+	static string line(mgCar jet, string view) { return "  jet: height " + Mathf.RoundToInt(jet.altitude) + " m, cockpit view " + view; }
+
+	[Fact]
 	public void AJetChosenForAMapWithoutJetsGivesWayToTheFirstCar() {
 		Game.isSinglePlayer = true;
 		Game.chosenCarNum = PlanetScenes.jetCarNum;
