@@ -244,9 +244,8 @@ public class GunsTests : EngineTest, IDisposable {
 		for (int i = 0; i < gaps.Length; i++) {
 			car.curPathNum = botCar.curPathNum + gaps[i];
 			botCar.health = healths[i];
-			int shots = shotsOf(bot).Count;
-			Host.RunSeconds(2);
-			Assert.Equal(fires[i], shotsOf(bot).Count > shots);
+			HashSet<mgProjectile> shots = new HashSet<mgProjectile>(shotsOf(bot));
+			Assert.Equal(fires[i], Host.RunUntil(() => shotsOf(bot).Exists(s => !shots.Contains(s)), 100));
 		}
 	}
 
@@ -497,8 +496,7 @@ public class GunsTests : EngineTest, IDisposable {
 	[Fact]
 	public void TheScreenShowsTheClientsHealthFallUnderARaceBotsShots() {
 		startRace();
-		// on a rise: the bots aim a metre over the car's pivot, which on level ground clears its body
-		Player bot = spawnBot(car.tf.position + new Vector3(6, 10, 0));
+		Player bot = spawnBot(car.tf.position + new Vector3(6, 0, 0));
 		bot.drivingCar.botBrain.intendTargetClient();
 		bot.drivingCar.startFreezeMode();
 		car.curPathNum = bot.drivingCar.curPathNum + 7;

@@ -125,7 +125,8 @@ public static class SharedScene {
 		Rigidbody rb = car.AddComponent<Rigidbody>();
 		rb.mass = mass;
 		BoxCollider body = car.AddComponent<BoxCollider>();
-		body.size = new Vector3(2, 1, 4);
+		body.size = new Vector3(2, 2, 4);
+		body.center = new Vector3(0, 0.5f, 0);
 		mgCar c = car.AddComponent<mgCar>();
 		c.typeNum = typeNum;
 		c.carType = CarType.Car;
