@@ -78,6 +78,22 @@ public class WorldTests : EngineTest {
 	}
 
 	[Fact]
+	public void TheSingleRoadTilesRaceFinishesAtItsCrossing() {
+		Game.isSinglePlayer = true;
+		Game.chosenPhase = 1;
+		Game.chosenCarNum = 1;
+		RoadScenes.register();
+		UnityEngine.SceneManagement.SceneManager.LoadScene("Roads");
+		Host.Frame();
+		Input.SetAxis("Vertical", 1);
+		Assert.True(Host.RunUntil(delegate {
+			Vector3 local = Game.s.client.drivingCar.tf.InverseTransformPoint(Game.s.paths.points[0].position);
+			Input.SetAxis("Horizontal", Mathf.Clamp(Mathf.Atan2(local.x, local.z) * 2, -1, 1));
+			return Host.log.Contains("inform: You finished 1st place!");
+		}, 5000));
+	}
+
+	[Fact]
 	public void MapNodesAreKeyedWithoutHeightAndTheCrossingFilesItsRoadsByDirection() {
 		buildRoadMap(RoadType.Set);
 		TerrainManager tm = tile(0, 0);
