@@ -264,6 +264,19 @@ public class WheelsTests : EngineTest {
 	}
 
 	[Fact]
+	public void MinionsComeToTheJetOnItsCarrierAndItsShotsHurtThem() {
+		mgCar jet = carrierMap("Jet");
+		Minion m = System.Array.Find(Object.FindObjectsOfType<Minion>(), x => Mathf.Abs(x.tf.position.x - jet.tf.position.x) < 1);
+		Assert.True(Host.RunUntil(() => Vector3.Distance(m.tf.position, jet.tf.position) < 5, 500));
+		Input.SetMouseButton(0, true);
+		Assert.True(Host.RunUntil(() => {
+			Input.SetMousePosition(Camera.main.WorldToScreenPoint(m.tf.position + Vector3.up * 0.4f));
+			return m.GetComponent<PlayerEntity>().health < 100;
+		}, 500));
+		Assert.Empty(Host.exceptions);
+	}
+
+	[Fact]
 	public void PlanetPullsRegisteredBodiesAndTheAtmosphereSlowsThem() {
 		planetMap(1, PlayMode.Race);
 		mgCar car = client();

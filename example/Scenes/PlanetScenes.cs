@@ -34,8 +34,10 @@ public static class PlanetScenes {
 		carriersAndBall();
 		bm.blueSpawnTF = GameObject.Find("CarrierBlue").transform.Find("spawnPos");
 		GameObject minion = minionPrefab();
+		// behind the client's start: the origin for a car, the red carrier's spawnPos for the jet
+		Vector3 start = Game.chosenCarNum == jetCarNum ? GameObject.Find("CarrierRed").transform.Find("spawnPos").position : Vector3.zero;
 		for (int i = 0; i < 3; i++) {
-			Object.Instantiate(minion, new Vector3(-6 + 6 * i, 0, -60), Quaternion.identity);
+			Object.Instantiate(minion, new Vector3(start.x - 6 + 6 * i, 0, start.z - 60), Quaternion.identity);
 		}
 		return gm;
 	}
