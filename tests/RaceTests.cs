@@ -36,9 +36,9 @@ public class RaceTests : EngineTest {
 	}
 
 	// The client's driver: full throttle, steering for the car's goal path point.
-	void drive() {
-		mgCar car = g.client.drivingCar;
-		Vector3 local = car.tf.InverseTransformPoint(g.paths.points[car.goalPathNum].position);
+	internal static void drive() {
+		mgCar car = Game.s.client.drivingCar;
+		Vector3 local = car.tf.InverseTransformPoint(Game.s.paths.points[car.goalPathNum].position);
 		Input.SetAxis("Vertical", 1);
 		Input.SetAxis("Horizontal", Mathf.Clamp(Mathf.Atan2(local.x, local.z) * 2, -1, 1));
 	}

@@ -85,10 +85,8 @@ public class WorldTests : EngineTest {
 		RoadScenes.register();
 		UnityEngine.SceneManagement.SceneManager.LoadScene("Roads");
 		Host.Frame();
-		Input.SetAxis("Vertical", 1);
 		Assert.True(Host.RunUntil(delegate {
-			Vector3 local = Game.s.client.drivingCar.tf.InverseTransformPoint(Game.s.paths.points[0].position);
-			Input.SetAxis("Horizontal", Mathf.Clamp(Mathf.Atan2(local.x, local.z) * 2, -1, 1));
+			RaceTests.drive();
 			return Host.log.Contains("inform: You finished 1st place!");
 		}, 5000));
 	}
