@@ -33,10 +33,14 @@ public static class RoadScenes {
 
 		raceManagers(g, new Vector3(terrainSize / 2, 0, terrainSize / 2));
 		// the single tile's path point goes on its crossing, at the ground's height once the tile is generated
-		if (roadType == RoadType.Set) MapMagic.MapMagic.OnApplyCompleted += delegate(Terrain t, MapMagic.Chunk c) {
+		// (once: the handler takes itself off the static event, so loads of the map do not pile handlers up)
+		MapMagic.MapMagic.ChangeEvent onTile = null;
+		onTile = delegate(Terrain t, MapMagic.Chunk c) {
+			MapMagic.MapMagic.OnApplyCompleted -= onTile;
 			Vector3 centre = t.transform.position + t.terrainData.size / 2;
 			if (g) g.paths.points[0] = new Point(new Vector3(centre.x, t.transform.position.y + t.SampleHeight(centre), centre.z), Quaternion.identity);
 		};
+		if (roadType == RoadType.Set) MapMagic.MapMagic.OnApplyCompleted += onTile;
 
 		GameObject world = new GameObject("World");
 		MapManager mm = world.AddComponent<MapManager>();
