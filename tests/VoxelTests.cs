@@ -103,10 +103,11 @@ public class VoxelTests : EngineTest {
 	}
 
 	[Fact]
-	public void TheClientDrivesItsCarOnTheBlockGround() {
+	public void TheClientDrivesItsCarOnTheBlockGroundAtFullThrottleToTheRacesFinish() {
 		Zalritor.mgCar car = startBlockWorld();
 		Assert.Same(car.tf, ChunkManager.playerTF);
-		Assert.True(driveOn(car, 60) > 0.5f);
+		Assert.True(driveOn(car, 450) > 0.5f);
+		Assert.Contains("inform: You finished 1st place!", Host.log);
 		Assert.Empty(Host.exceptions);
 	}
 

@@ -18,7 +18,7 @@ public static class BlockScenes {
 
 	/// The block map: its Start (UniCraft) runs ChunkManager.init, which builds the chunks around the player; a
 	/// falling block hangs above them. With the car: the game, its client's car (dropped above the origin, its wheels denting the ground)
-	/// as the player the chunks follow, and TerraGen; else a bare player carrying the main camera.
+	/// as the player the chunks follow (each pass builds all the missing ones, so the ground is there before a fast car), and TerraGen; else a bare player carrying the main camera.
 	public static UniCraft buildBlockMap(bool withCar) {
 		GameObject ucObj = new GameObject("UniCraft");
 		UniCraft uc = ucObj.AddComponent<UniCraft>();
@@ -38,6 +38,7 @@ public static class BlockScenes {
 
 		if (withCar) {
 			cm.seed = 11;
+			cm.updateWithDelay = false;
 			Game g = SharedScene.buildGame();
 			GameManagerRace gm = RoadScenes.raceManagers(g, new Vector3(0, 20, 400));
 			foreach (GameObject car in gm.carPrefabs) {

@@ -1,5 +1,7 @@
 // Stand-in for Unity's WheelCollider and WheelHit (UnityEngine.VehiclesModule): GetGroundHit casts down through the wheel;
 // each physics step the suspension spring and damper push the attached Rigidbody up off the ground it finds.
+using System;
+
 namespace UnityEngine {
 	public struct WheelHit {
 		public Collider collider { get; set; }
@@ -24,13 +26,19 @@ namespace UnityEngine {
 			Rigidbody rb = attachedRigidbody;
 			Transform own = rb != null ? rb.transform : transform;
 			float reach = radius + suspensionDistance;
+			// Cast from the wheel's top, or the body's where that is higher, so ground that rises into the wheel or the
+			// body, as the body's colliders would meet it, still holds the wheel.
+			Vector3 up = transform.up;
+			float above = radius;
+			foreach (Collider c in own.GetComponentsInChildren<Collider>())
+				if (!(c is WheelCollider) && !c.isTrigger) above = Math.Max(above, Vector3.Dot(c.bounds.max - transform.position, up));
 			RaycastHit rh;
-			// Cast from the wheel's top, so a wheel sunk into rising ground still finds it.
-			if (!Physics.cast(transform.position + transform.up * radius, -transform.up, reach + radius, -1, own, out rh)) return false;
+			if (!Physics.cast(transform.position + up * above, -up, reach + above, -1, own, out rh)) return false;
 			hit.collider = rh.collider;
 			hit.point = rh.point;
 			hit.normal = rh.normal;
-			hit.force = (reach + radius - rh.distance) * suspensionSpring;
+			// The spring is at most fully compressed; ground above the wheel's centre is for the bottoming out.
+			hit.force = Math.Min(reach + above - rh.distance, reach) * suspensionSpring;
 			return true;
 		}
 
@@ -43,8 +51,11 @@ namespace UnityEngine {
 			Vector3 up = transform.up;
 			float force = hit.force - suspensionDamper * Vector3.Dot(rb.GetPointVelocity(transform.position), up);
 			if (force > 0f) rb.AddForce(up * force);
-			// Bottoming out: the wheel's centre stops at the ground, as the car's body would on its colliders.
-			float gap = radius + suspensionDistance - hit.force / suspensionSpring;
+			// Bottoming out: the wheel's centre stops at the ground, as the car's body would on its colliders; a wheel
+			// sunk into rising ground lifts the body onto it without flinging it up.
+			float gap = Vector3.Dot(transform.position - hit.point, up);
+			if (gap < 0f) rb.position += up * -gap;
+			gap = Math.Max(gap, 0f);
 			float down = -Vector3.Dot(rb.velocity, up);
 			if (down * Time.fixedDeltaTime > gap) rb.velocity += up * (down - gap / Time.fixedDeltaTime);
 		}
