@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Reflection;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
@@ -261,14 +262,36 @@ public class MenuTests : EngineTest, IDisposable {
 	}
 
 	[Fact]
-	public void BannedPlayerSeesTheBanAndIsNotListedInTheLobby() {
+	public void BannedPlayerSeesTheBanIsNotListedInTheLobbyAndSendsNoChat() {
 		GameServer.addAccount("bob", "Bobby", "Bobby", 0, 0).chatBanned = true;
 		load("Splash");
 		login();
+		mgChat.Instance.inputField.text = "hello";
+		Input.PressKey(KeyCode.Return);
+		Host.RunSeconds(1);
+		Assert.Empty(GameServer.chat);
 		load("Splash");
 		Host.RunSeconds(1);
 		Assert.Equal("You are banned from chat.", mgChat.Instance.chatText.text);
 		Assert.Empty(GameServer.lobbyPlayers);
+		raceWithClient();
+		mgChat.Instance.inputField.text = "gg";
+		Input.PressKey(KeyCode.Return);
+		Host.RunFrames(2);
+		Assert.Empty(mgChat.Instance.messages);
+		Assert.Empty(Host.exceptions);
+	}
+
+	[Fact]
+	public void ALeaderRowWithoutACountryIsBuiltWithTheXXFlag() {
+		load("Splash");
+		MainMenu m = UnityEngine.Object.FindObjectOfType<MainMenu>();
+		BindingFlags f = BindingFlags.NonPublic | BindingFlags.Instance;
+		typeof(MainMenu).GetField("leaders", f).SetValue(m, new string[] { "Ace,1000" });
+		typeof(MainMenu).GetMethod("updateLeadersPanel", f).Invoke(m, null);
+		Transform row = SplashUI.s.leaderBtnsParentTF.GetChild(0);
+		Assert.Equal("Ace", row.Find("Text_Name").GetComponent<Text>().text);
+		Assert.Equal("XX", row.Find("Image_Flag").GetComponent<Image>().sprite.name);
 	}
 
 	[Fact]

@@ -131,6 +131,7 @@ namespace Zalritor
 			if(mgExtensions.hasError(www)) {
 				print(www.error + " > mgChat.getLobbyChat()");
 				messagesTxt = "Cannot Connect";
+				www.Dispose();
 				yield break;
 			}
 			string resultTxt = Regex.Replace(mgExtensions.text(www),"~","\n\n");
@@ -147,6 +148,7 @@ namespace Zalritor
 			if (numSentSinceUpdate >= Mathf.FloorToInt(chatUpdateDelay)) {
 				messagesTxt += "\n\n[MESSAGE BLOCKED]";
 				messagesTxt += "\n\nYou are sending too many messages!";
+				myMessagesTxt = "";
 				yield return null;
 				forceScrollbarToBottom();
 				yield break;
@@ -165,6 +167,7 @@ namespace Zalritor
 			} else {
 				myMessagesTxt = "";
 			}
+			www.Dispose();
 			StartCoroutine(getLobbyChat());
 		}
 
@@ -190,6 +193,7 @@ namespace Zalritor
 				print("www.error:" + www.error + " : " + mgExtensions.text(www));
 				www.Dispose();
 			} else {
+				www.Dispose();
 				startGetLobbyNicknames();
 				startGetLobbyChat();
 			}
@@ -214,6 +218,7 @@ namespace Zalritor
 					www.Dispose();
 				} else {
 					string result = mgExtensions.text(www);
+					www.Dispose();
 					
 					lobbyNicknames = result.Split ("~"[0]);
 					string resultStr = "";
@@ -253,6 +258,7 @@ namespace Zalritor
 				www.Dispose();
 			} else {
 				print("removeLobbyPlayer: DONE!");	
+				www.Dispose();
 			}
 		}
 
@@ -275,7 +281,7 @@ namespace Zalritor
 		void SendChat (PhotonTargets target) {
 			string msg = inputField.text;
 			inputField.text = "";
-			if (msg.Length > 0) {
+			if (msg.Length > 0 && !phpLogin.chatBanned) {
 				msg = Regex.Replace(msg,"~","-");
 				msg = Badwords.Clean(msg, "♥");
 				if (connectedToLobby) {
