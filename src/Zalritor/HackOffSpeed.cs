@@ -42,7 +42,8 @@ namespace Zalritor
 
 		private IEnumerator sendingReport(string type)
 		{
-			while (g == null) yield return new WaitForSeconds(0.5f);
+			while (Game.s == null) yield return new WaitForSeconds(0.5f);
+			g = Game.s;
 			while (g.client == null) yield return new WaitForSeconds(0.5f);
 
 			WWWForm data = new WWWForm();
@@ -75,6 +76,7 @@ namespace Zalritor
 			www.chunkedTransfer = false;
 			www.useHttpContinue = false;
 			yield return www.SendWebRequest();
+			www.Dispose();
 
 			// The reply is not read, and the flag clears whatever the result.
 			isSendingReport = false;

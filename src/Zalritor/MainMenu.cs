@@ -215,7 +215,7 @@ namespace Zalritor
                     string[] sa = leader.Split(",".ToCharArray());
                     if (sa.Length > 1)
                     {
-                        string countryCode = sa[2];
+                        string countryCode = sa.Length > 2 ? sa[2] : "XX";
                         string playerName = sa[0];
                         Sprite countryFlagSprite = null;
                         if (countryDetection != null)
@@ -314,6 +314,7 @@ namespace Zalritor
                                 }
                                 else
                                 {
+                                    _txtPlayers.text = "CTF";
                                     _btn.interactable = true;
                                     string capturedRoomName = roomName;
                                     string capturedMapName = levelName;
@@ -850,6 +851,7 @@ namespace Zalritor
             if (www.hasError())
             {
                 splashUI.newsText.text = www.error + "\n(Sorry)\n Cannot connect at this time.\nPlease try again later.";
+                www.Dispose();
                 yield break;
             }
             splashUI.newsText.text = www.text;
