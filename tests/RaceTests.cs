@@ -10,6 +10,7 @@ public class RaceTests : EngineTest {
 	Game g;
 	ArenaMode arena = ArenaMode.None;
 	int phase = 1;
+	bool host = true;
 
 	void startRace(bool singlePlayer) {
 		Game.isSinglePlayer = singlePlayer;
@@ -21,7 +22,7 @@ public class RaceTests : EngineTest {
 		Game.chosenPhase = phase;
 		Game.chosenCarNum = 1;
 		Game.upgradesEnabled = false;
-		MainMenu.pIsHost = true;
+		MainMenu.pIsHost = host;
 		MainMenu.chosenRoomName = "Room1";
 		Host.RegisterScene("Splash", () => {});
 		Host.RegisterScene(SharedScene.raceMapName, delegate { SharedScene.buildRaceMap(); });
@@ -90,6 +91,31 @@ public class RaceTests : EngineTest {
 		Assert.Equal((int)GameState.Racing, room.CustomProperties["curGameState"]);
 		Assert.Contains("StartRace() > startClient()", Host.log);
 		Assert.Empty(Host.exceptions);
+	}
+
+	[Fact]
+	public void OnlineTheClientsCarTakesNoBoughtUpgradesAndANonMasterStartsTwoSecondsAfterTheMaster() {
+		PlayerPrefs.SetInt(".1.2", 2);
+		startRace(false);
+		Host.RunSeconds(1);
+		Assert.Equal(1f, g.client.drivingCar.armorCoef);
+		PhotonNetwork.NewLocalClient();
+		Assert.True(Host.RunUntil(() => g.client.cFreezeMode == 0, 500));
+		Assert.InRange(Time.time - g.startTimeRaceCountdown, 7, 7.1);
+		Assert.Contains("NetCar: startRace()", Host.log);
+		Assert.Empty(Host.exceptions);
+	}
+
+	[Fact]
+	public void BotsSpawnAndRaceWhileNoClientIsSet() {
+		host = false;
+		startRace(false);
+		Assert.False(g.client);
+		gm.botManager.startSpawnBots();
+		Assert.True(Host.RunUntil(() => gm.botManager.bots.Count == 1, 200));
+		Assert.Equal("blue", gm.botManager.bots[0].teamName);
+		Host.RunFrames(5);
+		Assert.DoesNotContain(Host.exceptions, e => e.StackTrace.Contains("Bot"));
 	}
 
 	[Fact]

@@ -113,13 +113,13 @@ public class BotBrain : MonoBehaviour
         car = GetComponent<mgCar>();
         ufo = GetComponent<UFO>();
 
-        // A car that is not driven by a bot removes this component, yet the rest of Start still
-        // runs this frame.
+        // A car that is not driven by a bot removes this component and goes no further.
         if (car)
         {
             if (!car.player || !car.player.isBot)
             {
                 Destroy(this);
+                return;
             }
 
             tf = car.tf;
@@ -288,10 +288,10 @@ public class BotBrain : MonoBehaviour
                 botTargetPos = Game.s.paths.points[car.goalPathNum].position;
 
                 int diff = 0;
-                // This needs g.client; rubber-banding applies only on the client's lap. diff
-                // counts path points ahead of the client: 5 points ahead cuts throttle by 5%, 5
-                // behind raises it by 5%.
-                if (car.curLap == g.client.drivingCar.curLap)
+                // Rubber-banding applies only on the client's lap, so not while no client is set.
+                // diff counts path points ahead of the client: 5 points ahead cuts throttle by 5%,
+                // 5 behind raises it by 5%.
+                if (g.client && car.curLap == g.client.drivingCar.curLap)
                 {
                     diff = (car.curPathNum + 1) - g.client.drivingCar.curPathNum;
                     if (g.client.cFreezeMode == 0)
@@ -838,7 +838,7 @@ public class BotBrain : MonoBehaviour
 
     public void dmgByPlayer(Player enemy, float dmg)
     {
-        // Damage lowers anger, as dmg is multiplied by -0.5.
+        // dmg is negative (health removed), so anger rises by half the hit.
         anger += -dmg * 0.5f;
 
         if (ufo)

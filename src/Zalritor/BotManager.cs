@@ -156,7 +156,7 @@ public class BotManager : MonoBehaviour
 
 			
 			
-			spawnBot(carChoiceNum, g.client.enemyTeamName);
+			spawnBot(carChoiceNum, g.client ? g.client.enemyTeamName : "blue");
 		}
 	}
 

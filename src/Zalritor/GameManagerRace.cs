@@ -307,9 +307,9 @@ namespace Zalritor {
 				}
 				
 				
-				// The race begins when less than one second is left, so the clock never shows
-				// zero; with 40 s total this fires once about 39 s have elapsed.
-				if (g.curTimeLeft < 1.0) {
+				// The race begins when less than one second is left, so the clock of the master (or
+				// single player) never shows zero; with 40 s total this fires once about 39 s have elapsed.
+				if (g.curTimeLeft < 1.0 && (Game.isSinglePlayer || PhotonNetwork.isMasterClient || g.curTimeLeft < -1)) {
 					print("----------------------------------------------------");
 					print("Start Race!");
 					raceStarted = true;
@@ -358,8 +358,8 @@ namespace Zalritor {
 			// Phases from kPhaseKillAll upward give no rank points.
 			if (Game.chosenPhase < Game.kPhaseKillAll) {
 				// Points = totalRacers - rank + 1, so with 6 racers first place earns 6 and sixth
-				// earns 1; a rank of 0 or at least maxPlayers earns nothing.
-				if (rankWon > 0 && rankWon < Game.maxPlayers) {
+				// earns 1; a rank of 0 or above maxPlayers earns nothing.
+				if (rankWon > 0 && rankWon <= Game.maxPlayers) {
 					rankPoints = Game.totalRacers - rankWon + 1;;
 					print("Game.totalRacers:"+Game.totalRacers);
 					print("SO rankPoints="+rankPoints);
