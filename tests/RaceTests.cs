@@ -95,7 +95,7 @@ public class RaceTests : EngineTest {
 
 	[Fact]
 	public void OnlineTheClientsCarTakesNoBoughtUpgradesAndANonMasterStartsTwoSecondsAfterTheMaster() {
-		PlayerPrefs.SetInt(".1.2", 2);
+		PlayerPrefs.SetInt(".1.2", 2); // armor level 2 bought for car 1
 		startRace(false);
 		Host.RunSeconds(1);
 		Assert.Equal(1f, g.client.drivingCar.armorCoef);
