@@ -115,7 +115,7 @@ public class RaceTests : EngineTest {
 		Assert.True(Host.RunUntil(() => gm.botManager.bots.Count == 1, 200));
 		Assert.Equal("blue", gm.botManager.bots[0].teamName);
 		Host.RunFrames(5);
-		Assert.DoesNotContain(Host.exceptions, e => e.StackTrace.Contains("Bot"));
+		Assert.Empty(Host.exceptions);
 	}
 
 	[Fact]

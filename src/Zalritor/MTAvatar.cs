@@ -82,7 +82,7 @@ namespace Zalritor
 		public void createCharacterLocal(string config)
 		{
 			// Only the local player's avatar overwrites the saved config.
-			if (netPlayer == Game.s.client.netPlayer)
+			if (Game.s.client && netPlayer == Game.s.client.netPlayer)
 			{
 				PlayerPrefs.SetString(prefName, config);
 			}
