@@ -54,6 +54,11 @@ public class BehaviourTests : EngineTest {
 		Host.RunFrames(1);
 		Assert.True(Vector3.Distance(star.transform.position, new Vector3(0, 0, 2000)) < 1f);
 		Assert.True(Vector3.Angle(star.transform.forward, Vector3.back) < 0.1f);
+		// the direction is the parent's from the camera, wherever the camera is
+		cam.transform.position = new Vector3(100, 0, 0);
+		planet.transform.position = new Vector3(100, 0, 50);
+		Host.RunFrames(1);
+		Assert.True(Vector3.Distance(star.transform.position, new Vector3(100, 0, 2000)) < 1f);
 	}
 
 	[Fact]
