@@ -317,6 +317,24 @@ public class VoxelTests : EngineTest {
 	}
 
 	[Fact]
+	public void ABlockAtRestOnAUniShapeWhereNoChunkIsWaitsForItsChunk() {
+		start(null);
+		Vector3 cell = new Vector3(160, uc.getHeight(160, 8) + 1, 8);
+		GameObject part = new GameObject("Part");
+		part.layer = LayerMask.NameToLayer("UniShape");
+		GameObject falling = dropBlock(cell + Vector3.up * 4, 0);
+		part.transform.position = cell + Vector3.up;
+		part.AddComponent<BoxCollider>();
+		restOn(falling, cell.y + 1.5f, 100);
+		Assert.True(falling != null);
+		Assert.Empty(Host.exceptions);
+		ChunkManager.playerTF.position = new Vector3(160, 15, 0);
+		Assert.True(Host.RunUntil(() => falling == null, 1000));
+		Assert.False(uc.getSolidBlock(cell).isSupport);
+		Assert.Empty(Host.exceptions);
+	}
+
+	[Fact]
 	public void AFallingBlockWaitsForItsChunkBeforeBecomingAGridBlock() {
 		start(null);
 		Vector3 cell = new Vector3(160, uc.getHeight(160, 8) + 1, 8);

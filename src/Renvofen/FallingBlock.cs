@@ -107,8 +107,9 @@ public class FallingBlock : MonoBehaviour {
 			Chunk chunk = ChunkManager.s.getChunkContaining(goalPos);
 
             // Steps the goal down one cell per physics step until a solid block is below it,
-            // stopping at the chunk's bottom layer.
-            if(bb == null && goalPos.y > chunk.pos.y){
+            // stopping at the chunk's bottom layer; with no chunk loaded there the goal stays and
+            // lockIntoPlace waits for the chunk.
+            if(bb == null && chunk != null && goalPos.y > chunk.pos.y){
                 goalPos += Vector3.down;
             }
             else{
