@@ -377,4 +377,21 @@ public class VoxelTests : EngineTest {
 		other.brightness = 100;
 		foreach (Color32 c in MeshGen.getData(other, chunk).colors) Assert.Equal(new Color32(100, 100, 100, 255), c);
 	}
+
+	[Fact]
+	public void CullingAFaceOfACubeWhoseFacesShareVerticesKeepsTheOtherTriangles() {
+		Mesh shared = new Mesh();
+		Vector3[] v = new Vector3[8];
+		for (int c = 0; c < 8; c++) v[c] = new Vector3(c & 1, (c >> 1) & 1, (c >> 2) & 1) - Vector3.one * 0.5f;
+		shared.vertices = v;
+		shared.uv = new Vector2[8];
+		int[] sides = { 0, 1, 5, 0, 5, 4, 0, 2, 3, 0, 3, 1, 0, 4, 6, 0, 6, 2, 1, 3, 7, 1, 7, 5, 4, 5, 7, 4, 7, 6 };
+		List<int> all = new List<int>(sides);
+		all.AddRange(new[] { 2, 6, 7, 2, 7, 3 });
+		shared.triangles = all.ToArray();
+		start(delegate(UniCraft u) { u.blockPrefabs[0].GetComponent<MeshFilter>().sharedMesh = shared; });
+		Block lower = playerBlock(new Vector3(3, 12, 3), false);
+		playerBlock(new Vector3(3, 13, 3), false);
+		Assert.Equal(sides, MeshGen.getData(lower, cm.getChunkAt(Vector3.zero)).triangleVertIndicesList.ToArray());
+	}
 }

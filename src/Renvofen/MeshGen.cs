@@ -289,12 +289,7 @@ public class MeshGen : MonoBehaviour {
 						if (Mathf.RoundToInt(vertB.x) == visitDir_x) {
 							Vector3 vertC = meshVerts[triAIndices[meshVertIndex]];
 							if (Mathf.RoundToInt(vertC.x) == visitDir_x) {
-								// List.Remove drops the first equal index value, not necessarily
-								// this triangle's entry. This is exact only when indices are
-								// unique across triangles.
-								tris.Remove(triAIndices[meshVertIndex-2]);
-								tris.Remove(triAIndices[meshVertIndex-1]);
-								tris.Remove(triAIndices[meshVertIndex]);
+								removeTri(tris, triAIndices[meshVertIndex-2], triAIndices[meshVertIndex-1], triAIndices[meshVertIndex]);
 							}
 						}
 					}
@@ -306,9 +301,7 @@ public class MeshGen : MonoBehaviour {
 						if (Mathf.RoundToInt(vertB.y) == visitDir_y) {
 							Vector3 vertC = meshVerts[triAIndices[meshVertIndex]];
 							if (Mathf.RoundToInt(vertC.y) == visitDir_y) {
-								tris.Remove(triAIndices[meshVertIndex-2]);
-								tris.Remove(triAIndices[meshVertIndex-1]);
-								tris.Remove(triAIndices[meshVertIndex]);
+								removeTri(tris, triAIndices[meshVertIndex-2], triAIndices[meshVertIndex-1], triAIndices[meshVertIndex]);
 							}
 						}
 					}
@@ -319,14 +312,23 @@ public class MeshGen : MonoBehaviour {
 						Vector3 vertB = meshVerts[triAIndices[meshVertIndex-1]];
 						if (Mathf.RoundToInt(vertB.z) == visitDir_z) {
 							if (Mathf.RoundToInt(meshVerts[triAIndices[meshVertIndex]].z) == visitDir_z) {
-								tris.Remove(triAIndices[meshVertIndex-2]);
-								tris.Remove(triAIndices[meshVertIndex-1]);
-								tris.Remove(triAIndices[meshVertIndex]);
+								removeTri(tris, triAIndices[meshVertIndex-2], triAIndices[meshVertIndex-1], triAIndices[meshVertIndex]);
 							}
 						}
 					}
 				}
 				visits=0;
+			}
+		}
+	}
+
+	// removes the triangle a, b, c where it starts a triple of tris, so the other triangles keep
+	// their vertices even where they share index values with it.
+	static void removeTri(List<int> tris, int a, int b, int c) {
+		for (int i = 0; i + 2 < tris.Count; i += 3) {
+			if (tris[i] == a && tris[i + 1] == b && tris[i + 2] == c) {
+				tris.RemoveRange(i, 3);
+				return;
 			}
 		}
 	}
