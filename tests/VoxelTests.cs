@@ -249,6 +249,8 @@ public class VoxelTests : EngineTest {
 		start(null);
 		Vector3 pos = new Vector3(8, uc.getHeight(8, 8) + 1, 8);
 		Block b = playerBlock(pos, true);
+		Vector3 dug = new Vector3(4, uc.getHeight(4, 4), 4);
+		cm.removeBlockAt(dug, true);
 		Transform player = ChunkManager.playerTF;
 		player.position = new Vector3(160, 15, 0);
 		Assert.True(Host.RunUntil(() => cm.getChunkContaining(pos) == null, 100));
@@ -259,6 +261,8 @@ public class VoxelTests : EngineTest {
 		Host.RunFrames(20);
 		Assert.Same(b, uc.getSolidBlock(pos));
 		Assert.Equal(2, topFaceTriangles(cm.getChunkContaining(pos), pos));
+		Assert.Null(uc.getSolidBlock(dug));
+		Assert.NotNull(uc.getSolidBlock(dug + Vector3.down));
 		Assert.Empty(Host.exceptions);
 	}
 

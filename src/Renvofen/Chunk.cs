@@ -63,7 +63,9 @@ namespace Renvofen
 		{
 			this.doBuildGround = doBuildGround;
 
-			everyBlockBuilt = false;
+			// Held true while the saved player blocks are copied in, so the first of them does not
+			// fill the ground over cells dug out before the rest are loaded.
+			everyBlockBuilt = true;
 
 			uc = UniCraft.s;
 
@@ -488,6 +490,7 @@ namespace Renvofen
 
 			if (blocks [x, y, z] != null)
 			{
+				uc.blocks.Remove (blocks [x, y, z].pos);
 				blocks [x, y, z] = null;
 				--numBlocks;
 
