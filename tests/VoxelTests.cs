@@ -236,6 +236,8 @@ public class VoxelTests : EngineTest {
 		Assert.Equal(2, topFaceTriangles(chunk, top + Vector3.down));
 		Assert.NotSame(leftMesh, meshOf(left));
 		Assert.True(left.numBlocks > leftBlocks);
+		Host.RunFrames(1);
+		Assert.True(leftMesh == null);
 
 		Vector3 above = top + Vector3.up * 2;
 		Block b = playerBlock(above, true);

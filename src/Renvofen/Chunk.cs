@@ -656,6 +656,7 @@ namespace Renvofen
 
 			if (cmd.worldVertices.Count == 0)
 			{
+				Destroy (mesh);
 				setEnabled (false);
 				isDrawing = false;
 				yield break;
@@ -669,6 +670,8 @@ namespace Renvofen
 
 			mesh.SetColors ( cmd.colors );
 
+			// The previous draw's mesh is released, as each draw makes a new one.
+			Destroy (GetComponent<MeshFilter>().sharedMesh);
 			GetComponent<MeshFilter>().mesh = mesh;
 			if (hasMeshCollider)
 			{
