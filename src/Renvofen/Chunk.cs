@@ -349,14 +349,11 @@ namespace Renvofen
 
 							blockL = getBlock (x - 1, y, z);
 							blockF = getBlock (x, y, z + 1);
-							// With no braces the && binds tighter than ||, so a left wedge at rot
-							// 3 places the ridge whatever blockF is; only the corner case checks
-							// blockF.
 							if (blockL != null && blockF != null)
 							if (blockL.type != BlockType.cube && blockF.type != BlockType.cube)
 							{
-								if ((blockL.type == BlockType.wedge && blockL.rot == 3) ||
-									(blockL.type == BlockType.corner && blockL.rot == 2) &&
+								if (((blockL.type == BlockType.wedge && blockL.rot == 3) ||
+									(blockL.type == BlockType.corner && blockL.rot == 2)) &&
 									((blockF.type == BlockType.wedge && blockF.rot == 2) ||
 									(blockF.type == BlockType.corner && blockF.rot == 2)))
 									addGroundBlock (x, y, z, BlockType.tridge, 2);
