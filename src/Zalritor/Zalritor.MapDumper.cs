@@ -97,9 +97,10 @@ namespace Zalritor {
 
         private static bool SubtreeBounds(Transform t, out Bounds b) {
             // With no renderer anywhere in the subtree, this returns false and b is zero-size at
-            // the object's position. Inactive renderers are included.
+            // the object's position. Inactive renderers are left out, as they report empty bounds at
+            // the world origin.
             b = new Bounds(t.position, Vector3.zero);
-            Renderer[] rs = t.GetComponentsInChildren<Renderer>(true);
+            Renderer[] rs = t.GetComponentsInChildren<Renderer>(false);
             bool any = false;
             for (int i = 0; i < rs.Length; i++) { if (!any) { b = rs[i].bounds; any = true; } else b.Encapsulate(rs[i].bounds); }
             return any;
@@ -161,7 +162,7 @@ namespace Zalritor {
             // Renderer bounds win over collider bounds. With neither, no bounds key is written.
             if (r != null) { json.Append(",\"bounds\":").Append(BoundsJson(r.bounds)); json.Append(",\"boundsSource\":\"renderer\""); }
             else if (c != null) { json.Append(",\"bounds\":").Append(BoundsJson(c.bounds)); json.Append(",\"boundsSource\":\"collider\""); }
-            // This covers the node's own renderer plus inactive descendants.
+            // This covers the active renderers of the node and its descendants.
             Bounds sb; if (SubtreeBounds(t, out sb)) json.Append(",\"subtreeBounds\":").Append(BoundsJson(sb));
             json.Append("}");
         }
