@@ -236,6 +236,8 @@ public class VoxelTests : EngineTest {
 		Assert.Equal(2, topFaceTriangles(chunk, top + Vector3.down));
 		Assert.NotSame(leftMesh, meshOf(left));
 		Assert.True(left.numBlocks > leftBlocks);
+		Host.RunFrames(1);
+		Assert.True(leftMesh == null);
 
 		Vector3 above = top + Vector3.up * 2;
 		Block b = playerBlock(above, true);
@@ -249,6 +251,8 @@ public class VoxelTests : EngineTest {
 		start(null);
 		Vector3 pos = new Vector3(8, uc.getHeight(8, 8) + 1, 8);
 		Block b = playerBlock(pos, true);
+		Vector3 dug = new Vector3(4, uc.getHeight(4, 4), 4);
+		cm.removeBlockAt(dug, true);
 		Transform player = ChunkManager.playerTF;
 		player.position = new Vector3(160, 15, 0);
 		Assert.True(Host.RunUntil(() => cm.getChunkContaining(pos) == null, 100));
@@ -259,6 +263,8 @@ public class VoxelTests : EngineTest {
 		Host.RunFrames(20);
 		Assert.Same(b, uc.getSolidBlock(pos));
 		Assert.Equal(2, topFaceTriangles(cm.getChunkContaining(pos), pos));
+		Assert.Null(uc.getSolidBlock(dug));
+		Assert.NotNull(uc.getSolidBlock(dug + Vector3.down));
 		Assert.Empty(Host.exceptions);
 	}
 
@@ -317,6 +323,24 @@ public class VoxelTests : EngineTest {
 	}
 
 	[Fact]
+	public void ABlockAtRestOnAUniShapeWhereNoChunkIsWaitsForItsChunk() {
+		start(null);
+		Vector3 cell = new Vector3(160, uc.getHeight(160, 8) + 1, 8);
+		GameObject part = new GameObject("Part");
+		part.layer = LayerMask.NameToLayer("UniShape");
+		GameObject falling = dropBlock(cell + Vector3.up * 4, 0);
+		part.transform.position = cell + Vector3.up;
+		part.AddComponent<BoxCollider>();
+		restOn(falling, cell.y + 1.5f, 100);
+		Assert.True(falling != null);
+		Assert.Empty(Host.exceptions);
+		ChunkManager.playerTF.position = new Vector3(160, 15, 0);
+		Assert.True(Host.RunUntil(() => falling == null, 1000));
+		Assert.False(uc.getSolidBlock(cell).isSupport);
+		Assert.Empty(Host.exceptions);
+	}
+
+	[Fact]
 	public void AFallingBlockWaitsForItsChunkBeforeBecomingAGridBlock() {
 		start(null);
 		Vector3 cell = new Vector3(160, uc.getHeight(160, 8) + 1, 8);
@@ -358,5 +382,22 @@ public class VoxelTests : EngineTest {
 		Assert.Same(lowerData, MeshGen.getData(other, chunk));
 		other.brightness = 100;
 		foreach (Color32 c in MeshGen.getData(other, chunk).colors) Assert.Equal(new Color32(100, 100, 100, 255), c);
+	}
+
+	[Fact]
+	public void CullingAFaceOfACubeWhoseFacesShareVerticesKeepsTheOtherTriangles() {
+		Mesh shared = new Mesh();
+		Vector3[] v = new Vector3[8];
+		for (int c = 0; c < 8; c++) v[c] = new Vector3(c & 1, (c >> 1) & 1, (c >> 2) & 1) - Vector3.one * 0.5f;
+		shared.vertices = v;
+		shared.uv = new Vector2[8];
+		int[] sides = { 0, 1, 5, 0, 5, 4, 0, 2, 3, 0, 3, 1, 0, 4, 6, 0, 6, 2, 1, 3, 7, 1, 7, 5, 4, 5, 7, 4, 7, 6 };
+		List<int> all = new List<int>(sides);
+		all.AddRange(new[] { 2, 6, 7, 2, 7, 3 });
+		shared.triangles = all.ToArray();
+		start(delegate(UniCraft u) { u.blockPrefabs[0].GetComponent<MeshFilter>().sharedMesh = shared; });
+		Block lower = playerBlock(new Vector3(3, 12, 3), false);
+		playerBlock(new Vector3(3, 13, 3), false);
+		Assert.Equal(sides, MeshGen.getData(lower, cm.getChunkAt(Vector3.zero)).triangleVertIndicesList.ToArray());
 	}
 }

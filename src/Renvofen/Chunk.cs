@@ -63,7 +63,9 @@ namespace Renvofen
 		{
 			this.doBuildGround = doBuildGround;
 
-			everyBlockBuilt = false;
+			// Held true while the saved player blocks are copied in, so the first of them does not
+			// fill the ground over cells dug out before the rest are loaded.
+			everyBlockBuilt = true;
 
 			uc = UniCraft.s;
 
@@ -347,14 +349,11 @@ namespace Renvofen
 
 							blockL = getBlock (x - 1, y, z);
 							blockF = getBlock (x, y, z + 1);
-							// With no braces the && binds tighter than ||, so a left wedge at rot
-							// 3 places the ridge whatever blockF is; only the corner case checks
-							// blockF.
 							if (blockL != null && blockF != null)
 							if (blockL.type != BlockType.cube && blockF.type != BlockType.cube)
 							{
-								if ((blockL.type == BlockType.wedge && blockL.rot == 3) ||
-									(blockL.type == BlockType.corner && blockL.rot == 2) &&
+								if (((blockL.type == BlockType.wedge && blockL.rot == 3) ||
+									(blockL.type == BlockType.corner && blockL.rot == 2)) &&
 									((blockF.type == BlockType.wedge && blockF.rot == 2) ||
 									(blockF.type == BlockType.corner && blockF.rot == 2)))
 									addGroundBlock (x, y, z, BlockType.tridge, 2);
@@ -488,6 +487,7 @@ namespace Renvofen
 
 			if (blocks [x, y, z] != null)
 			{
+				uc.blocks.Remove (blocks [x, y, z].pos);
 				blocks [x, y, z] = null;
 				--numBlocks;
 
@@ -653,6 +653,7 @@ namespace Renvofen
 
 			if (cmd.worldVertices.Count == 0)
 			{
+				Destroy (mesh);
 				setEnabled (false);
 				isDrawing = false;
 				yield break;
@@ -666,6 +667,8 @@ namespace Renvofen
 
 			mesh.SetColors ( cmd.colors );
 
+			// The previous draw's mesh is released, as each draw makes a new one.
+			Destroy (GetComponent<MeshFilter>().sharedMesh);
 			GetComponent<MeshFilter>().mesh = mesh;
 			if (hasMeshCollider)
 			{
