@@ -302,6 +302,57 @@ public class GunsTests : EngineTest, IDisposable {
 	}
 
 	[Fact]
+	public void AFlagCaptureUnderACameraWithoutAnEventCameraStillEndsOnTheWinningBase() {
+		startRace(false, () => {
+			new GameObject("GameData").AddComponent<GameData>();
+			Game game = UnityEngine.Object.FindObjectOfType<Game>();
+			game.baseRed = new GameObject("BaseTeam-red");
+			game.flagBlue = new GameObject("FlagBlue").AddComponent<Flag>();
+		});
+		Game.arenaMode = ArenaMode.CaptureTheFlag;
+		g.winningTeam = "red";
+		g.flagCaptured(car);
+		Host.RunSeconds(5.1f);
+		Assert.Equal(GameState.Results, g.gameState);
+		Assert.True(Vector3.Distance(new Vector3(-450, 100, 0).normalized * 300, Camera.main.transform.position) < 0.01f);
+	}
+
+	// The client in a vehicle that is not a car, and a soldier of the client's: each gun fires where the mouse points.
+	[Fact]
+	public void GunsOfAVehicleThatIsNotACarAndOfASoldierFireAtTheMouse() {
+		Game.netOff = true;
+		Game.isSinglePlayer = true;
+		Screen.Set(800, 600);
+		GameObject gun = SharedScene.carPrefab("Car", 1, 1000).transform.Find("Gun").gameObject;
+		Host.Build(() => {
+			SharedScene.buildGame();
+			GameObject turret = new GameObject("Turret");
+			turret.AddComponent<Rigidbody>();
+			UnityEngine.Object.Instantiate(gun, Vector3.up, Quaternion.identity).transform.SetParent(turret.transform);
+			turret.AddComponent<VehicleEntity>();
+			new GameObject("GameManager").AddComponent<GameManager>();
+		});
+		UnityEngine.Object.FindObjectOfType<GameManager>().doStart();
+		Game.netOff = false;
+		GameObject soldier = new GameObject("Soldier");
+		soldier.transform.position = new Vector3(20, 0, 0);
+		soldier.AddComponent<Rigidbody>();
+		soldier.AddComponent<mgSoldier>().player = Game.s.client;
+		GameObject rifle = UnityEngine.Object.Instantiate(gun, soldier.transform.position, Quaternion.identity);
+		rifle.transform.SetParent(soldier.transform);
+		rifle.GetComponent<mgGun>().init();
+		Input.SetMousePosition(new Vector3(400, 300, 0));
+		Input.SetMouseButton(0, true);
+		List<Shot> shots = shotsDuring(1);
+		Input.SetMouseButton(0, false);
+		int fromSoldier = shots.FindAll(s => s.from.x > 10).Count;
+		Assert.InRange(fromSoldier, 5, 11);
+		Assert.InRange(shots.Count - fromSoldier, 1, 3);
+		Vector3 aim = Camera.main.ScreenPointToRay(new Vector3(400, 300, 0)).GetPoint(1000);
+		foreach (Shot s in shots) Assert.True(Vector3.Angle(s.launch, aim - s.from) < 5);
+	}
+
+	[Fact]
 	public void CameraPullsBackWhileDeadSwitchesToWaterFogBelowTheWaterAndShakesOnShakeCam() {
 		startRace();
 		CarCam cc = car.carCam;
@@ -321,6 +372,7 @@ public class GunsTests : EngineTest, IDisposable {
 		Assert.Equal(cc.underwaterFogEnd, RenderSettings.fogEndDistance);
 		g.waterY = -100;
 		Host.Frame();
+		Assert.Equal(new Color(0.5f, 0.5f, 0.5f, 1), RenderSettings.fogColor);
 		Assert.Equal(300, RenderSettings.fogEndDistance);
 		Assert.Equal(0, RenderSettings.fogStartDistance);
 

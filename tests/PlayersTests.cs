@@ -32,9 +32,10 @@ public class PlayersTests : EngineTest {
 	}
 
 	[Fact]
-	public void ClientJoinsInTheChosenCarWithItsStoredWeight() {
+	public void ClientJoinsInTheChosenCarWithItsStoredWeightAndTheBotsKeepTheirOwn() {
 		PlayerPrefs.SetInt(phpLogin.formLogin + ".2.weight", 2);
 		Game.chosenCarNum = 2;
+		Game.chosenPhase = 1;
 		Game.isSinglePlayer = true;
 		Host.Build(() => { gm = SharedScene.buildRaceMap(); });
 		Game.chosenCarNum = 2;
@@ -45,9 +46,13 @@ public class PlayersTests : EngineTest {
 		Assert.Equal(1200 * 1.22f, car.rb.mass, 2);
 		Assert.Equal(0.2f * 0.985f, car.groundFrict, 4);
 		Assert.Equal(7 * 0.75f, car.rb.maxAngularVelocity, 4);
-		Assert.Equal(1.1f, client.tf.localScale.x, 4);
+		Assert.Equal(1.1f, car.tf.localScale.x, 4);
 		Assert.Equal("You", client.nickname);
 		Assert.True(car.isController && client.isInCar);
+		Assert.True(Host.RunUntil(() => gm.botManager.bots.Count == 1, 600));
+		mgCar bot = gm.botManager.bots[0].drivingCar;
+		Assert.Equal(1f, bot.tf.localScale.x);
+		Assert.Equal(7f, bot.rb.maxAngularVelocity);
 		Game.chosenCarNum = 1;
 	}
 

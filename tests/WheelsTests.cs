@@ -281,6 +281,20 @@ public class WheelsTests : EngineTest {
 	}
 
 	[Fact]
+	public void MinionsStillComeOnTheThirdLoadOfTheCarriersMap() {
+		Minion.cID = 1;
+		carrierMap("Car1");
+		for (int i = 0; i < 2; i++) {
+			SceneManager.LoadScene(PlanetScenes.planetMapName);
+			Host.RunFrames(2);
+		}
+		Minion[] minions = Object.FindObjectsOfType<Minion>();
+		float[] z = System.Array.ConvertAll(minions, m => m.tf.position.z);
+		Host.RunSeconds(2);
+		for (int i = 0; i < minions.Length; i++) Assert.True(minions[i].tf.position.z > z[i] + 1);
+	}
+
+	[Fact]
 	public void MinionsComeToTheJetOnItsCarrierAndItsShotsHurtThem() {
 		mgCar jet = carrierMap("Jet");
 		Minion m = System.Array.Find(Object.FindObjectsOfType<Minion>(), x => Mathf.Abs(x.tf.position.x - jet.tf.position.x) < 1);

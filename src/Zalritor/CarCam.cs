@@ -384,7 +384,7 @@ namespace Zalritor {
                 camT.LookAt(car.tf.position + (car.tf.up * 10), car.tf.up);
             }
 
-            if(Game.s.gameState == GameState.FlagCaptured && Game.s.winningTeam.Length > 0) {
+            if(Game.s.gameState == GameState.FlagCaptured && Game.s.winningTeam.Length > 0 && eventCam != null) {
                     showEventCam ();
             }
             
@@ -431,6 +431,7 @@ namespace Zalritor {
                 }
                 else if(isUnderWater) {
                     isUnderWater = false;
+                    RenderSettings.fogColor = fogColorOrig;
                     RenderSettings.fogStartDistance = 0;
                     RenderSettings.fogEndDistance = fogEndOrig;
                 }

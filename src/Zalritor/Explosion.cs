@@ -1,4 +1,5 @@
 using UnityEngine;
+using System.Collections.Generic;
 
 namespace Zalritor
 {
@@ -44,6 +45,7 @@ namespace Zalritor
 		{
 			Vector3 beenHere = transform.position;
 			Collider[] overlappingColliders = Physics.OverlapSphere(beenHere, radius);
+			HashSet<Rigidbody> pushed = new HashSet<Rigidbody>();
 			
 			if(Sounds.Length>0) {
 				AudioSource.PlayClipAtPoint(Sounds[UnityEngine.Random.Range(0, Sounds.Length)], transform.position);
@@ -75,14 +77,13 @@ namespace Zalritor
 					}
 				}
 
-				// Both the collider's own body and its root body are pushed. A collider on the
-				// root body receives both pushes, and each extra collider on one body adds another
-				// push.
-				if(overlappingColliders[i].GetComponent<Rigidbody>()) {
+				// Both the collider's own body and its root body are pushed, each body once however
+				// many of its colliders overlap.
+				if(overlappingColliders[i].GetComponent<Rigidbody>() && pushed.Add(overlappingColliders[i].GetComponent<Rigidbody>())) {
 					overlappingColliders[i].GetComponent<Rigidbody>().AddExplosionForce (newForce, beenHere, radius, 1f);
 				}
 				
-				if(overlappingColliders[i].transform.root.GetComponent<Rigidbody>()) {
+				if(overlappingColliders[i].transform.root.GetComponent<Rigidbody>() && pushed.Add(overlappingColliders[i].transform.root.GetComponent<Rigidbody>())) {
 					overlappingColliders[i].transform.root.GetComponent<Rigidbody>().AddExplosionForce (newForce , beenHere, radius, 1f);
 				}
 				

@@ -51,8 +51,9 @@ public class Minion : MonoBehaviour
         player.nickname = nickname + " " + cID;
         curEntity.insertPlayer(player);
 
-        // Each later minion is slower by one unit; from id 10 on, speed is zero or negative.
-        speed -= id;
+        // Each later minion is slower by one unit, back to full speed each time the id reaches a
+        // multiple of it, so the speed stays above zero.
+        speed -= id % speed;
 
         tag = "Minion";
     }

@@ -247,8 +247,9 @@ namespace Zalritor
 						// The weight choice is stored per login and car, and defaults to 1 when
 						// unset. Index 0 gives the light variant, 1 leaves the stats unchanged and
 						// 2 gives the heavy variant. Any stored value outside 0..2 throws when the
-						// arrays below are indexed.
-						int weightIndex = PlayerPrefs.GetInt(phpLogin.formLogin + "." + Game.chosenCarNum + ".weight", (int)1);
+						// arrays below are indexed. It is the local player's choice, so bots and
+						// remote players keep 1.
+						int weightIndex = isClient ? PlayerPrefs.GetInt(phpLogin.formLogin + "." + Game.chosenCarNum + ".weight", (int)1) : 1;
 						
 						// These multipliers are applied on top of the prefab values. For example,
 						// weight 2 turns a mass of 1000 into 1220, scales friction by 0.985, cuts
@@ -269,7 +270,7 @@ namespace Zalritor
 								// or physics would keep the unscaled cap.
 								car.rb.maxAngularVelocity = car.maxAngVel;
 
-								tf.localScale *= scale[weightIndex];
+								car.tf.localScale *= scale[weightIndex];
 								Logger.Log("WEIGHT=" + weightIndex + " mass=" + 
 									car.rb.mass + " maxAngVel=" + car.maxAngVel +
 									" rbMaxAng=" + car.rb.maxAngularVelocity + 

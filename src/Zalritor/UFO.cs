@@ -95,7 +95,7 @@ namespace Zalritor {
 			trackPlayerDummyRB.useGravity = false;
 			// Gravity and collisions are off so the dummy moves only by this script's forces.
 			trackPlayerDummyRB.detectCollisions = false;
-			trackPlayerDummyRB.position = tf.forward * 10;
+			trackPlayerDummyRB.position = tf.position + tf.forward * 10;
 			trackPlayerDummyRB.name = "Track Player Dummy " + id;
 
 			

@@ -136,7 +136,7 @@ namespace Zalritor
 
             // Pick-up entities and games without a client stay disabled, so Update returns at once
             // for them.
-            if (!g || !g.client || pentity.isPickUp)
+            if (!g || !g.client || (pentity != null && pentity.isPickUp))
             {
                 isEnabled = false;
             }
@@ -197,8 +197,8 @@ namespace Zalritor
             }
             // Each upgrade point removes 0.012 s times the game influence. With base 0.5, upgrade
             // 10 and influence 2, the delay is 0.5 - 0.24 = 0.26 s. The clamp keeps it at 0.1 s or
-            // more.
-            shootDelay = Mathf.Clamp(pentity.baseShootDelay - pentity.rechargeUpgrade
+            // more, and is all a soldier, which has no entity, gets.
+            shootDelay = Mathf.Clamp(pentity == null ? 0 : pentity.baseShootDelay - pentity.rechargeUpgrade
                     * g.rechargeGunUpgradeInfluence * 0.012f, 0.1f, float.PositiveInfinity);
             if (player.isActive)
             {
@@ -222,7 +222,7 @@ namespace Zalritor
                 {
                     // On a jet with a cockpit, the C key toggles the view. Otherwise the right
                     // mouse button pans while it is held.
-                    if (!mgChat.Instance.isFocused && g.client.drivingCar.carType == CarType.Jet
+                    if (!mgChat.Instance.isFocused && g.client.drivingCar && g.client.drivingCar.carType == CarType.Jet
                         && g.client.drivingCar.jetParams.cockpitEnabled && Input.GetKeyDown(KeyCode.C))
                     {
                         setPanning(!isPanning);
@@ -386,7 +386,7 @@ namespace Zalritor
                     // Panning in a non-jet car steers an aim ray from the mouse delta. tf is
                     // rotated only to read its forward, then restored, so the visible turn is left
                     // to LateUpdate.
-                    if (isPanning && pentity.isVehicle && (pentity as mgCar).carType != CarType.Jet)
+                    if (isPanning && (pentity as mgCar) && (pentity as mgCar).carType != CarType.Jet)
                     {
                         Quaternion lastTFLocalRotation = tf.localRotation;
                         mousePos = new Vector2(-Input.GetAxis("Mouse X"), -Input.GetAxis("Mouse Y"));
@@ -418,7 +418,7 @@ namespace Zalritor
             {
                 // Tanks aim at a fixed distance along the ray. Other cars snap to the raycast hit
                 // only while firing.
-                if (player.drivingCar.isTank)
+                if (player.drivingCar && player.drivingCar.isTank)
                 {
                     aimPos = ray.GetPoint(tankAimForwardDist);
                 }
@@ -455,7 +455,7 @@ namespace Zalritor
         }
 
         /// <summary>
-        /// Turns the aim transform toward aimPos at a rate of speedRot per fixed step. In the
+        /// Turns the aim transform toward aimPos at a rate of speedRot per second. In the
         /// default case, roll follows the root, and the local roll is then cleared.
         /// </summary>
         private void LateUpdate()
@@ -471,7 +471,7 @@ namespace Zalritor
                 targetRotation.eulerAngles = new Vector3(targetRotation.eulerAngles.x, targetRotation.eulerAngles.y,
                     tf.root.rotation.eulerAngles.z);
             }
-            tf.rotation = Quaternion.Slerp(tf.rotation, targetRotation, speedRot * Time.fixedDeltaTime);
+            tf.rotation = Quaternion.Slerp(tf.rotation, targetRotation, speedRot * Time.deltaTime);
             tf.localEulerAngles = new Vector3(tf.localEulerAngles.x, tf.localEulerAngles.y, 0);
         }
 
