@@ -320,20 +320,19 @@ public class GunsTests : EngineTest, IDisposable {
 	// The client in a vehicle that is not a car, and a soldier of the client's: each gun fires where the mouse points.
 	[Fact]
 	public void GunsOfAVehicleThatIsNotACarAndOfASoldierFireAtTheMouse() {
-		Game.netOff = true;
 		Game.isSinglePlayer = true;
 		Screen.Set(800, 600);
 		GameObject gun = SharedScene.carPrefab("Car", 1, 1000).transform.Find("Gun").gameObject;
 		Host.Build(() => {
 			SharedScene.buildGame();
-			GameObject turret = new GameObject("Turret");
+			GameObject turret = Host.Prefab("Turret");
 			turret.AddComponent<Rigidbody>();
 			UnityEngine.Object.Instantiate(gun, Vector3.up, Quaternion.identity).transform.SetParent(turret.transform);
 			turret.AddComponent<VehicleEntity>();
-			new GameObject("GameManager").AddComponent<GameManager>();
+			new GameObject("GameManager").AddComponent<GameManager>().carPrefabs = new GameObject[] {turret};
 		});
 		UnityEngine.Object.FindObjectOfType<GameManager>().doStart();
-		Game.netOff = false;
+		Assert.Null(Game.s.client.drivingCar);
 		GameObject soldier = new GameObject("Soldier");
 		soldier.transform.position = new Vector3(20, 0, 0);
 		soldier.AddComponent<Rigidbody>();
@@ -350,6 +349,10 @@ public class GunsTests : EngineTest, IDisposable {
 		Assert.InRange(shots.Count - fromSoldier, 1, 3);
 		Vector3 aim = Camera.main.ScreenPointToRay(new Vector3(400, 300, 0)).GetPoint(1000);
 		foreach (Shot s in shots) Assert.True(Vector3.Angle(s.launch, aim - s.from) < 5);
+		Input.SetMouseButton(1, true);
+		Host.RunFrames(2);
+		Assert.True(rifle.GetComponent<mgGun>().isPanning);
+		Input.SetMouseButton(1, false);
 	}
 
 	[Fact]
