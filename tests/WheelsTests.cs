@@ -289,6 +289,7 @@ public class WheelsTests : EngineTest {
 			Host.RunFrames(2);
 		}
 		Minion[] minions = Object.FindObjectsOfType<Minion>();
+		Assert.Equal(3, minions.Length);
 		float[] z = System.Array.ConvertAll(minions, m => m.tf.position.z);
 		Host.RunSeconds(2);
 		for (int i = 0; i < minions.Length; i++) Assert.True(minions[i].tf.position.z > z[i] + 1);
