@@ -170,6 +170,7 @@ namespace Zalritor {
 						} else {
 							if (diff < -15) {
 								if (t.basemapDistance <= 0) { t.drawTreesAndFoliage = false; }
+								t.basemapDistance = 0;
 							}
 						}
 						
@@ -240,8 +241,8 @@ namespace Zalritor {
 					}
 				}
 				
-				// if water is on scene, optimize reflections
-				if (waterBase != null) {
+				// if water is on scene with its planar reflection, optimize reflections
+				if (waterBase != null && planarReflection != null) {
 					// if range is in check, enable planar reflections
 					if (diff > 15) {
 						if (planarReflection.reflectionMask != origReflectionMask) {
