@@ -95,18 +95,18 @@ namespace Zalritor{
 			if(!markerTF){
 				markerTF=new GameObject("RoadPaveMarkerTF").transform;
 			}
-			while(!paveProps.terrainManager.terrain.isActiveAndEnabled || !paveProps.terrainManager.gameObject.activeInHierarchy || paveProps.terrainManager.chunk==null) {
+			while(paveProps.terrainManager!=null && (!paveProps.terrainManager.terrain.isActiveAndEnabled || !paveProps.terrainManager.gameObject.activeInHierarchy || paveProps.terrainManager.chunk==null)) {
 				Debug.Log("Not yet enabled: "+paveProps.terrainManager.terrain);
 				paveProps.terrainManager.terrain.enabled=true;
 				yield return new WaitForSeconds(waitTime);
 			}
 
-			while(paveProps.terrainManager.chunk.locked){
+			while(paveProps.terrainManager!=null && paveProps.terrainManager.chunk.locked){
 				Debug.Log(paveProps.terrainManager.name+" Waiting for chunk to finish...");
 				yield return new WaitForSeconds(waitTime);
 			}
 
-			while(paveProps.terrainManager.chunk.locked){
+			while(paveProps.terrainManager!=null && paveProps.terrainManager.chunk.locked){
 				Debug.LogError(paveProps.terrainManager.name+" Waiting for chunk to finish... (Chunk should NOT be busy right now!)");
 				yield return new WaitForSeconds(0.3f);
 			}
@@ -195,7 +195,7 @@ namespace Zalritor{
 		/// <summary>
 		/// Builds a square grid of len by len vertices from the key times of roadShape. Heights
 		/// follow the shape across any connected side and stay flat where a side has no road.
-		/// connectedSects uses index 0 for +z, 1 for -z, 2 for +x and 3 for -x. Red vertex colour
+		/// connectedSects uses index 0 for +z, 1 for -z, 2 for -x and 3 for +x. Red vertex colour
 		/// marks the unconnected shoulder edges, and blue marks everything else.
 		/// </summary>
 		public MeshCollider createIntersection(Intersection isect){
@@ -330,6 +330,7 @@ namespace Zalritor{
 			mesh.RecalculateNormals();
 			mesh.colors32 = colors.ToArray();
 			filter.sharedMesh = mesh;
+			meshCollider.sharedMesh = mesh;
 			mesh.uv = uvs.ToArray();
 			TangentSolver(mesh);
 
@@ -489,8 +490,11 @@ namespace Zalritor{
 			if(neighborAbove!=null && Mathf.Abs(neighborAbove.edgeBankingAngles[1])!=notAssigned){
 				ba4above = neighborAbove.edgeBankingAngles[1]*neighborAbove.paveDir;
 			}
-			else if(neighborAbove!=null){
-				Debug.Log("WARNING: "+terrainManager.name+" bankingAngleAbove not available for "+neighborAbove.name);
+			else{
+				if(neighborAbove!=null){
+					Debug.Log("WARNING: "+terrainManager.name+" bankingAngleAbove not available for "+neighborAbove.name);
+				}
+				ba4above = Mathf.Atan2(inverted.x, inverted.z)/Mathf.PI*paveProps.paveDir;
 			}
 			if(neighborBelow!=null && Mathf.Abs(neighborBelow.edgeBankingAngles[0])!=notAssigned){
 				ba4below = neighborBelow.edgeBankingAngles[0]*neighborBelow.paveDir;
