@@ -112,7 +112,7 @@ public class MapManager : MonoBehaviour {
 	// ------------------------------------------------------------------
     void Start () {
 		g = Game.s;
-		if (ClientData.s != null) { 
+		if (ClientData.s != null && MapMagic.MapMagic.instance != null) { 
 			// Map size grows with the chosen map ID in steps of 300: ID 0 gives 2400, ID 2 gives
 			// 3000.
 			var curLevelSize = 2400 + 100 * (ClientData.chosenMapID * 3);
@@ -321,7 +321,7 @@ public class MapManager : MonoBehaviour {
 					}
 					break;
 				default:
-					RoadGenerator roadGen = MapMagic.MapMagic.instance.gens.GeneratorsOfType<RoadGenerator>(true, true).First();
+					RoadGenerator roadGen = MapMagic.MapMagic.instance.gens.GeneratorsOfType<RoadGenerator>(true, true).FirstOrDefault();
 					if (roadGen != null) {
 						Chunk.Results results = new Chunk.Results();
 						print ("RoadGenerator: figure out how to call Generate!");
