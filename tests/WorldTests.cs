@@ -16,7 +16,7 @@ public class WorldTests : EngineTest {
 		}
 	}
 
-	void buildRoadMap(RoadType roadType) {
+	void buildRoadMap(RoadType roadType, Action tweak = null) {
 		Game.isSinglePlayer = true;
 		Game.playMode = PlayMode.Race;
 		Game.arenaMode = ArenaMode.None;
@@ -25,6 +25,7 @@ public class WorldTests : EngineTest {
 		Host.Build(() => {
 			mm = RoadScenes.buildRoadMap(roadType);
 			mm.randomSeed = 7;
+			if (tweak != null) tweak();
 		});
 		Assert.True(Host.RunUntil(() => ProcRoad.s.hasSetCarPos, 100));
 	}
@@ -69,6 +70,8 @@ public class WorldTests : EngineTest {
 			Assert.True(road.GetComponent<MeshRenderer>().enabled);
 		}
 		Assert.Same(ProcRoad.s.roadMat, children(tm, "Road-Intersection")[0].GetComponent<MeshRenderer>().material);
+		GameObject crossing = children(tm, "Road-Intersection")[0];
+		Assert.Same(crossing.GetComponent<MeshFilter>().sharedMesh, crossing.GetComponent<MeshCollider>().sharedMesh);
 		Assert.NotEmpty(children(tm, "Lamp(Clone)"));
 
 		mgCar car = Game.s.client.drivingCar;
@@ -161,6 +164,21 @@ public class WorldTests : EngineTest {
 		float[,] above = tm.terrain.terrainData.GetHeights(0, 0, res, res);
 		for (int k = 0; k < res; k += 16) Assert.Equal(below[res - 1, k], above[0, k], 4);
 		Assert.Empty(mm.queueStitchTerrainPairs);
+		Assert.Empty(Host.exceptions);
+	}
+
+	[Fact]
+	public void ARoadPavedBackwardsWithNoTileAboveTakesItsFirstBankingFromItsHeading() {
+		buildRoadMap(RoadType.Set);
+		TerrainManager tm = tile(0, 0);
+		RoadPaveProps props = new RoadPaveProps();
+		props.terrainManager = tm;
+		props.spline = tm.GetComponent<BezierSpline>();
+		props.roadShape = ProcRoad.s.roadShape;
+		props.paveDir = -1;
+		Vector3[] v = new RoadPave().createIsectRoad(props).GetComponent<MeshFilter>().sharedMesh.vertices;
+		Assert.InRange(tm.edgeBankingAngles[0], -1, 1);
+		Assert.True(v[2].y > v[0].y && v[2].y > v[4].y);
 		Assert.Empty(Host.exceptions);
 	}
 
@@ -295,6 +313,21 @@ public class WorldTests : EngineTest {
 			Assert.True(t.castShadows && probe.enabled);
 			Assert.Equal(-1, (int)reflection.reflectionMask);
 			Assert.True(t.detailObjectDistance >= 50);
+			Assert.Empty(Host.exceptions);
+		} finally {
+			Host.deltaTime = 0.02f;
+			while (QualitySettings.GetQualityLevel() < 5) QualitySettings.IncreaseLevel();
+		}
+	}
+
+	[Fact]
+	public void OptimizerGoesOnOverWaterWithNoPlanarReflection() {
+		buildRoadMap(RoadType.Set, () => UnityEngine.Object.DestroyImmediate(GameObject.FindGameObjectWithTag("Water").GetComponent<UnityStandardAssets.Water.PlanarReflection>()));
+		ReflectionProbe probe = UnityEngine.Object.FindObjectOfType<ReflectionProbe>();
+		try {
+			Host.deltaTime = 0.05f;
+			Host.RunSeconds(8);
+			Assert.False(probe.enabled);
 			Assert.Empty(Host.exceptions);
 		} finally {
 			Host.deltaTime = 0.02f;
