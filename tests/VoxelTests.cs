@@ -306,17 +306,23 @@ public class VoxelTests : EngineTest {
 		Assert.Empty(Host.exceptions);
 	}
 
-	[Fact]
-	public void ABlockAtRestOnAUniShapeDropsToTheCellAboveTheGround() {
-		start(null);
-		Vector3 cell = new Vector3(8, uc.getHeight(8, 12) + 1, 12);
-		Assert.Null(uc.getSolidBlock(cell));
+	// a block dropped onto a UniShape part standing in the cell above cell, run for frames
+	GameObject restOnUniShape(Vector3 cell, int frames) {
 		GameObject part = new GameObject("Part");
 		part.layer = LayerMask.NameToLayer("UniShape");
 		GameObject falling = dropBlock(cell + Vector3.up * 4, 0);
 		part.transform.position = cell + Vector3.up;
 		part.AddComponent<BoxCollider>();
-		restOn(falling, cell.y + 1.5f, 200);
+		restOn(falling, cell.y + 1.5f, frames);
+		return falling;
+	}
+
+	[Fact]
+	public void ABlockAtRestOnAUniShapeDropsToTheCellAboveTheGround() {
+		start(null);
+		Vector3 cell = new Vector3(8, uc.getHeight(8, 12) + 1, 12);
+		Assert.Null(uc.getSolidBlock(cell));
+		GameObject falling = restOnUniShape(cell, 200);
 		Assert.True(falling == null);
 		Assert.False(uc.getSolidBlock(cell).isSupport);
 		Assert.Empty(Host.exceptions);
@@ -326,12 +332,7 @@ public class VoxelTests : EngineTest {
 	public void ABlockAtRestOnAUniShapeWhereNoChunkIsWaitsForItsChunk() {
 		start(null);
 		Vector3 cell = new Vector3(160, uc.getHeight(160, 8) + 1, 8);
-		GameObject part = new GameObject("Part");
-		part.layer = LayerMask.NameToLayer("UniShape");
-		GameObject falling = dropBlock(cell + Vector3.up * 4, 0);
-		part.transform.position = cell + Vector3.up;
-		part.AddComponent<BoxCollider>();
-		restOn(falling, cell.y + 1.5f, 100);
+		GameObject falling = restOnUniShape(cell, 100);
 		Assert.True(falling != null);
 		Assert.Empty(Host.exceptions);
 		ChunkManager.playerTF.position = new Vector3(160, 15, 0);
