@@ -83,7 +83,7 @@ public class MeshGen : MonoBehaviour {
 
 	// based on the direction and configurations of verts on that face, build a unique identifier for sqrDist from origin
 	int getFaceShapeType(Vector3 dir, Vector3[] verts){
-		List<float> tris = new List<float>();
+		List<float> sqrDists = new List<float>();
 
 		int visitDir_x=(int)dir.x;
 		if(dir.x < 0){ visitDir_x = 0; }
@@ -101,8 +101,8 @@ public class MeshGen : MonoBehaviour {
 					v3Square.y += 0.2f;
 					v3Square.z += 0.3f;
 
-					if(!tris.Contains(v3Square.sqrMagnitude)){
-						tris.Add(v3Square.sqrMagnitude);
+					if(!sqrDists.Contains(v3Square.sqrMagnitude)){
+						sqrDists.Add(v3Square.sqrMagnitude);
 					}
 
 				}
@@ -113,8 +113,8 @@ public class MeshGen : MonoBehaviour {
 					v3Square.y += 0.2f;
 					v3Square.z += 0.3f;
 
-					if(!tris.Contains(v3Square.sqrMagnitude)){
-						tris.Add(v3Square.sqrMagnitude);
+					if(!sqrDists.Contains(v3Square.sqrMagnitude)){
+						sqrDists.Add(v3Square.sqrMagnitude);
 					}
 
 				}
@@ -126,8 +126,8 @@ public class MeshGen : MonoBehaviour {
 					v3Square.y += 0.2f;
 					v3Square.z += 0.3f;
 
-					if(!tris.Contains(v3Square.sqrMagnitude)){
-						tris.Add(v3Square.sqrMagnitude);
+					if(!sqrDists.Contains(v3Square.sqrMagnitude)){
+						sqrDists.Add(v3Square.sqrMagnitude);
 					}
 
 				}
@@ -135,9 +135,8 @@ public class MeshGen : MonoBehaviour {
 		}
 
 		float total = 0;
-		foreach(float j in tris){
-			float _j = j;
-			total += _j;
+		foreach(float j in sqrDists){
+			total += j;
 		}
 		// Scaled by 10 before rounding so sums that differ by tenths still give different keys.
 		return Mathf.RoundToInt(total * 10);
@@ -153,7 +152,7 @@ public class MeshGen : MonoBehaviour {
 		byte cullSides = 0;
 
 		// Culling against terrain height is skipped while a chunkfab is being built.
-		bool doMe = UniCraft.s.chunkManager.isBuildingChunkfab;
+		bool buildingChunkfab = UniCraft.s.chunkManager.isBuildingChunkfab;
 		Vector3 indexPos = b.pos - chunk.pos.v();
 		// for each face direction, check for worldObjs facing the way and remove their sides:
 		for(int dirInt=1; dirInt<=Block.directionVs.Length; dirInt++) {
@@ -163,7 +162,7 @@ public class MeshGen : MonoBehaviour {
 			if(newIndexPos.x < 0 || newIndexPos.x >= Chunk.size || newIndexPos.z < 0 || newIndexPos.z >= Chunk.size || newIndexPos.y < 0 || newIndexPos.y >= Chunk.size){
 				// if the terrain is above and outside of the chunk, cull the face, otherwise draw it
 				// This dramatically improves FPS
-				if(!doMe && UniCraft.s.getHeight((int)(b.pos.x+direction.x), (int)(b.pos.z+direction.z)) >= (int)(b.pos.y+direction.y)){
+				if(!buildingChunkfab && UniCraft.s.getHeight((int)(b.pos.x+direction.x), (int)(b.pos.z+direction.z)) >= (int)(b.pos.y+direction.y)){
 					Block.setBit(ref cullSides, dirInt, true);
 				}
 				continue;
@@ -183,7 +182,7 @@ public class MeshGen : MonoBehaviour {
 
 					// compare this block with the _other_ block, to see if the faces will be the same shape,
 					// and whether it makes sense to cull them from one another
-					if(faceShapes[(int)b.type, (int)b.rot, dirInt-1] == faceShapes[(int)otherB.type, (int)otherB.rot, oppositeDirNum(direction)]){
+					if(faceShapes[(int)b.type, b.rot, dirInt-1] == faceShapes[(int)otherB.type, otherB.rot, oppositeDirNum(direction)]){
 						Block.setBit(ref cullSides, dirInt, true);
 					}
 
@@ -192,7 +191,7 @@ public class MeshGen : MonoBehaviour {
 			else{            // no block there - could be edge of chunk or just an empty space
                 // if the terrain is above and outside of the chunk, cull the face, otherwise draw it
                 // This dramatically improves FPS
-				if(!doMe && UniCraft.s.getHeight((int)(b.pos.x+direction.x), (int)(b.pos.z+direction.z)) > (int)(b.pos.y+direction.y)){
+				if(!buildingChunkfab && UniCraft.s.getHeight((int)(b.pos.x+direction.x), (int)(b.pos.z+direction.z)) > (int)(b.pos.y+direction.y)){
 					Block.setBit(ref cullSides, dirInt, true);
 				}
 			}
@@ -202,11 +201,11 @@ public class MeshGen : MonoBehaviour {
 		ChunkMeshData bMeshData = new ChunkMeshData();
 		// Cached meshes are shared between every block with the same rot, type and cullSides, so
 		// callers must not edit the returned geometry.
-		if(!culledMeshTypes[(int)b.rot, (int)b.type].TryGetValue(cullSides, out bMeshData)){
+		if(!culledMeshTypes[b.rot, (int)b.type].TryGetValue(cullSides, out bMeshData)){
 			// the mesh doesn't exist - build it
 
 
-			ChunkMeshData otherMeshData = cubeMeshTypes[(int)b.rot][b.type];
+			ChunkMeshData otherMeshData = cubeMeshTypes[b.rot][b.type];
 
 			// make a copy so we don't overwrite the mesh cache
 			bMeshData = new ChunkMeshData(otherMeshData.vertices.ToArray(), otherMeshData.triangleVertIndicesList.ToArray(), otherMeshData.uvs.ToArray(), otherMeshData.colors.ToArray());
@@ -236,7 +235,7 @@ public class MeshGen : MonoBehaviour {
 			}
 
 			bMeshData.cullSides = cullSides;
-			culledMeshTypes[(int)b.rot, (int)b.type].Add(cullSides, bMeshData);
+			culledMeshTypes[b.rot, (int)b.type].Add(cullSides, bMeshData);
 		}
 
 
