@@ -48,11 +48,11 @@ namespace Renvofen
 			tf = transform;
 		}
 
-		public void setEnabled(bool _bool)
+		public void setEnabled(bool isEnabled)
 		{
-			rend.enabled = _bool;
+			rend.enabled = isEnabled;
 			if (hasMeshCollider)
-				col.enabled = _bool;
+				col.enabled = isEnabled;
 		}
 
 		/// <summary>
@@ -207,8 +207,8 @@ namespace Renvofen
 
 					Block block = addGroundBlock(x, y, z);
 
-					int standing = uc.getHeight(heightPos + Vector2.down);
-					int backing = uc.getHeight(heightPos + Vector2.up);
+					int back = uc.getHeight(heightPos + Vector2.down);
+					int forward = uc.getHeight(heightPos + Vector2.up);
 					int left = uc.getHeight(heightPos + Vector2.left);
 					int right = uc.getHeight(heightPos + Vector2.right);
 
@@ -229,16 +229,16 @@ namespace Renvofen
 							if (right < height - 1)
 								raiseGround(heightPos + Vector2.right, height - 1);
 						}
-						if (backing < height)
+						if (forward < height)
 						{
 							addGroundBlock(x, y, z + 1, BlockType.wedge, 1);
-							if (backing < height - 1)
+							if (forward < height - 1)
 								raiseGround(heightPos + Vector2.up, height - 1);
 						}
-						if (standing < height)
+						if (back < height)
 						{
 							addGroundBlock(x, y, z - 1, BlockType.wedge, 3);
-							if (standing < height - 1)
+							if (back < height - 1)
 								raiseGround(heightPos + Vector2.down, height - 1);
 						}
 					}
@@ -563,7 +563,7 @@ namespace Renvofen
 
 			if (block.type == BlockType.water)
 			{
-				Instantiate (uc.blockPrefabs [7], _pos, Quaternion.identity);
+				Instantiate (uc.blockPrefabs [(int)BlockType.water], _pos, Quaternion.identity);
 				uc.blockStateManager.addWater (block, 255);
 			}
 			else if (block.type == BlockType.driver || block.type == BlockType.wheel || block.type == BlockType.axel)
