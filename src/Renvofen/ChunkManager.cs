@@ -274,7 +274,7 @@ public class ChunkManager : MonoBehaviour {
             chunkRelativePos = chunkInt3v(chunkRelativePos);
             Chunk chunk = getChunkAt(chunkRelativePos);
             if (chunk == null) {
-				chunk = generateChunk(new int3(chunkRelativePos), withDelay || false);
+				chunk = generateChunk(new int3(chunkRelativePos), withDelay);
                 // Returns true only for a newly built chunk at the player's layer whose origin is
                 // at or below the terrain height, so a delayed pass pauses after a chunk likely to
                 // hold ground.
@@ -350,7 +350,7 @@ public class ChunkManager : MonoBehaviour {
         }
         // Unity's bool conversion treats a destroyed Transform as false as well as null.
         if (!chunkTF) {
-            GameObject newChunk = Instantiate(chunkPrefab, pos.v(), Quaternion.identity) as GameObject;
+            GameObject newChunk = Instantiate(chunkPrefab, pos.v(), Quaternion.identity);
             chunkTF = newChunk.transform;
             chunk = chunkTF.GetComponent<Chunk>();
         }
