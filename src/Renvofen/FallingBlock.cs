@@ -103,13 +103,13 @@ public class FallingBlock : MonoBehaviour {
             }
 
             // check gridPos has solid blocks below:
-			Block bb = UniCraft.s.getSolidBlockBelow(goalPos);
+			Block blockBelow = UniCraft.s.getSolidBlockBelow(goalPos);
 			Chunk chunk = ChunkManager.s.getChunkContaining(goalPos);
 
             // Steps the goal down one cell per physics step until a solid block is below it,
             // stopping at the chunk's bottom layer; with no chunk loaded there the goal stays and
             // lockIntoPlace waits for the chunk.
-            if(bb == null && chunk != null && goalPos.y > chunk.pos.y){
+            if(blockBelow == null && chunk != null && goalPos.y > chunk.pos.y){
                 goalPos += Vector3.down;
             }
             else{
@@ -136,10 +136,10 @@ public class FallingBlock : MonoBehaviour {
             return;
         }
 
-        Block c = new Block(material, type);
-        c.isPlayerCreated = true;
+        Block block = new Block(material, type);
+        block.isPlayerCreated = true;
 
-        UniCraft.s.addBlock(goalPos, goalRot, ref c, false, false);
+        UniCraft.s.addBlock(goalPos, goalRot, ref block, false, false);
         if(UniCraft.s.buildMeshes){
             chunk.queueRedraw();
         }
