@@ -526,11 +526,11 @@ public class BotBrain : MonoBehaviour
 
                         if (distToCollisionForward > 0)
                         {
-                            float wRatio = getBestTurnDir(distToCollisionForward) * evadeSpeedH * 0.0001f;
+                            float sidePush = getBestTurnDir(distToCollisionForward) * evadeSpeedH * 0.0001f;
                             // Sideways evasion must not change the height set above, so y is kept.
-                            float tempNum = tempOffsetTargetPos.y;
-                            tempOffsetTargetPos += (tf.right * wRatio);
-                            tempOffsetTargetPos.y = tempNum;
+                            float keptY = tempOffsetTargetPos.y;
+                            tempOffsetTargetPos += (tf.right * sidePush);
+                            tempOffsetTargetPos.y = keptY;
                         }
                     }
 
