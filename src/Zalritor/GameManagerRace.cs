@@ -6,8 +6,6 @@ using System.Linq;
 using System.Text;
 using System;
 
-using System.Collections.Generic;
-using System.Collections;
 using ExitGames.Client.Photon;
 using Hashtable = ExitGames.Client.Photon.Hashtable;
 /// com.ootii.messages 2a2016
@@ -146,8 +144,8 @@ namespace Zalritor {
 				}
 			}
 
-			GameObject raceStart = (GameObject) Instantiate(raceStartObj, g.paths.points[0].position, g.client.tf.rotation);
-			GameObject raceFinish = (GameObject) Instantiate(raceFinishObj, g.paths.points[0].position, g.client.tf.rotation);
+			GameObject raceStart = Instantiate(raceStartObj, g.paths.points[0].position, g.client.tf.rotation);
+			GameObject raceFinish = Instantiate(raceFinishObj, g.paths.points[0].position, g.client.tf.rotation);
 			finishBox = raceFinish.GetComponentInChildren<FinishBox>();
 			//searching for component is okay, because this happens once, at race Start
 			
@@ -360,7 +358,7 @@ namespace Zalritor {
 				// Points = totalRacers - rank + 1, so with 6 racers first place earns 6 and sixth
 				// earns 1; a rank of 0 or above maxPlayers earns nothing.
 				if (rankWon > 0 && rankWon <= Game.maxPlayers) {
-					rankPoints = Game.totalRacers - rankWon + 1;;
+					rankPoints = Game.totalRacers - rankWon + 1;
 					print("Game.totalRacers:"+Game.totalRacers);
 					print("SO rankPoints="+rankPoints);
 				} else {
