@@ -281,9 +281,9 @@ namespace Zalritor {
 				g.curTimeLeft = raceTime - g.elapsedTime;
 				// The whole-second value only decreases, so the room property is sent once per
 				// second rather than every 0.01 s tick.
-				int CountdownLeft = Mathf.FloorToInt( (float) g.curTimeLeft); 
-				if (CountdownLeft < raceCountdownSecondsLeft) {
-					raceCountdownSecondsLeft = CountdownLeft;
+				int secondsLeft = Mathf.FloorToInt( (float) g.curTimeLeft); 
+				if (secondsLeft < raceCountdownSecondsLeft) {
+					raceCountdownSecondsLeft = secondsLeft;
 					if (!Game.isSinglePlayer && PhotonNetwork.isMasterClient) {
 						setMyRoomProp("countdownToRace", (double) raceCountdownSecondsLeft);
 					}
@@ -599,11 +599,11 @@ namespace Zalritor {
 			GUI.skin = customSkin;
 			
 			activeStyle = new GUIStyle(GUI.skin.button);
-			GUIStyle tempStyle = GUI.skin.GetStyle("headerBig");
-			GUIStyle tempStyle2 = GUI.skin.GetStyle("header");
+			GUIStyle headerBigStyle = GUI.skin.GetStyle("headerBig");
+			GUIStyle headerStyle = GUI.skin.GetStyle("header");
 			
 			GUI.skin.label.alignment = TextAnchor.MiddleCenter;
-			tempStyle.alignment = TextAnchor.MiddleCenter;
+			headerBigStyle.alignment = TextAnchor.MiddleCenter;
 			
 			cGUIframeTime += Time.deltaTime;
 			
@@ -623,9 +623,9 @@ namespace Zalritor {
 				GUILayout.BeginVertical();
 				GUILayout.BeginHorizontal();
 				if (raceCountdownSecondsLeft > 9) {
-					GUILayout.Label( "Waiting For Players", tempStyle, GUILayout.Width(400) );
+					GUILayout.Label( "Waiting For Players", headerBigStyle, GUILayout.Width(400) );
 				} else if (raceCountdownSecondsLeft > 3) {
-					GUILayout.Label( "GET READY!", tempStyle, GUILayout.Width(400) );
+					GUILayout.Label( "GET READY!", headerBigStyle, GUILayout.Width(400) );
 				}
 				GUILayout.EndHorizontal();
 				GUILayout.EndVertical();
@@ -707,14 +707,14 @@ namespace Zalritor {
 						
 							bool _isClient = (bool)sortedPlayerListResults[i]["isPlayer"];
 							GUI.skin.label.alignment = TextAnchor.MiddleLeft;
-							tempStyle2.normal.textColor = GameManager.clr_brightBlue2;
+							headerStyle.normal.textColor = GameManager.clr_brightBlue2;
 							if (Game.sponsor == "beldatro") {
-								tempStyle2.normal.textColor = GameManager.clr_brightBlue3;
+								headerStyle.normal.textColor = GameManager.clr_brightBlue3;
 							}
 							// The local player's row flashes: white during 0.3 to 0.6 s of every
 							// 0.6 s cycle.
 							if (_isClient && cGUIframeTime > 0.3) {
-								tempStyle2.normal.textColor = Color.white;
+								headerStyle.normal.textColor = Color.white;
 
 								if (cGUIframeTime > 0.6) {
 									cGUIframeTime = 0;
@@ -728,11 +728,11 @@ namespace Zalritor {
 					    	
 					    	GUILayout.Space(bgResultsRace_Xpos); // OLD: 220 for heavy bodies? was 160
 					    	
-					    	GUILayout.Label( nickname , tempStyle2, GUILayout.Width(extraWidth*3)  );
-							GUILayout.Label( time , tempStyle2, GUILayout.Width(extraWidth*2) );
-						    GUILayout.Label( killsWon  , tempStyle2, GUILayout.Width(extraWidth) );
-						    GUILayout.Label(   xpEarned , tempStyle2, GUILayout.Width(extraWidth) );
-						   GUILayout.Label( level , tempStyle2, GUILayout.Width(extraWidth) );
+					    	GUILayout.Label( nickname , headerStyle, GUILayout.Width(extraWidth*3)  );
+							GUILayout.Label( time , headerStyle, GUILayout.Width(extraWidth*2) );
+						    GUILayout.Label( killsWon  , headerStyle, GUILayout.Width(extraWidth) );
+						    GUILayout.Label(   xpEarned , headerStyle, GUILayout.Width(extraWidth) );
+						   GUILayout.Label( level , headerStyle, GUILayout.Width(extraWidth) );
 						
 						    GUILayout.EndHorizontal();
 						    GUILayout.EndVertical();
@@ -753,9 +753,9 @@ namespace Zalritor {
 				GUILayout.BeginHorizontal();
 				GUILayout.FlexibleSpace();
 					
-				tempStyle.normal.textColor = Color.white;
+				headerBigStyle.normal.textColor = Color.white;
 				
-				GUILayout.Label (""+g.countdownToNextRound, tempStyle);
+				GUILayout.Label (""+g.countdownToNextRound, headerBigStyle);
 				
 				GUILayout.FlexibleSpace();
 				GUILayout.EndHorizontal();
