@@ -231,7 +231,7 @@ namespace Zalritor
 								{
 										// carPrefabs is zero-based while the chosen number starts
 										// at 1. The default of 1 picks the first prefab.
-										GameObject carGO = (GameObject)GameObject.Instantiate(
+										GameObject carGO = GameObject.Instantiate(
 												g.gameManager.carPrefabs[_chosenEntityNum - 1],
 												tf.position, tf.rotation);
 										curEntity = carGO.GetComponent<PlayerEntity>();
@@ -249,7 +249,7 @@ namespace Zalritor
 						// 2 gives the heavy variant. Any stored value outside 0..2 throws when the
 						// arrays below are indexed. It is the local player's choice, so bots and
 						// remote players keep 1.
-						int weightIndex = isClient ? PlayerPrefs.GetInt(phpLogin.formLogin + "." + Game.chosenCarNum + ".weight", (int)1) : 1;
+						int weightIndex = isClient ? PlayerPrefs.GetInt(phpLogin.formLogin + "." + Game.chosenCarNum + ".weight", 1) : 1;
 						
 						// These multipliers are applied on top of the prefab values. For example,
 						// weight 2 turns a mass of 1000 into 1220, scales friction by 0.985, cuts
@@ -475,8 +475,7 @@ namespace Zalritor
 						}
 						else
 						{
-								Dictionary<int, float> dC = damageRecord;
-								dC[enemyPhotonID] += dmg;
+								damageRecord[enemyPhotonID] += dmg;
 						}
 				}
 		
