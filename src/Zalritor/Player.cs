@@ -257,7 +257,7 @@ namespace Zalritor
 						// its size.
 						float[] mass = new float[]{0.82f,1,1.22f};
 						float[] friction = new float[]{1.004f,1,0.985f};
-						float[] angDrag = new float[]{1.3f, 1, 0.75f};
+						float[] maxAngVel = new float[]{1.3f, 1, 0.75f};
 						float[] scale = new float[]{0.9f, 1, 1.1f};
 
 						mgCar car = curEntity as mgCar;
@@ -265,7 +265,7 @@ namespace Zalritor
 						{
 								car.rb.mass *= mass[weightIndex];
 								car.groundFrict *= friction[weightIndex];
-								car.maxAngVel *= angDrag[weightIndex];  
+								car.maxAngVel *= maxAngVel[weightIndex];  
 								// The rigidbody limit has to be copied after maxAngVel is scaled,
 								// or physics would keep the unscaled cap.
 								car.rb.maxAngularVelocity = car.maxAngVel;
@@ -651,11 +651,11 @@ namespace Zalritor
 												// below then reads CeilToInt(6.8) = 7 seconds.
 												float secs = Time.time - prevSuicideTime;
 
-														float timestampSec = 10;
-														if (Application.isEditor) timestampSec = 1;
-														if (Game.netOff) timestampSec = 2;
+														float cooldownSecs = 10;
+														if (Application.isEditor) cooldownSecs = 1;
+														if (Game.netOff) cooldownSecs = 2;
 
-														if (secs > timestampSec)
+														if (secs > cooldownSecs)
 														{
 																// Starts the countdown that FixedUpdate drains.
 																// prevSuicideTime is only stamped when a reset
@@ -667,7 +667,7 @@ namespace Zalritor
 														}
 														else
 														{
-																g.inform("[You cannot Reset for "+Mathf.CeilToInt(timestampSec - secs)+" seconds]");
+																g.inform("[You cannot Reset for "+Mathf.CeilToInt(cooldownSecs - secs)+" seconds]");
 														}
 												}
 										}
@@ -727,13 +727,13 @@ namespace Zalritor
 						_monFrameCount++;
 						float now = Time.time;
 
-						float wind = now - _monWindowStart;
-						if (wind < MONITORING_INTERVAL_SEC)
+						float windowSecs = now - _monWindowStart;
+						if (windowSecs < MONITORING_INTERVAL_SEC)
 							return;      
 
 						// FPS is the average over the whole window. For example, 300 frames over
 						// 5.0 s reports 60. Ping is reported as -1 while not connected.
-						int   fps  = Mathf.RoundToInt(_monFrameCount / wind);
+						int   fps  = Mathf.RoundToInt(_monFrameCount / windowSecs);
 						int   ping = PhotonNetwork.connected ? PhotonNetwork.GetPing() : -1;
 
 						g.gameManager.setMyCustomProp("fps",  string.Empty + fps);
