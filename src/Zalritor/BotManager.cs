@@ -97,7 +97,7 @@ public class BotManager : MonoBehaviour
 
 
 	IEnumerator spawnBots() {
-		var sw = g.gameManager.carPrefabs;
+		var carPrefabs = g.gameManager.carPrefabs;
 		var totalBotsCapped = totalBots;
 		var totalAvailableCars = Game.carLevelOrder.Length;
 		
@@ -142,12 +142,12 @@ public class BotManager : MonoBehaviour
 
 
 				//fail safe prevent car number duplication for client:
-				if (g.client && totalAvailableCars > 2  &&  g.client.drivingCar!=null && sw[carChoiceNum-1].GetComponent<PlayerEntity>().typeNum == g.client.drivingCar.typeNum   ) {
+				if (g.client && totalAvailableCars > 2  &&  g.client.drivingCar!=null && carPrefabs[carChoiceNum-1].GetComponent<PlayerEntity>().typeNum == g.client.drivingCar.typeNum   ) {
 					// Moves to the next car and wraps past the last prefab back to the start, so
 					// the bot never drives the same car type as the client.
 					carChoiceNum++;
-					if (carChoiceNum > sw.Length) {
-						carChoiceNum -= sw.Length;
+					if (carChoiceNum > carPrefabs.Length) {
+						carChoiceNum -= carPrefabs.Length;
 
 					}
 				}
@@ -292,15 +292,15 @@ public class BotManager : MonoBehaviour
 	public void botKillWon(Player playerKiller, Player playerKilled) {
 		print("botKillWon!");
 		
-		PlayerEntity curEntity = playerKiller.curEntity;
+		PlayerEntity killerEntity = playerKiller.curEntity;
 		PlayerEntity killedEntity = playerKilled.curEntity;
 
-		curEntity.player.killsWon++;
-		print(curEntity.player.nickname+" killsWon="+curEntity.player.killsWon);
+		killerEntity.player.killsWon++;
+		print(killerEntity.player.nickname+" killsWon="+killerEntity.player.killsWon);
 		
 		//for bot killer: 
-		int xp = curEntity.getXPEarnedForKill(killedEntity);
-		curEntity.player.addXPearned(xp);
+		int xp = killerEntity.getXPEarnedForKill(killedEntity);
+		killerEntity.player.addXPearned(xp);
 		
 		g.addTeamKill(playerKiller.teamNameEnum);
 		
@@ -310,8 +310,7 @@ public class BotManager : MonoBehaviour
 		killedEntity.player.secsSinceKilled = 0;
 		killedEntity.player.killedHoldingFlag = false;
 		
-		string informStr;
-			informStr = playerKilled.nickname + " was killed by " + curEntity.player.nickname+ "!  +1 " + curEntity.player.teamName + " Team!";
+		string informStr = playerKilled.nickname + " was killed by " + killerEntity.player.nickname+ "!  +1 " + killerEntity.player.teamName + " Team!";
 
 		print(informStr);
 		if (g.gameState == GameState.Battle) {
@@ -320,8 +319,8 @@ public class BotManager : MonoBehaviour
 
 		
 		// Only a kill of the local client is forwarded to the game manager.
-		if (playerKilled == (Player)g.client) {
-			g.gameManager.botKill(curEntity.player, g.client);
+		if (playerKilled == g.client) {
+			g.gameManager.botKill(killerEntity.player, g.client);
 		}
 	}
 	
