@@ -382,10 +382,10 @@ namespace Zalritor {
 		//////////////////  CarInfo 	
 		
 		private void createCarInfoFor(mgCar _car) {
-			GameObject _carInfo = new GameObject ("CarInfo"+_car.player.nickname);
-			CarInfo p = _carInfo.AddComponent<CarInfo>();
-			p.actorID = _car.player.photonID;
-			print("createCarInfoFor: photonID="+p.GetComponent<CarInfo>().actorID);
+			GameObject carInfoObj = new GameObject ("CarInfo"+_car.player.nickname);
+			CarInfo carInfo = carInfoObj.AddComponent<CarInfo>();
+			carInfo.actorID = _car.player.photonID;
+			print("createCarInfoFor: photonID="+carInfo.GetComponent<CarInfo>().actorID);
 		}//createCarInfo
 		
 		public override void updateCarInfo(VehicleEntity _car) {
