@@ -231,8 +231,8 @@ namespace Zalritor{
 			int len = roadShape.keys.Length;
 			int halfLen = len/2;
 			float midY = roadShape.keys[halfLen].value * isect.roadShapeYcoef;
-			bool sectXpCoed = isect.connectedSects[2]!=null;
-			bool sectXnCoed = isect.connectedSects[3]!=null;
+			bool sectXnCoed = isect.connectedSects[2]!=null;
+			bool sectXpCoed = isect.connectedSects[3]!=null;
 			bool sectZpCoed = isect.connectedSects[0]!=null;
 			bool sectZnCoed = isect.connectedSects[1]!=null;
 			int k=0;
@@ -247,7 +247,7 @@ namespace Zalritor{
 					Color32 col;
 					col=new Color32(0,0,255,0);
 					if(i < halfLen-1){
-						if(sectXpCoed){
+						if(sectXnCoed){
 							xZero = roadShape.keys[j].value * isect.roadShapeYcoef;
 						}
 						else{
@@ -257,7 +257,7 @@ namespace Zalritor{
 						}
 					}
 					else if(i > halfLen+1){
-						if(sectXnCoed){
+						if(sectXpCoed){
 							xZero = roadShape.keys[j].value * isect.roadShapeYcoef;
 						}
 						else{
