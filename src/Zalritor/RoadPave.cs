@@ -238,64 +238,64 @@ namespace Zalritor{
 			int k=0;
 			float x=0;
 			float z=0;
-			float xZero=0;
+			float y=0;
 			for(int i=0;i<len;i++){
 				x = roadShape.keys[i].time * size;
 				for(int j=0;j<len;j++){
 					z = roadShape.keys[j].time * size;
-					xZero=0;
+					y=0;
 					Color32 col;
 					col=new Color32(0,0,255,0);
 					if(i < halfLen-1){
 						if(sectXnCoed){
-							xZero = roadShape.keys[j].value * isect.roadShapeYcoef;
+							y = roadShape.keys[j].value * isect.roadShapeYcoef;
 						}
 						else{
-							xZero = roadShape.keys[i].value * isect.roadShapeYcoef;
+							y = roadShape.keys[i].value * isect.roadShapeYcoef;
 							col.r=255;
 							col.b=0;
 						}
 					}
 					else if(i > halfLen+1){
 						if(sectXpCoed){
-							xZero = roadShape.keys[j].value * isect.roadShapeYcoef;
+							y = roadShape.keys[j].value * isect.roadShapeYcoef;
 						}
 						else{
-							xZero = roadShape.keys[i].value * isect.roadShapeYcoef;
+							y = roadShape.keys[i].value * isect.roadShapeYcoef;
 							col.r=255;
 							col.b=0;
 						}
 					}
 					if(i>0 && i<len-1){
-						if(xZero==0 || j==0 || j==len-1){
+						if(y==0 || j==0 || j==len-1){
 							
 							if(j > halfLen-1){
 								if(sectZpCoed){
-									xZero = roadShape.keys[i].value * isect.roadShapeYcoef;
+									y = roadShape.keys[i].value * isect.roadShapeYcoef;
 									if(j>halfLen){
 										col.r=255;
 										col.b=0;
 									}
 								}
 								else{
-									xZero = roadShape.keys[j].value * isect.roadShapeYcoef;
+									y = roadShape.keys[j].value * isect.roadShapeYcoef;
 								}
 							}
 							else if(j < halfLen+1){
 								if(sectZnCoed){
-									xZero = roadShape.keys[i].value * isect.roadShapeYcoef;
+									y = roadShape.keys[i].value * isect.roadShapeYcoef;
 									if(j<halfLen){
 										col.r=255;
 										col.b=0;
 									}
 								}
 								else{
-									xZero = roadShape.keys[j].value * isect.roadShapeYcoef;
+									y = roadShape.keys[j].value * isect.roadShapeYcoef;
 								}
 							}
 						}
 					}
-					verts.Add(new Vector3(x,xZero,z));
+					verts.Add(new Vector3(x,y,z));
 					colors.Add(col);
 				}
 			}
