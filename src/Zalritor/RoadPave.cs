@@ -616,53 +616,53 @@ namespace Zalritor{
 			else{
 				terrainManager.edgeBankingAngles[1] = bankingAngle;
 			}
-			int vIdx=-1;
-			int vRow=0;
+			int row=-1;
+			int col=0;
 
-			int vertRow=0;
-			int markerPos2=1;
-			int markerPos3=2;
-			int markerPos4=3;
+			int tri=0;
+			int rightKey=1;
+			int belowKey=2;
+			int belowRightKey=3;
 
 			int vertKey;
-			int markerMod;
-			int vertRowMod;
-			// Walks the triangles in order. Each 2*(len-1) triangles advance to the next row
-			// (vIdx), and each pair of triangles advances one cell across (vRow). Even triangles
+			int corner;
+			int triParity;
+			// Walks the triangles in order. Each 2*(len-1) triangles advance to the next row,
+			// and each pair of triangles advances one column across. Even triangles
 			// use the vertex, the one below and the one below-right. Odd triangles use the vertex,
 			// the one below-right and the one to the right.
 			for(int off=0; off<triangles.Length; off++){
-				markerMod=off%3;
-				vertRowMod = vertRow%2;
-				if(markerMod == 0){//new quad
-					if(vertRow%((len-1)*2)==0){
-						vIdx++;
-						vRow=0;
+				corner=off%3;
+				triParity = tri%2;
+				if(corner == 0){//new quad
+					if(tri%((len-1)*2)==0){
+						row++;
+						col=0;
 					}
-					else if(vertRowMod==0){
-						vRow++;
+					else if(triParity==0){
+						col++;
 					}
-					vertRow++;
-					vertKey = vIdx*len + vRow;
-					markerPos3=vertKey + len;
-					markerPos2=vertKey + 1;
-					markerPos4=markerPos3 + 1;
+					tri++;
+					vertKey = row*len + col;
+					belowKey=vertKey + len;
+					rightKey=vertKey + 1;
+					belowRightKey=belowKey + 1;
 					triangles[off] = vertKey;
 				}
-				else if(markerMod==1){
-					if(vertRowMod == 0){
-						triangles[off] = markerPos3;
+				else if(corner==1){
+					if(triParity == 0){
+						triangles[off] = belowKey;
 					}
 					else{
-						triangles[off] = markerPos4;
+						triangles[off] = belowRightKey;
 					}
 				}
-				else if(markerMod==2){
-					if(vertRowMod == 0){
-						triangles[off] = markerPos4;
+				else if(corner==2){
+					if(triParity == 0){
+						triangles[off] = belowRightKey;
 					}
 					else{
-						triangles[off] = markerPos2;
+						triangles[off] = rightKey;
 					}
 				}
 			}
