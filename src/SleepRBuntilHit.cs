@@ -20,7 +20,7 @@ public class SleepRBuntilHit : MonoBehaviour {
 		rb.constraints = RigidbodyConstraints.None;
 
 		if (fx && col.contacts.Length > 0) {
-			GameObject fxObj = (GameObject) Instantiate(fx, col.contacts[0].point, Quaternion.identity);
+			GameObject fxObj = Instantiate(fx, col.contacts[0].point, Quaternion.identity);
 			// The effect instance is removed after 2 seconds.
 			Destroy(fxObj, 2);
 		}

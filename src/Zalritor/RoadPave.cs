@@ -595,7 +595,7 @@ namespace Zalritor{
 								MapManager.s.zones[paveProps.zoneID].lamps[0],
 								markerTF.position+(markerTF.right*paveProps.paveDir*paveProps.width*followShoulder),
 								Quaternion.identity
-							) as GameObject;
+							);
 							lamp.transform.LookAt(markerTF.position);
 							lamp.transform.Rotate(0,-90,0);
 							lamp.transform.parent=paveProps.terrainManager.transform;

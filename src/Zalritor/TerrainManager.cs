@@ -128,7 +128,7 @@ public class TerrainManager : MonoBehaviour {
 			if (prefab == null) {
 				continue;
 			}
-			GameObject tree = Instantiate(prefab, pos, Quaternion.identity) as GameObject;
+			GameObject tree = Instantiate(prefab, pos, Quaternion.identity);
 			tree.transform.parent = transform;
 			setMeOnGround(tree);
 		}
