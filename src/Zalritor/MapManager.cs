@@ -351,8 +351,8 @@ public class MapManager : MonoBehaviour {
 
 		// Makes eight terrains around the centre one, spaced by its width, with the same
 		// resolution, size, tag, layer, splats and pixel error, then stitches all nine together.
-		foreach (Vector3 vector in flatDirection9Vs) {
-			if (vector == Vector3.zero)
+		foreach (Vector3 dir in flatDirection9Vs) {
+			if (dir == Vector3.zero)
 			{
 				continue;
 			}
@@ -362,8 +362,8 @@ public class MapManager : MonoBehaviour {
 			newTerrain.Resize(centerTerrain.terrainData.heightmapResolution, centerTerrain.terrainData.size);
 
 			newGameTerrain.tag			 = centerTerrain.gameObject.tag;
-			newGameTerrain.layer		 = centerTerrain.gameObject.gameObject.layer;
-			newGameTerrain.transform.position = vector * centerTerrain.terrainData.size.x;
+			newGameTerrain.layer		 = centerTerrain.gameObject.layer;
+			newGameTerrain.transform.position = dir * centerTerrain.terrainData.size.x;
 
 			newTerrain.terrainData.splatPrototypes = centerTerrain.terrainData.splatPrototypes;
 			TerrainManager.fillPaintSplat(newTerrain, fillPaintSplatNum);
@@ -531,7 +531,7 @@ public class MapManager : MonoBehaviour {
 
 	void centerWorldOnPlayer () {
 		// The camera's offset from the player is saved so it can be restored after the shift.
-		Vector3 dist = Camera.main.transform.position - g.client.tf.position;
+		Vector3 camOffset = Camera.main.transform.position - g.client.tf.position;
 		Vector3 posXZ = Vector3.zero;
 		if (!g.hasPlanet) {
 			posXZ = new Vector3 (g.client.tf.position.x, 0, g.client.tf.position.z);
@@ -542,7 +542,7 @@ public class MapManager : MonoBehaviour {
 		}
 		g.client.curEntity.tf.position = g.client.tf.position;
 		worldTF.Translate(-posXZ);
-		Camera.main.transform.position = g.client.tf.position + dist;
+		Camera.main.transform.position = g.client.tf.position + camOffset;
 	}
 
 	void updateCurTilePos() {
