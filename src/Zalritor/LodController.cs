@@ -29,19 +29,19 @@ namespace Zalritor {
 		Game g;
 		
 		// sets rigidbodies to detect collisions
-		void enablePhysics (bool _bool) {
+		void enablePhysics (bool enable) {
 			// if already enabled, return
-			if (physicsEnabled == _bool) { return; }
+			if (physicsEnabled == enable) { return; }
 			
 			// Rebuilds the list first so destroyed models are skipped; both a model's own
 			// rigidbody and its parent's rigidbody are switched.
 			updateHideModels();
 			foreach (Transform mod in hideModels) {
-				if (mod.parent && mod.parent.GetComponent<Rigidbody>()) { mod.parent.GetComponent<Rigidbody>().detectCollisions = _bool; }
-				if (mod.GetComponent<Rigidbody>()) { mod.GetComponent<Rigidbody>().detectCollisions = _bool; }
+				if (mod.parent && mod.parent.GetComponent<Rigidbody>()) { mod.parent.GetComponent<Rigidbody>().detectCollisions = enable; }
+				if (mod.GetComponent<Rigidbody>()) { mod.GetComponent<Rigidbody>().detectCollisions = enable; }
 			}
 			
-			physicsEnabled = _bool;
+			physicsEnabled = enable;
 		}
 
 		void Start () {
