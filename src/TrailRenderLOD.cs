@@ -16,11 +16,11 @@ public class TrailRenderLOD : MonoBehaviour
 
     void slowUpdate()
     {
-        float pos = Vector3.Distance(tf.position, Camera.main.transform.position);
+        float dist = Vector3.Distance(tf.position, Camera.main.transform.position);
 
         // Farther trails get sparser vertices and wider width, e.g. at 200 units: spacing 4, width
         // 3.
-        tr.minVertexDistance = 2.0f + pos * 0.01f;
-        tr.widthMultiplier = 2.0f + pos * 0.005f;
+        tr.minVertexDistance = 2.0f + dist * 0.01f;
+        tr.widthMultiplier = 2.0f + dist * 0.005f;
     }
 }
