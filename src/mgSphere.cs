@@ -12,27 +12,27 @@ public class mgSphere : MonoBehaviour {
 		mesh.Clear();
 
 		float radius = 1f;
-		float unitSphereStacksAI = 240;
-		float unitSphereSectorsAI = 160;
+		float unitSphereSectors = 240;
+		float unitSphereStacks = 160;
 
 		var ComputeVertices = new System.Func<Vector3[]>(() => {
-			var vertices = new Vector3[((int)unitSphereStacksAI + 1) * (int)unitSphereSectorsAI + 2];
+			var vertices = new Vector3[((int)unitSphereSectors + 1) * (int)unitSphereStacks + 2];
 			float Pi = Mathf.PI;
 			float tau = 2f * Pi;
 			vertices[0] = Vector3.up * radius;
-			for (var i = 0; i < (int)unitSphereSectorsAI; i++) {
+			for (var i = 0; i < (int)unitSphereStacks; i++) {
 				// Rings are spaced evenly strictly between the poles, so phi never reaches 0 or
 				// pi.
-				var phi = Pi * (float)(i + 1) / (float)(unitSphereSectorsAI + 1);
-				var unitY = Mathf.Sin(phi);
-				var unitZ = Mathf.Cos(phi);
-				for (var j = 0; j <= (int)unitSphereStacksAI; j++) {
+				var phi = Pi * (i + 1) / (unitSphereStacks + 1);
+				var sinPhi = Mathf.Sin(phi);
+				var cosPhi = Mathf.Cos(phi);
+				for (var j = 0; j <= (int)unitSphereSectors; j++) {
 					// The last column repeats the first position so the seam can carry u = 1 while
 					// the first column carries u = 0.
-					var theta = tau * (float)((j == unitSphereStacksAI) ? 0 : j) / (float)unitSphereStacksAI;
-					var unitX = Mathf.Sin(theta);
-					var unitY2 = Mathf.Cos(theta);
-					vertices[(j + i * ((int)unitSphereStacksAI + 1) + 1)] = new Vector3(unitY * unitY2, unitZ, unitY * unitX) * radius;
+					var theta = tau * ((j == unitSphereSectors) ? 0 : j) / unitSphereSectors;
+					var sinTheta = Mathf.Sin(theta);
+					var cosTheta = Mathf.Cos(theta);
+					vertices[(j + i * ((int)unitSphereSectors + 1) + 1)] = new Vector3(sinPhi * cosTheta, cosPhi, sinPhi * sinTheta) * radius;
 				}
 			}
 			vertices[vertices.Length - 1] = Vector3.up * -(radius);
@@ -56,9 +56,9 @@ public class mgSphere : MonoBehaviour {
 			// uvs
 			uv[0] = Vector2.up;
 			uv[uv.Length - 1] = Vector2.zero;
-			for (var stack = 0; stack < unitSphereSectorsAI; stack++) {
-				for (var sector = 0; sector <= unitSphereStacksAI; sector++) {
-					uv[(sector + stack * ((int)unitSphereStacksAI + 1) + 1)] = new Vector2((float)sector / unitSphereStacksAI, 1 - (float)(stack + 1) / (unitSphereSectorsAI + 1));
+			for (var stack = 0; stack < unitSphereStacks; stack++) {
+				for (var sector = 0; sector <= unitSphereSectors; sector++) {
+					uv[(sector + stack * ((int)unitSphereSectors + 1) + 1)] = new Vector2(sector / unitSphereSectors, 1 - (stack + 1) / (unitSphereStacks + 1));
 				}
 			}
 			return uv;
@@ -74,16 +74,16 @@ public class mgSphere : MonoBehaviour {
 			var triangles = new int[nbIndices];
 			//Top Cap
 			int i = 0;
-			for (var sector = 0; sector < unitSphereStacksAI; sector++) {
+			for (var sector = 0; sector < unitSphereSectors; sector++) {
 				triangles[i++] = sector + 2;
 				triangles[i++] = sector + 1;
 				triangles[i++] = 0;
 			}
 			//Middle
-			for (var stack = 0; stack < unitSphereSectorsAI - 1; stack++) {
-				for (var sector = 0; sector < unitSphereStacksAI; sector++) {
-					var currentIndex = sector + stack * ((int)unitSphereStacksAI + 1) + 1;
-					var rightIndex = currentIndex + ((int)unitSphereStacksAI + 1);
+			for (var stack = 0; stack < unitSphereStacks - 1; stack++) {
+				for (var sector = 0; sector < unitSphereSectors; sector++) {
+					var currentIndex = sector + stack * ((int)unitSphereSectors + 1) + 1;
+					var rightIndex = currentIndex + ((int)unitSphereSectors + 1);
 
 					//Bottom Corner
 					triangles[i++] = currentIndex;
@@ -97,7 +97,7 @@ public class mgSphere : MonoBehaviour {
 				}
 			}
 			//Bottom Cap
-			for (var sector = 0; sector < unitSphereStacksAI; sector++) {
+			for (var sector = 0; sector < unitSphereSectors; sector++) {
 				triangles[i++] = vertices.Length - 1;
 				// These take the last ring, vertices 38320..38560, in reverse so the cap winds the
 				// same way as the rest of the mesh.
