@@ -519,7 +519,7 @@ namespace Zalritor{
 
 			spline.atanPoints[pathIdx]=bankingAngle;
 
-			Quaternion prevRot = markerTF.transform.rotation;
+			Quaternion prevRot = markerTF.rotation;
 
 			float x=0;
 			int shoulderPosIdx=0;
@@ -553,7 +553,7 @@ namespace Zalritor{
 				// ends of the ring share the same positions.
 				if(spline.Loop && off >= verts.Length-len){
 					currentPathPos = path[0];
-					markerTF.transform.rotation=prevRot;
+					markerTF.rotation=prevRot;
 				}
 				// x runs from 0 to the width and the final term moves it back by half the width,
 				// which centres the row on the path.
