@@ -231,71 +231,71 @@ namespace Zalritor{
 			int len = roadShape.keys.Length;
 			int halfLen = len/2;
 			float midY = roadShape.keys[halfLen].value * isect.roadShapeYcoef;
-			bool sectXpCoed = isect.connectedSects[2]!=null;
-			bool sectXnCoed = isect.connectedSects[3]!=null;
+			bool sectXnCoed = isect.connectedSects[2]!=null;
+			bool sectXpCoed = isect.connectedSects[3]!=null;
 			bool sectZpCoed = isect.connectedSects[0]!=null;
 			bool sectZnCoed = isect.connectedSects[1]!=null;
 			int k=0;
 			float x=0;
 			float z=0;
-			float xZero=0;
+			float y=0;
 			for(int i=0;i<len;i++){
 				x = roadShape.keys[i].time * size;
 				for(int j=0;j<len;j++){
 					z = roadShape.keys[j].time * size;
-					xZero=0;
+					y=0;
 					Color32 col;
 					col=new Color32(0,0,255,0);
 					if(i < halfLen-1){
-						if(sectXpCoed){
-							xZero = roadShape.keys[j].value * isect.roadShapeYcoef;
+						if(sectXnCoed){
+							y = roadShape.keys[j].value * isect.roadShapeYcoef;
 						}
 						else{
-							xZero = roadShape.keys[i].value * isect.roadShapeYcoef;
+							y = roadShape.keys[i].value * isect.roadShapeYcoef;
 							col.r=255;
 							col.b=0;
 						}
 					}
 					else if(i > halfLen+1){
-						if(sectXnCoed){
-							xZero = roadShape.keys[j].value * isect.roadShapeYcoef;
+						if(sectXpCoed){
+							y = roadShape.keys[j].value * isect.roadShapeYcoef;
 						}
 						else{
-							xZero = roadShape.keys[i].value * isect.roadShapeYcoef;
+							y = roadShape.keys[i].value * isect.roadShapeYcoef;
 							col.r=255;
 							col.b=0;
 						}
 					}
 					if(i>0 && i<len-1){
-						if(xZero==0 || j==0 || j==len-1){
+						if(y==0 || j==0 || j==len-1){
 							
 							if(j > halfLen-1){
 								if(sectZpCoed){
-									xZero = roadShape.keys[i].value * isect.roadShapeYcoef;
+									y = roadShape.keys[i].value * isect.roadShapeYcoef;
 									if(j>halfLen){
 										col.r=255;
 										col.b=0;
 									}
 								}
 								else{
-									xZero = roadShape.keys[j].value * isect.roadShapeYcoef;
+									y = roadShape.keys[j].value * isect.roadShapeYcoef;
 								}
 							}
 							else if(j < halfLen+1){
 								if(sectZnCoed){
-									xZero = roadShape.keys[i].value * isect.roadShapeYcoef;
+									y = roadShape.keys[i].value * isect.roadShapeYcoef;
 									if(j<halfLen){
 										col.r=255;
 										col.b=0;
 									}
 								}
 								else{
-									xZero = roadShape.keys[j].value * isect.roadShapeYcoef;
+									y = roadShape.keys[j].value * isect.roadShapeYcoef;
 								}
 							}
 						}
 					}
-					verts.Add(new Vector3(x,xZero,z));
+					verts.Add(new Vector3(x,y,z));
 					colors.Add(col);
 				}
 			}
@@ -519,7 +519,7 @@ namespace Zalritor{
 
 			spline.atanPoints[pathIdx]=bankingAngle;
 
-			Quaternion prevRot = markerTF.transform.rotation;
+			Quaternion prevRot = markerTF.rotation;
 
 			float x=0;
 			int shoulderPosIdx=0;
@@ -553,7 +553,7 @@ namespace Zalritor{
 				// ends of the ring share the same positions.
 				if(spline.Loop && off >= verts.Length-len){
 					currentPathPos = path[0];
-					markerTF.transform.rotation=prevRot;
+					markerTF.rotation=prevRot;
 				}
 				// x runs from 0 to the width and the final term moves it back by half the width,
 				// which centres the row on the path.
@@ -595,7 +595,7 @@ namespace Zalritor{
 								MapManager.s.zones[paveProps.zoneID].lamps[0],
 								markerTF.position+(markerTF.right*paveProps.paveDir*paveProps.width*followShoulder),
 								Quaternion.identity
-							) as GameObject;
+							);
 							lamp.transform.LookAt(markerTF.position);
 							lamp.transform.Rotate(0,-90,0);
 							lamp.transform.parent=paveProps.terrainManager.transform;
@@ -616,53 +616,53 @@ namespace Zalritor{
 			else{
 				terrainManager.edgeBankingAngles[1] = bankingAngle;
 			}
-			int vIdx=-1;
-			int vRow=0;
+			int row=-1;
+			int col=0;
 
-			int vertRow=0;
-			int markerPos2=1;
-			int markerPos3=2;
-			int markerPos4=3;
+			int tri=0;
+			int rightKey=1;
+			int belowKey=2;
+			int belowRightKey=3;
 
 			int vertKey;
-			int markerMod;
-			int vertRowMod;
-			// Walks the triangles in order. Each 2*(len-1) triangles advance to the next row
-			// (vIdx), and each pair of triangles advances one cell across (vRow). Even triangles
+			int corner;
+			int triParity;
+			// Walks the triangles in order. Each 2*(len-1) triangles advance to the next row,
+			// and each pair of triangles advances one column across. Even triangles
 			// use the vertex, the one below and the one below-right. Odd triangles use the vertex,
 			// the one below-right and the one to the right.
 			for(int off=0; off<triangles.Length; off++){
-				markerMod=off%3;
-				vertRowMod = vertRow%2;
-				if(markerMod == 0){//new quad
-					if(vertRow%((len-1)*2)==0){
-						vIdx++;
-						vRow=0;
+				corner=off%3;
+				triParity = tri%2;
+				if(corner == 0){//new quad
+					if(tri%((len-1)*2)==0){
+						row++;
+						col=0;
 					}
-					else if(vertRowMod==0){
-						vRow++;
+					else if(triParity==0){
+						col++;
 					}
-					vertRow++;
-					vertKey = vIdx*len + vRow;
-					markerPos3=vertKey + len;
-					markerPos2=vertKey + 1;
-					markerPos4=markerPos3 + 1;
+					tri++;
+					vertKey = row*len + col;
+					belowKey=vertKey + len;
+					rightKey=vertKey + 1;
+					belowRightKey=belowKey + 1;
 					triangles[off] = vertKey;
 				}
-				else if(markerMod==1){
-					if(vertRowMod == 0){
-						triangles[off] = markerPos3;
+				else if(corner==1){
+					if(triParity == 0){
+						triangles[off] = belowKey;
 					}
 					else{
-						triangles[off] = markerPos4;
+						triangles[off] = belowRightKey;
 					}
 				}
-				else if(markerMod==2){
-					if(vertRowMod == 0){
-						triangles[off] = markerPos4;
+				else if(corner==2){
+					if(triParity == 0){
+						triangles[off] = belowRightKey;
 					}
 					else{
-						triangles[off] = markerPos2;
+						triangles[off] = rightKey;
 					}
 				}
 			}
