@@ -19,7 +19,7 @@ namespace Zalritor
 		private ParticleSystem.MainModule pSysMain;
 		private Transform tf;
 
-		private float tireTadius;
+		private float tireRadius;
 		private VehicleEntity car;
 		private SuperWheel superWheel;
 		private float dustiness = 0;
@@ -38,14 +38,14 @@ namespace Zalritor
 			if(wh==null){
 				wh = tf.root.Find("Collider_"+tf.name).GetComponent<WheelCollider>();
 			}
-			tireTadius = wh.radius;
+			tireRadius = wh.radius;
 			
 			superWheel = GetComponent<SuperWheel>();
 			
-			smoke = (GameObject)Instantiate(smokePrefab);
+			smoke = Instantiate(smokePrefab);
 			smoke.transform.parent = tf;
 			// Puts the emitter one tyre radius below the wheel centre, at the contact patch.
-			smoke.transform.localPosition = new Vector3(0f, -tireTadius, 0f);
+			smoke.transform.localPosition = new Vector3(0f, -tireRadius, 0f);
 		}
 		
 		private void Start()
