@@ -21,7 +21,7 @@ namespace Zalritor
 		public float scaleFX = 1f;
 		
 		private Transform tf;
-		private GameObject fxPrefab;
+		private GameObject fx;
 		private Vector3 inheritVel;
 		
 		void Awake()
@@ -43,8 +43,8 @@ namespace Zalritor
 
 		void Start () 
 		{
-			Vector3 beenHere = transform.position;
-			Collider[] overlappingColliders = Physics.OverlapSphere(beenHere, radius);
+			Vector3 explosionPos = transform.position;
+			Collider[] overlappingColliders = Physics.OverlapSphere(explosionPos, radius);
 			HashSet<Rigidbody> pushed = new HashSet<Rigidbody>();
 			
 			if(Sounds.Length>0) {
@@ -67,24 +67,24 @@ namespace Zalritor
 				else if(overlappingColliders[i].transform.root.tag == "Enemy")
 				{
 					//Damage Enemies
-					PlayerEntity ene =overlappingColliders[i].transform.root.GetComponent<PlayerEntity>();
+					PlayerEntity enemy =overlappingColliders[i].transform.root.GetComponent<PlayerEntity>();
 					
-					if(ene){
+					if(enemy){
 						// The damage is negative because addHealth takes a change in health. It
 						// scales with the already reduced force.
-						float newDamage = -(float)damageCoef*newForce*0.00003f;
-						ene.addHealth(newDamage, PlayerEntity.InjuryCause.None);
+						float newDamage = -damageCoef*newForce*0.00003f;
+						enemy.addHealth(newDamage, PlayerEntity.InjuryCause.None);
 					}
 				}
 
 				// Both the collider's own body and its root body are pushed, each body once however
 				// many of its colliders overlap.
 				if(overlappingColliders[i].GetComponent<Rigidbody>() && pushed.Add(overlappingColliders[i].GetComponent<Rigidbody>())) {
-					overlappingColliders[i].GetComponent<Rigidbody>().AddExplosionForce (newForce, beenHere, radius, 1f);
+					overlappingColliders[i].GetComponent<Rigidbody>().AddExplosionForce (newForce, explosionPos, radius, 1f);
 				}
 				
 				if(overlappingColliders[i].transform.root.GetComponent<Rigidbody>() && pushed.Add(overlappingColliders[i].transform.root.GetComponent<Rigidbody>())) {
-					overlappingColliders[i].transform.root.GetComponent<Rigidbody>().AddExplosionForce (newForce , beenHere, radius, 1f);
+					overlappingColliders[i].transform.root.GetComponent<Rigidbody>().AddExplosionForce (newForce , explosionPos, radius, 1f);
 				}
 				
 			}
@@ -97,12 +97,12 @@ namespace Zalritor
 					return;
 				}
 				
-				fxPrefab = MonoBehaviour.Instantiate(fxPrefabs[fxIndex], transform.position + Vector3.up*scaleFX, Quaternion.identity) as GameObject;
-				fxPrefab.transform.localScale = Vector3.one*scaleFX;
+				fx = MonoBehaviour.Instantiate(fxPrefabs[fxIndex], transform.position + Vector3.up*scaleFX, Quaternion.identity);
+				fx.transform.localScale = Vector3.one*scaleFX;
 				// Parented to the explosion so the effect goes away with it.
-				fxPrefab.transform.parent = tf;
+				fx.transform.parent = tf;
 				if(inheritVel!=Vector3.zero){
-					InheritVelocity inherit = fxPrefab.AddComponent<InheritVelocity>();
+					InheritVelocity inherit = fx.AddComponent<InheritVelocity>();
 					inherit.init(inheritVel, 0.95f);
 				}
 				
@@ -116,10 +116,10 @@ namespace Zalritor
 							}
 						}
 					}
-					fxPrefab.GetComponent<ParticleSystem>().gravityModifier = gravityModifier;
+					fx.GetComponent<ParticleSystem>().gravityModifier = gravityModifier;
 					
-					for(int i=0; i<fxPrefab.transform.childCount; i++){
-						GameObject childGO = fxPrefab.transform.GetChild(i).gameObject;
+					for(int i=0; i<fx.transform.childCount; i++){
+						GameObject childGO = fx.transform.GetChild(i).gameObject;
 						if(childGO.GetComponent<ParticleSystem>()!=null){
 							childGO.GetComponent<ParticleSystem>().gravityModifier = gravityModifier;
 						}
