@@ -243,7 +243,7 @@ namespace Zalritor
         /// locks the cursor and clears the stored mouse delta. The aimed view mode follows the flag
         /// only when the cockpit view is off.
         /// </summary>
-        public void setPanning(bool _bool)
+        public void setPanning(bool panning)
         {
             if (g.client.isInCar)
             {
@@ -251,8 +251,8 @@ namespace Zalritor
                 {
                     if (g.client.drivingCar.jetParams.cockpitEnabled)
                     {
-                        CarCam.viewModeCockpit = _bool;
-                        if (_bool)
+                        CarCam.viewModeCockpit = panning;
+                        if (panning)
                         {
                             // A larger near plane while in the cockpit. Leaving the cockpit
                             // restores the camera's configured value.
@@ -262,21 +262,21 @@ namespace Zalritor
                         {
                             Camera.main.nearClipPlane = g.cam.nearClip;
                         }
-                        g.client.drivingCar.cockpit.gameObject.SetActive(_bool);
+                        g.client.drivingCar.cockpit.gameObject.SetActive(panning);
                     }
                 } else
                 {
                     Game.setCursor(false);
-                    Cursor.lockState = _bool ? CursorLockMode.Locked : CursorLockMode.None;
+                    Cursor.lockState = panning ? CursorLockMode.Locked : CursorLockMode.None;
                     mousePos = Vector2.zero;
                 }
 
             }
             if (!CarCam.viewModeCockpit)
             {
-                CarCam.viewModeAimed = _bool;
+                CarCam.viewModeAimed = panning;
             }
-            isPanning = _bool;
+            isPanning = panning;
         }
 
         private void updateAim()
@@ -359,14 +359,14 @@ namespace Zalritor
                 if (isFiring)
                 {
                     Player client = g.client;
-                    Vector3 predictedClientPosByVel = client.curEntity.rb.velocity;
+                    Vector3 clientVel = client.curEntity.rb.velocity;
                     float coef = enemyFireAheadCoef;
                     if (client.curEntity.curVelocityMag < 2)
                         coef = 0;
                     // Leads the target by its velocity and forward direction, scaled by distance.
                     // At distance 200 and coef 1, velocity 20 adds 20*200*0.001 = 4 units. A
                     // nearly stationary target gets no lead.
-                    aimPos = client.tf.position + (predictedClientPosByVel * distToClient * coef + client.tf.forward * distToClient * coef) * 0.001f;
+                    aimPos = client.tf.position + (clientVel * distToClient * coef + client.tf.forward * distToClient * coef) * 0.001f;
                     aimPos.y = client.tf.position.y + 1;
                     // The random error grows with badAim and with distance.
                     aimPos += Game.getRndVector(pentity.botBrain.badAim * distToClient * 0.001f);
