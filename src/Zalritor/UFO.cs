@@ -158,14 +158,14 @@ namespace Zalritor {
 			}
 		}
 		
-		public void detectPlayer(bool _bool) { //called by SoundDetector
+		public void detectPlayer(bool detected) { //called by SoundDetector
 
 			// While tracking, the dummy is kinematic and is moved directly by the lerp in fixStep
 			// instead of by forces.
-			trackPlayerDummyRB.isKinematic = _bool;
+			trackPlayerDummyRB.isKinematic = detected;
 
-			car.isTrackingPlayer = _bool;
-			if (_bool) {
+			car.isTrackingPlayer = detected;
+			if (detected) {
 				botBrain.intendTargetClient();
 				setBeam(false);
 			}
@@ -293,8 +293,7 @@ namespace Zalritor {
 			
 			
 			var dif = trackPos-trackPlayerDummyRB.position;
-			var difNorm = dif.normalized;
-			var force = difNorm*trackPlayerDummySpeed;
+			var force = dif.normalized*trackPlayerDummySpeed;
 			
 			
 			if (car.isTrackingPlayer) {
@@ -352,16 +351,16 @@ namespace Zalritor {
 					stopAbductingVictim();
 				}
 				else {
-					var dif2 = tf.position - abductingVictim.tf.position;
+					var victimToUfo = tf.position - abductingVictim.tf.position;
 					// The victim is taken once within 10 units (squared distance under 100); until
 					// then the UFO slows and pulls it upward.
-					if (dif2.sqrMagnitude < 100) {
+					if (victimToUfo.sqrMagnitude < 100) {
 						abductVictim();
 					}
 					else {
 						car.rb.velocity *= 0.8f;
-						var _force = (tf.position - abductingVictim.rb.position).normalized * abductingVictim.rb.mass * Time.deltaTime* 1000 * abductSpeed;
-						abductingVictim.rb.AddForce(_force);
+						var pullForce = (tf.position - abductingVictim.rb.position).normalized * abductingVictim.rb.mass * Time.deltaTime* 1000 * abductSpeed;
+						abductingVictim.rb.AddForce(pullForce);
 						abductingVictim.rb.velocity *= 0.97f;
 					}
 				}
