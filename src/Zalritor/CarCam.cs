@@ -180,10 +180,7 @@ namespace Zalritor {
                 else if(g.gameState == GameState.Results) {
                     if(g.winningTeam.Length > 0) {
                       if(g.winningBase.transform != null) {
-                            Vector3 winPos = camT.position;
-                            
-                            winPos = g.winningBase.transform.position + (Vector3.up * 100 - g.winningBase.transform.right * 450).normalized * GameData.s.settings.eventCamDist;
-                        camT.position = winPos;
+                        camT.position = g.winningBase.transform.position + (Vector3.up * 100 - g.winningBase.transform.right * 450).normalized * GameData.s.settings.eventCamDist;
                         camT.LookAt(g.winningBase.transform.position + (Vector3.up * GameData.s.settings.eventCamDist * 0.25f));
                      }
                   }
@@ -203,7 +200,7 @@ namespace Zalritor {
             }
             
             if(Game.playMode == PlayMode.Defend) {
-                bool isTargetaPointer = false;
+                bool showArrow = false;
                 // The escape arrow shows only if the spawn point exists, while carrying passengers
                 // or out of bounds.
                 if((g.client.drivingCar.passengers.Count > 0 || g.client.isOutOfBounds) && GameManagerDefend.s.escapeVehicleSpawnTF) {
@@ -211,16 +208,16 @@ namespace Zalritor {
                     arrowPointAtPos = Vector3.Lerp(arrowPointAtPos, goalPointAt, Time.deltaTime * 10);
                     
                     arrowPointer.transform.LookAt(arrowPointAtPos);
-                    isTargetaPointer = true;
+                    showArrow = true;
                 } else if(GameManagerDefend.s.numVictimsRescued == 0 && g.client.drivingCar.passengers.Count == 0) {
                     Game.s.informBottom("Go Get a " + GameManagerDefend.s.victimName + "!", 10f);
                 }
                 
                 if(!g.client.isActive) {
-                    isTargetaPointer = false;
+                    showArrow = false;
                 }
                 
-                if(isTargetaPointer) {
+                if(showArrow) {
                     if(!arrowPointer.gameObject.GetActive()) {
                         arrowPointer.gameObject.SetActive(true);
                     }
