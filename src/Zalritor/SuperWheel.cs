@@ -226,13 +226,13 @@ namespace Zalritor
 						
 						if(onRoadOrGround  && car.cOnWater<=0 && !car.optimized && car.distToCam<300f)
 						{
-							float Dist = Vector3.Distance(hitPoint, lastEmitPosition);
+							float distFromLastMark = Vector3.Distance(hitPoint, lastEmitPosition);
 							// A gap of more than 30 units starts a new strip instead of bridging
 							// it.
-							if(Dist>30f) {
+							if(distFromLastMark>30f) {
 								lastSkidmark = -1;
 							}
-							if (Dist > skidmarks.minDistance)  {
+							if (distFromLastMark > skidmarks.minDistance)  {
 								
 								lastEmitPosition = hitPoint;
 								// On road the strength is cut to 0.2×, so it passes the >2 test
@@ -298,7 +298,7 @@ namespace Zalritor
 				
 				Vector3 randomVec = Game.getRndVector(radius*0.5f, 0.4f) + wheelGraphic.transform.position - tf.up*radius*0.25f - car.tf.forward*radius;
 				
-				float scale = (float)UnityEngine.Random.Range(0.01f, 0.1f);
+				float scale = UnityEngine.Random.Range(0.01f, 0.1f);
 				scale += dirtForce*car.rb.mass*0.000002f;
 				
 				Vector3 ownerVel = wheelVelo*0.9f + wheelVelo*skidGroundSpeed*0.005f+car.tf.up*springPressure*0.1f;
