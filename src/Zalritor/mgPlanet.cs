@@ -51,11 +51,11 @@ public class mgPlanet : MonoBehaviour {
 	void doRotateUnderPlayer () {
 		var playerPos = g.client.tf.position;
 		float dist = (playerPos - planetTransform.position).magnitude;
-		var dist2D = (playerPos - prevPlayerPos).ClampY0();
-		planetTransform.Translate(dist2D, Space.World);
-		var Axis = Vector3.Cross(dist2D.normalized, Vector3.up);
-		float angle = (dist2D.magnitude / dist) * Mathf.Rad2Deg;
-		planetTransform.RotateAround(planetTransform.position, Axis, angle);
+		var move2D = (playerPos - prevPlayerPos).ClampY0();
+		planetTransform.Translate(move2D, Space.World);
+		var rollAxis = Vector3.Cross(move2D.normalized, Vector3.up);
+		float angle = (move2D.magnitude / dist) * Mathf.Rad2Deg;
+		planetTransform.RotateAround(planetTransform.position, rollAxis, angle);
 		prevPlayerPos = g.client.tf.position;
 	}
 
