@@ -9,7 +9,7 @@ namespace Zalritor {
 			Transform firePoint = gun.firePoint ? gun.firePoint : gun.tf;
 			Vector3 dir = gun.aimPos - firePoint.position;
 			if (dir == Vector3.zero) dir = firePoint.forward;
-			GameObject projObj = (GameObject)Instantiate(projectilePrefab, firePoint.position, Quaternion.LookRotation(dir));
+			GameObject projObj = Instantiate(projectilePrefab, firePoint.position, Quaternion.LookRotation(dir));
 
 			mgProjectile proj = projObj.GetComponent<mgProjectile>();
 			if (proj) proj.player = gun.player;
