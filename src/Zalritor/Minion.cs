@@ -92,11 +92,11 @@ public class Minion : MonoBehaviour
         // Force is applied only every other physics step.
         if (cFrame % 2 == 0) return;
 
-        var dist = Vector3.SqrMagnitude( tf.position - curEntity.targetTF.position );
+        var sqrDist = Vector3.SqrMagnitude( tf.position - curEntity.targetTF.position );
         // Squared distance, so pushing starts beyond 4 units; the multiplier stays 1 until the
         // squared distance passes 1000 and caps at 3 from 3000.
-        if (dist > 16) {
-            rb.AddForce(0,0,rb.mass * speed * Mathf.Clamp(dist*0.001f, 1, 3));
+        if (sqrDist > 16) {
+            rb.AddForce(0,0,rb.mass * speed * Mathf.Clamp(sqrDist*0.001f, 1, 3));
         }
     }
 }
