@@ -212,11 +212,11 @@ namespace Zalritor
                     curRank++;
                     // curRank is raised before this check, so at most 199 rows are built.
                     if (curRank >= 200) break;
-                    string[] sa = leader.Split(",".ToCharArray());
-                    if (sa.Length > 1)
+                    string[] fields = leader.Split(",".ToCharArray());
+                    if (fields.Length > 1)
                     {
-                        string countryCode = sa.Length > 2 ? sa[2] : "XX";
-                        string playerName = sa[0];
+                        string countryCode = fields.Length > 2 ? fields[2] : "XX";
+                        string playerName = fields[0];
                         Sprite countryFlagSprite = null;
                         if (countryDetection != null)
                         {
@@ -227,7 +227,7 @@ namespace Zalritor
                                 countryFlagSprite = countryDetection.LoadFlagSprite("XX");
                         }
 														
-                        GameObject leaderBtn = Instantiate<GameObject>(splashUI.leaderBtnPrefab) as GameObject;
+                        GameObject leaderBtn = Instantiate<GameObject>(splashUI.leaderBtnPrefab);
                         if (countryFlagSprite != null) leaderBtn.transform.Find("Image_Flag").GetComponent<Image>().sprite = countryFlagSprite;
                         leaderBtn.transform.Find("Text_Rank").GetComponent<Text>().text = string.Empty + curRank;
                         leaderBtn.transform.Find("Text_Name").GetComponent<Text>().text = playerName;
@@ -275,13 +275,13 @@ namespace Zalritor
                 if (curRoom.CustomProperties["netVersion"] != null) netVersion = (int)curRoom.CustomProperties["netVersion"];
                 if ((netVersion <= Game.netVersion) && (GameState)curRoom.CustomProperties["curGameState"] != GameState.PostRace)
                 {
-                    int levelReqBTNs = 0;
+                    int roomLevelReq = 0;
                     // A curLevel of -1 means the room has no level requirement. Any other value
                     // above the player's level hides the room.
                     if (curRoom.CustomProperties["curLevel"] != null)
                     {
-                        levelReqBTNs = (int)curRoom.CustomProperties["curLevel"];
-                        if (levelReqBTNs != -1 && levelReqBTNs > phpLogin.curLevel)
+                        roomLevelReq = (int)curRoom.CustomProperties["curLevel"];
+                        if (roomLevelReq != -1 && roomLevelReq > phpLogin.curLevel)
                             continue;
                     }
                     availableRoomCount++;
@@ -427,9 +427,9 @@ namespace Zalritor
 
         private void cleanRoomBtns()
         {
-            foreach (GameObject obj in roomBtnsNotAccountedFor)
+            foreach (GameObject roomBtn in roomBtnsNotAccountedFor)
             {
-                Destroy(obj);
+                Destroy(roomBtn);
             }
         }
 
@@ -458,20 +458,20 @@ namespace Zalritor
                         return accountRoomBtn(t.gameObject);
                 }
             }
-            GameObject obj = Instantiate<GameObject>(splashUI.roomBtnPrefab);
-            obj.transform.Find("Text_Room").GetComponent<Text>().text = roomName;
+            GameObject roomBtn = Instantiate<GameObject>(splashUI.roomBtnPrefab);
+            roomBtn.transform.Find("Text_Room").GetComponent<Text>().text = roomName;
             // Text_Players is set only for Find buttons. Lobby buttons get their player count from
             // the caller.
-            if (playerName.Length > 0) obj.transform.Find("Text_Players").GetComponent<Text>().text = playerName;
-            obj.transform.Find("Text_Map").GetComponent<Text>().text = levelName;
-            obj.transform.Find("Text_Mode").GetComponent<Text>().text = mode;
-            obj.transform.SetParent(splashUI.roomBtnsParentTF, false);
+            if (playerName.Length > 0) roomBtn.transform.Find("Text_Players").GetComponent<Text>().text = playerName;
+            roomBtn.transform.Find("Text_Map").GetComponent<Text>().text = levelName;
+            roomBtn.transform.Find("Text_Mode").GetComponent<Text>().text = mode;
+            roomBtn.transform.SetParent(splashUI.roomBtnsParentTF, false);
             // Adds PointerEventsController only if the prefab does not already have one.
-            if (obj.gameObject.GetComponent<PointerEventsController>() == null)
+            if (roomBtn.GetComponent<PointerEventsController>() == null)
             {
-                obj.gameObject.AddComponent<PointerEventsController>();
+                roomBtn.AddComponent<PointerEventsController>();
             }
-            return accountRoomBtn(obj);
+            return accountRoomBtn(roomBtn);
         }
 
         /// <summary>
@@ -824,8 +824,7 @@ namespace Zalritor
             }
             else
             {
-                string result = www.text;
-                leaders = result.Split("~".ToCharArray());
+                leaders = www.text.Split("~".ToCharArray());
                 updateLeadersPanel();
             }
             www.Dispose();
