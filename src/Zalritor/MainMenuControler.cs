@@ -158,20 +158,20 @@ namespace Zalritor
 		/// </summary>
 		IEnumerator slidePanels(float width){
 			for(float t=0; t<1f; t+=Time.deltaTime/slideSecs){
-				setMainXValue(Mathf.Lerp(0, width, t));
-				setSettingsXValue(Mathf.Lerp(-width, 0, t));
+				setFromPanelX(Mathf.Lerp(0, width, t));
+				setToPanelX(Mathf.Lerp(-width, 0, t));
 				yield return null;
 			}
-			setMainXValue(width);
-			setSettingsXValue(0);
+			setFromPanelX(width);
+			setToPanelX(0);
 			doneAnim();
 		}
 		const float slideSecs = 0.08f;
 
-		void setMainXValue(float val){
+		void setFromPanelX(float val){
 			fromPanel.localPosition = new Vector3(val, 0, 0);
 		}
-		void setSettingsXValue(float val){
+		void setToPanelX(float val){
 			toPanel.localPosition = new Vector3(val, 0, 0);
 		}
 
