@@ -153,9 +153,9 @@ namespace Zalritor
 				string phaseText = string.Empty;
 				switch(curPhase){
 				case 1: phaseText = "Finish primul!"; break;
-				case 2: phaseText = "Distruge toate masinile inainte linia de sosire!"; break;
-				case 3: phaseText = "Distruge seful Înainte de linia de sosire!"; break;
-				case 4: phaseText = "Roam gratuit!"; break;
+				case Game.kPhaseKillAll: phaseText = "Distruge toate masinile inainte linia de sosire!"; break;
+				case Game.kPhaseKillBoss: phaseText = "Distruge seful Înainte de linia de sosire!"; break;
+				case Game.kPhaseFreeRoam: phaseText = "Roam gratuit!"; break;
 				}
 				phaseDescriptionTxt.GetComponent<Text>().text = phaseText;
 			}
@@ -168,16 +168,16 @@ namespace Zalritor
 				lockTxtPhase.SetActive(false);
 				return true;
 			}
-			bool tmpIsLocked=false;
+			bool phaseLocked=false;
 			int phasesCompleted = PlayerPrefs.GetInt(phpLogin.formLogin+curMap+"-phasesCompleted",0);
 			// Phase n needs n-1 phases done on this map. For example, 1 completed unlocks phases 1
 			// and 2.
 			if(phasesCompleted < curPhase-1){
-				tmpIsLocked = true;
+				phaseLocked = true;
 			}
-			newRoomBtn.interactable = !tmpIsLocked;
-			lockTxtPhase.SetActive(tmpIsLocked);
-			return tmpIsLocked;
+			newRoomBtn.interactable = !phaseLocked;
+			lockTxtPhase.SetActive(phaseLocked);
+			return phaseLocked;
 		}
 
 		void Update(){
