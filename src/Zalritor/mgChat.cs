@@ -221,15 +221,15 @@ namespace Zalritor
 					www.Dispose();
 					
 					lobbyNicknames = result.Split ("~"[0]);
-					string resultStr = "";
+					string nicknamesTxt = "";
 					if (lobbyNicknames.Length > 0) {
-						foreach (string rStr in lobbyNicknames) {
-							if (rStr.Length > 0) {
-								resultStr += Regex.Replace(rStr," ","_") + "\n\n";
+						foreach (string nickname in lobbyNicknames) {
+							if (nickname.Length > 0) {
+								nicknamesTxt += Regex.Replace(nickname," ","_") + "\n\n";
 							}
 						}
 					}
-					SplashUI.s.tLobbyNicknames.text = resultStr;
+					SplashUI.s.tLobbyNicknames.text = nicknamesTxt;
 				}
 			} else {
 				SplashUI.s.tLobbyNicknames.text = "";
@@ -270,11 +270,11 @@ namespace Zalritor
 		}
 
 		void updateMessagesDisplay () {
-			string tmpStr = "";
+			string txt = "";
 			for (int i=0; i<messages.Count; i++) {
-				tmpStr += messages[i] + "\n";
+				txt += messages[i] + "\n";
 			}
-			messagesTxt = tmpStr;
+			messagesTxt = txt;
 			forceScrollbarToBottom();
 		}
 
