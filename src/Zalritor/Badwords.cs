@@ -33,16 +33,16 @@ namespace Zalritor
 
         public static int CountAlphaNumeric(this string txt)
         {
-            int c = 0;
-            foreach (char s in txt)
+            int count = 0;
+            foreach (char ch in txt)
             {
-                if (alphaNumerics.Contains(s))
+                if (alphaNumerics.Contains(ch))
                 {
-                    c++;
+                    count++;
                 }
             }
 
-            return c;
+            return count;
         }
 
         static string removeDuplicates(char[] chars, char letter)
@@ -53,45 +53,45 @@ namespace Zalritor
                 return new string(chars);
             }
 
-            int srcIdx = 0;
+            int lastKept = 0;
 
             // Compacts in place: a space following a kept space is dropped, so "a   b" becomes "a
             // b".
             for (int idx = 1; idx < length; idx++)
             {
-                if (chars[srcIdx] != letter || chars[srcIdx] != chars[idx])
+                if (chars[lastKept] != letter || chars[lastKept] != chars[idx])
                 {
-                    chars[++srcIdx] = chars[idx];
+                    chars[++lastKept] = chars[idx];
                 }
             }
 
-            var tmp = new char[srcIdx + 1];
-            System.Array.Copy(chars, 0, tmp, 0, srcIdx + 1);
+            var compacted = new char[lastKept + 1];
+            System.Array.Copy(chars, 0, compacted, 0, lastKept + 1);
 
-            return new string(tmp);
+            return new string(compacted);
         }
 
         public static string Clean(this string txt, string replaceWith = "")
         {
             txt = Regex.Replace(txt, "(~|\n|<|>)", string.Empty);
 
-            string txt2 = Regex.Replace(txt, @"[^a-zA-Z0-9 ]", string.Empty);
+            string stripped = Regex.Replace(txt, @"[^a-zA-Z0-9 ]", string.Empty);
             // Drops each third and later repeat of a character, so "aaab" becomes "aab".
-            txt2 = Regex.Replace(txt2, @"(.)(?<=\1\1\1)", string.Empty);
-            txt2 = Regex.Replace(txt2, "1", "i");
-            txt2 = Regex.Replace(txt2, "3", "e");
-            txt2 = Regex.Replace(txt2, " ", string.Empty);
-            txt2 = Regex.Replace(txt2, "\".", string.Empty);
+            stripped = Regex.Replace(stripped, @"(.)(?<=\1\1\1)", string.Empty);
+            stripped = Regex.Replace(stripped, "1", "i");
+            stripped = Regex.Replace(stripped, "3", "e");
+            stripped = Regex.Replace(stripped, " ", string.Empty);
+            stripped = Regex.Replace(stripped, "\".", string.Empty);
 
-            string test = Regex.Replace(
-                txt2, Game.badWords, string.Empty,
+            string withoutBadWords = Regex.Replace(
+                stripped, Game.badWords, string.Empty,
                 RegexOptions.IgnoreCase);
             // A length change means Game.badWords matched; the masked result is built from the
             // stripped text.
-            if (test.Length != txt2.Length)
+            if (withoutBadWords.Length != stripped.Length)
             {
                 return Regex.Replace(
-                    txt2, Game.badWordsRemovePortion, " " + replaceWith + " ",
+                    stripped, Game.badWordsRemovePortion, " " + replaceWith + " ",
                     RegexOptions.IgnoreCase);
             }
             else
