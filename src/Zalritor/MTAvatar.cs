@@ -87,7 +87,7 @@ namespace Zalritor
 				PlayerPrefs.SetString(prefName, config);
 			}
 
-			allFabsObj = (GameObject)Instantiate (allFabs);
+			allFabsObj = Instantiate (allFabs);
 
 			allFabsObj.transform.parent = transform;
 			allFabsObj.transform.localPosition = Vector3.zero;
@@ -114,15 +114,14 @@ namespace Zalritor
 				string category = settings[index++];
 				string name = settings[index++];
 				
-				string[] parts2 = name.Split('_');
-				string shortName = parts2[0];
+				string[] nameParts = name.Split('_');
 				
 				
 				// "red_hair" enables child "hair" with material "red_hair".
-				GameObject obj = current_body.transform.Find(parts2[1]).gameObject;
-				obj.SetActive(true);
+				GameObject piece = current_body.transform.Find(nameParts[1]).gameObject;
+				piece.SetActive(true);
 				
-				obj.GetComponent<Renderer>().material =  getMaterialNamed(name);
+				piece.GetComponent<Renderer>().material =  getMaterialNamed(name);
 				
 			}
 		}
@@ -235,8 +234,8 @@ namespace Zalritor
 			GUI.enabled = (usingLatestConfig && !character.GetComponent<Animation>().IsPlaying("walkin"));
 			Rect panelRect = new Rect(40, 60, 128, 500);
 
-			Rect panelRect2 = new Rect (0, 0, bgPanel.width, bgPanel.height);
-			GUI.Label (panelRect2, bgPanel);
+			Rect bgPanelRect = new Rect (0, 0, bgPanel.width, bgPanel.height);
+			GUI.Label (bgPanelRect, bgPanel);
 
 			GUILayout.BeginArea(panelRect);
 			
@@ -312,9 +311,9 @@ namespace Zalritor
 			newCharacterRequested = true;
 		}
 		
-		void ChangeElement(string catagory, bool next, string anim)
+		void ChangeElement(string category, bool next, string anim)
 		{
-			generator.ChangeElement(catagory, next);
+			generator.ChangeElement(category, next);
 			PlayerPrefs.SetString(prefName, generator.GetConfig());
 			print (PlayerPrefs.GetString(prefName));
 			usingLatestConfig = false;
