@@ -72,7 +72,7 @@ namespace Zalritor
 			// Only non-client players get a floating name text. The local player sees no label
 			// over its own car.
 			if(player.isClient==false){
-				nameTextObj=(GameObject) Instantiate(g.nameTextPrefab);
+				nameTextObj=Instantiate(g.nameTextPrefab);
 				nameTextObj.transform.SetParent(g.canvasUI.transform);
 				nameText = nameTextObj.GetComponent<Text>();
 				nameText.text = player.nickname;
