@@ -34,19 +34,19 @@ public class DropdownFillOptions : MonoBehaviour
             // When a folder name is set, the serialized sprite list is replaced by the folder's
             // sprites with the default reticle prepended at index 0, and the default preference
             // becomes that reticle's name.
-            var lsp = PersistentData.getSprites(readSpritesFromPersistentPlayerDataDir);
-            lsp.Insert(0, GameData.s.settings.defaultReticle);
+            var folderSprites = PersistentData.getSprites(readSpritesFromPersistentPlayerDataDir);
+            folderSprites.Insert(0, GameData.s.settings.defaultReticle);
             defaultPrefValue = GameData.s.settings.defaultReticle.name;
-            sprites = lsp.ToArray();
+            sprites = folderSprites.ToArray();
         }
 
         string currentPrefValue = defaultPrefValue;
-        string newPrefValue = PlayerPrefs.GetString(setPref.prefName);
+        string storedPrefValue = PlayerPrefs.GetString(setPref.prefName);
         // An empty stored string counts as "no preference", so the default is written and
         // listeners of SetPref are notified.
-        if (newPrefValue.Length > 0)
+        if (storedPrefValue.Length > 0)
         {
-            currentPrefValue = newPrefValue;
+            currentPrefValue = storedPrefValue;
         }
         else
         {
@@ -76,11 +76,11 @@ public class DropdownFillOptions : MonoBehaviour
             }
             else
             {
-                UnityEngine.UI.Dropdown.OptionData newSprite = new UnityEngine.UI.Dropdown.OptionData(sp.name, sp);
+                UnityEngine.UI.Dropdown.OptionData newOption = new UnityEngine.UI.Dropdown.OptionData(sp.name, sp);
 
-                dropdown.options.Add(newSprite);
+                dropdown.options.Add(newOption);
 
-                if (newSprite.text == currentPrefValue)
+                if (newOption.text == currentPrefValue)
                 {
                     // Selects the option just appended, as its index is the last one.
                     dropdown.value = (dropdown.options.Count - 1);
