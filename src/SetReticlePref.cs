@@ -22,13 +22,13 @@ public class SetReticlePref : MonoBehaviour
     {
         // Looks the sprite up by the stored name; a name with no matching sprite gives null and
         // the next line throws.
-        var texSelected = dropdownFillOptions.getSprite(PlayerPrefs.GetString(setPref.prefName));
+        var spriteSelected = dropdownFillOptions.getSprite(PlayerPrefs.GetString(setPref.prefName));
 
-        GameData.s.settings.preferredReticle = texSelected.texture;
+        GameData.s.settings.preferredReticle = spriteSelected.texture;
 
         // The hotspot of 16,16 is the centre of a 32-pixel image.
-        Cursor.SetCursor(texSelected.texture, Vector2.one * 16, CursorMode.Auto);
-        print("SetReticlePref: " + texSelected.name);
+        Cursor.SetCursor(spriteSelected.texture, Vector2.one * 16, CursorMode.Auto);
+        print("SetReticlePref: " + spriteSelected.name);
 
         // Restores the system cursor after one second.
         Invoke("resetCursor", 1f);
