@@ -306,15 +306,15 @@ namespace Zalritor
                                 // cleared first. Without this, each refresh would add another
                                 // joinRoom call to the same click.
                                 _btn.onClick.RemoveAllListeners();
-                                Text _txtPlayers = _btn.transform.Find("Text_Mode").GetComponent<Text>();
+                                Text _txtMode = _btn.transform.Find("Text_Mode").GetComponent<Text>();
                                 if (curRoom.PlayerCount >= (curRoom.MaxPlayers - 1))
                                 {
-                                    _txtPlayers.text = "[FULL]";
+                                    _txtMode.text = "[FULL]";
                                     _btn.interactable = false;
                                 }
                                 else
                                 {
-                                    _txtPlayers.text = "CTF";
+                                    _txtMode.text = "CTF";
                                     _btn.interactable = true;
                                     string capturedRoomName = roomName;
                                     string capturedMapName = levelName;
